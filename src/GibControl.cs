@@ -1,0 +1,52 @@
+using System;
+using System.Collections;
+using UnityEngine;
+using Boo.Lang;
+using Boo.Lang.Runtime;
+using UnityScript.Lang;
+
+[Serializable]
+public class GibControl : MonoBehaviour
+{
+	public int maxGibs;
+
+	/// <summary>
+	/// Static and recreated in Start, so only one GibControl should exist per scene.
+	/// </summary>
+	public static UnityScript.Lang.Array gibs;
+
+	public virtual void Start()
+	{
+		gibs = new UnityScript.Lang.Array();
+		StartCoroutine(GibCheck());
+	}
+
+	public virtual IEnumerator GibCheck()
+	{
+		while (true)
+		{
+			if (gibs.length > maxGibs)
+			{
+				int i = 0;
+				// Destroys the oldest excess entries, one per frame, to spread the cost; entries
+				// are not removed from the list here.
+				while (i < checked(gibs.length - maxGibs))
+				{
+					UnityEngine.Object.Destroy((UnityEngine.Object)RuntimeServices.Coerce(gibs[i], typeof(UnityEngine.Object)));
+					yield return (object)null;
+					i = checked(i + 1);
+				}
+			}
+			yield return (object)new WaitForSeconds(0.5f);
+		}
+	}
+
+	public virtual void Main()
+	{
+	}
+
+	public GibControl()
+	{
+		maxGibs = 50;
+	}
+}
