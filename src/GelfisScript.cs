@@ -63,7 +63,7 @@ public class GelfisScript : UnityEngine.MonoBehaviour
     /// </summary>
     public virtual void Move(bool toCollide)
     {
-        UnityEngine.Vector3 v;
+        UnityEngine.Vector3 v = UnityEngine.Vector3.zero;
         if (toCollide)
         {
             v = curVel;

@@ -1,0 +1,735 @@
+// Stand-in for the game engine's physics, written for these scripts: plain axis-aligned colliders kept in a
+// uniform grid over x/y, raycasts and sweeps against it, and a simple rigidbody step (gravity, drag, push-out
+// of solid colliders) that sends the trigger and collision messages.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class PhysicMaterial : Object
+	{
+		public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
+		public PhysicMaterial() { }
+		public PhysicMaterial(string name) { this.name = name; }
+	}
+
+	public struct RaycastHit
+	{
+		internal Vector3 m_Point, m_Normal;
+		internal float m_Distance;
+		internal Collider m_Collider;
+
+		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
+		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
+		public float distance { get { return m_Distance; } set { m_Distance = value; } }
+		public Collider collider { get { return m_Collider; } }
+		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
+		// As the engine does: the rigidbody's transform when the collider belongs to one.
+		public Transform transform
+		{
+			get
+			{
+				Rigidbody rb = rigidbody;
+				return rb != null ? rb.transform : m_Collider != null ? m_Collider.transform : null;
+			}
+		}
+	}
+
+	public struct ContactPoint
+	{
+		internal Vector3 m_Point, m_Normal;
+		internal Collider m_This, m_Other;
+		public Vector3 point { get { return m_Point; } }
+		public Vector3 normal { get { return m_Normal; } }
+		public Collider thisCollider { get { return m_This; } }
+		public Collider otherCollider { get { return m_Other; } }
+	}
+
+	public class Collision
+	{
+		internal Rigidbody m_Rigidbody;
+		internal Collider m_Collider;
+		internal Vector3 m_RelativeVelocity;
+		internal ContactPoint[] m_Contacts;
+
+		public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
+		public Rigidbody rigidbody { get { return m_Rigidbody; } }
+		public Collider collider { get { return m_Collider; } }
+		public Transform transform { get { return m_Rigidbody != null ? m_Rigidbody.transform : m_Collider.owner.transformComponent; } }
+		public GameObject gameObject { get { return transform.gameObject; } }
+		public ContactPoint[] contacts { get { return m_Contacts; } }
+	}
+
+	public class Collider : Component
+	{
+		internal bool isEnabled = true;
+		PhysicMaterial mat;
+		bool ownMat;
+		public bool isTrigger;
+
+		// Physics bookkeeping: world box (lo..hi), its cache keys, grid cells, hot/query/step stamps.
+		internal Vector3 lo, hi, plo, phi;
+		internal int tver = int.MinValue, shape, sver = -1;
+		internal bool registered, linked, big, inHot;
+		internal int cx0, cy0, cx1, cy1, hotUntil, stamp, simStamp;
+		internal Rigidbody simRb;
+
+		public Collider() { Physics.Register(this); }
+
+		public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
+		public Bounds bounds
+		{
+			get
+			{
+				Physics.Refresh(this);
+				var b = new Bounds();
+				b.SetMinMax(lo, hi);
+				return b;
+			}
+		}
+		public PhysicMaterial sharedMaterial { get { return mat; } set { mat = value; ownMat = false; } }
+		// Reading gives this collider its own copy, as the engine does.
+		public PhysicMaterial material
+		{
+			get
+			{
+				if (!ownMat) { mat = mat ? (PhysicMaterial)mat.CloneAsset() : new PhysicMaterial(); ownMat = true; }
+				return mat;
+			}
+			set { mat = value; ownMat = true; }
+		}
+		internal float bounce { get { return mat ? mat.bounciness : 0f; } }
+		public Rigidbody attachedRigidbody
+		{
+			get
+			{
+				for (Transform t = transform; t != null; t = t.parent)
+					if (t.gameObject.GetComponent(typeof(Rigidbody)) is Rigidbody rb) return rb;
+				return null;
+			}
+		}
+
+		internal virtual void Compute(Transform t, out Vector3 min, out Vector3 max) { min = max = t.position; }
+		protected void Changed() { shape++; Physics.Touch(this); }
+		internal override Object CloneAsset()
+		{
+			var c = (Collider)base.CloneAsset();
+			c.registered = c.linked = c.big = c.inHot = false;
+			c.tver = int.MinValue; c.sver = -1; c.hotUntil = c.stamp = c.simStamp = 0; c.simRb = null;
+			Physics.Register(c);
+			return c;
+		}
+	}
+
+	public class BoxCollider : Collider
+	{
+		Vector3 c, s = Vector3.one;
+		public Vector3 center { get { return c; } set { c = value; Changed(); } }
+		public Vector3 size { get { return s; } set { s = value; Changed(); } }
+
+		// The box of the rotated, scaled box: centre moved by the transform, extents through |R|.
+		internal override void Compute(Transform t, out Vector3 min, out Vector3 max)
+		{
+			Vector3 sc = t.lossyScale;
+			Quaternion q = t.rotation;
+			Vector3 mid = t.position + q * Vector3.Scale(sc, c);
+			float ex = Math.Abs(s.x * sc.x) * 0.5f, ey = Math.Abs(s.y * sc.y) * 0.5f, ez = Math.Abs(s.z * sc.z) * 0.5f;
+			float x = q.x, y = q.y, z = q.z, w = q.w;
+			float r00 = A(1 - 2 * (y * y + z * z)), r01 = A(2 * (x * y - w * z)), r02 = A(2 * (x * z + w * y));
+			float r10 = A(2 * (x * y + w * z)), r11 = A(1 - 2 * (x * x + z * z)), r12 = A(2 * (y * z - w * x));
+			float r20 = A(2 * (x * z - w * y)), r21 = A(2 * (y * z + w * x)), r22 = A(1 - 2 * (x * x + y * y));
+			var e = new Vector3(r00 * ex + r01 * ey + r02 * ez, r10 * ex + r11 * ey + r12 * ez, r20 * ex + r21 * ey + r22 * ez);
+			min = mid - e; max = mid + e;
+		}
+		static float A(float v) { v = Math.Abs(v); return v < 1e-5f ? 0f : v > 1 - 1e-5f ? 1f : v; }
+	}
+
+	public class SphereCollider : Collider
+	{
+		Vector3 c;
+		float r = 0.5f;
+		public Vector3 center { get { return c; } set { c = value; Changed(); } }
+		public float radius { get { return r; } set { r = value; Changed(); } }
+
+		internal override void Compute(Transform t, out Vector3 min, out Vector3 max)
+		{
+			Vector3 sc = t.lossyScale;
+			float rr = Math.Abs(r) * Math.Max(Math.Abs(sc.x), Math.Max(Math.Abs(sc.y), Math.Abs(sc.z)));
+			Vector3 mid = t.TransformPoint(c), e = new Vector3(rr, rr, rr);
+			min = mid - e; max = mid + e;
+		}
+	}
+
+	public class Rigidbody : Component
+	{
+		public Vector3 velocity { get; set; }
+		public Vector3 angularVelocity { get; set; }
+		public bool isKinematic { get; set; }
+		public bool useGravity { get; set; } = true;
+		public bool freezeRotation { get; set; }
+		public float mass { get; set; } = 1f;
+		public float drag { get; set; }
+		public float angularDrag { get; set; } = 0.05f;
+		public float maxAngularVelocity { get; set; } = 7f;
+		internal Vector3 force, torque;
+		internal List<Collider> cols = new List<Collider>();
+
+		public Rigidbody() { Physics.bodies.Add(this); }
+		public void WakeUp() { }
+		public void Sleep() { }
+		public void AddForce(Vector3 force) { this.force += force; }
+		public void AddForceAtPosition(Vector3 force, Vector3 position)
+		{
+			this.force += force;
+			Collider own = gameObject.collider;
+			torque += Vector3.Cross(position - (own ? own.bounds.center : transform.position), force);
+		}
+		// Sweeps this body's colliders along the direction against the solid colliders outside its hierarchy.
+		public bool SweepTest(Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity)
+		{
+			return Physics.Sweep(this, direction, out hitInfo, distance);
+		}
+		internal override Object CloneAsset()
+		{
+			var r = (Rigidbody)base.CloneAsset();
+			r.cols = new List<Collider>();
+			Physics.bodies.Add(r);
+			return r;
+		}
+	}
+
+	public static class Physics
+	{
+		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~4, AllLayers = -1;
+		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+		// Grid cells of S units over x/y; colliders spanning more than BigCells cells are tested on every query.
+		const float S = 2f, Inv = 0.5f, Eps = 1e-4f, Skin = 0.01f, BounceThreshold = 2f;
+		const int BigCells = 256, HotFrames = 30;
+
+		struct Pair { public Collider a, b; public Vector3 point, normal; }
+
+		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+		static readonly List<Rigidbody> live = new List<Rigidbody>();
+		static List<Collider> pending = new List<Collider>(), pendingNext = new List<Collider>();
+		static readonly List<Collider> all = new List<Collider>(), hot = new List<Collider>(), big = new List<Collider>(),
+			deferred = new List<Collider>(), found = new List<Collider>();
+		static readonly List<(float vol, Collider c)> order = new List<(float, Collider)>();
+		static readonly Dictionary<long, List<Collider>> cells = new Dictionary<long, List<Collider>>();
+		static readonly Dictionary<long, (Collider, Collider)> ignored = new Dictionary<long, (Collider, Collider)>();
+		static Dictionary<long, Pair> triggers = new Dictionary<long, Pair>(), triggersNow = new Dictionary<long, Pair>(),
+			contacts = new Dictionary<long, Pair>(), contactsNow = new Dictionary<long, Pair>();
+		static int minCx = int.MaxValue, minCy = int.MaxValue, maxCx = int.MinValue, maxCy = int.MinValue;
+		static int sweptFrame = -1, queryStamp, step;
+
+		// The current query (the engine is single-threaded).
+		static Vector3 qO, qD, qHalf;
+		static int qMask, qAxis;
+		static bool qTriggers;
+		static Collider qSelf, qBestC;
+		static Transform qSkip;
+		static float qBest;
+
+		public static bool Raycast(Vector3 origin, Vector3 direction, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Cast(origin, direction, distance, Vector3.zero, layerMask, true, null, null, out _);
+		}
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Cast(origin, direction, distance, Vector3.zero, layerMask, true, null, null, out hitInfo);
+		}
+		public static bool Raycast(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Cast(ray.origin, ray.direction, distance, Vector3.zero, layerMask, true, null, null, out _);
+		}
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Cast(ray.origin, ray.direction, distance, Vector3.zero, layerMask, true, null, null, out hitInfo);
+		}
+		// The ray against every box grown by the radius.
+		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return Cast(origin, direction, distance, new Vector3(radius, radius, radius), layerMask, true, null, null, out hitInfo);
+		}
+		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
+		{
+			return SphereCast(ray.origin, radius, ray.direction, out hitInfo, distance, layerMask);
+		}
+		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
+		{
+			if (!collider1 || !collider2) return;
+			if (ignore) ignored[Key(collider1, collider2)] = (collider1, collider2);
+			else ignored.Remove(Key(collider1, collider2));
+		}
+
+		// ---- registry and grid ----
+
+		internal static void Register(Collider c) { pending.Add(c); }
+		internal static void Touch(Collider c) { if (c.registered) MakeHot(c); }
+		static void MakeHot(Collider c)
+		{
+			c.hotUntil = Time.frameCount + HotFrames;
+			if (!c.inHot) { c.inHot = true; hot.Add(c); }
+		}
+		static bool Dead(Collider c) { return c.destroyed || c.owner == null || c.owner.destroyed || c.owner.prefab; }
+		static bool Usable(Collider c) { return c.isEnabled && !Dead(c) && c.owner.activeSelf; }
+		static long Key(Collider a, Collider b)
+		{
+			int i = a.id, j = b.id;
+			return i < j ? ((long)i << 32) | (uint)j : ((long)j << 32) | (uint)i;
+		}
+		static long Cell(int x, int y) { return ((long)x << 32) | (uint)y; }
+		static bool Ignored(Collider a, Collider b) { return ignored.Count > 0 && ignored.ContainsKey(Key(a, b)); }
+
+		// Brings the collider's world box up to date; true when it changed.
+		internal static bool Refresh(Collider c)
+		{
+			Transform t = c.owner.transformComponent;
+			Vector3 unused = t.position;
+			if (t.version == c.tver && c.sver == c.shape) return false;
+			c.tver = t.version; c.sver = c.shape;
+			c.Compute(t, out Vector3 lo, out Vector3 hi);
+			if (lo.x == c.lo.x && lo.y == c.lo.y && lo.z == c.lo.z && hi.x == c.hi.x && hi.y == c.hi.y && hi.z == c.hi.z) return false;
+			c.lo = lo; c.hi = hi;
+			return true;
+		}
+
+		static void Relocate(Collider c)
+		{
+			double x0 = Math.Floor((c.lo.x - Eps) * Inv), x1 = Math.Floor((c.hi.x + Eps) * Inv);
+			double y0 = Math.Floor((c.lo.y - Eps) * Inv), y1 = Math.Floor((c.hi.y + Eps) * Inv);
+			bool isBig = !((x1 - x0 + 1) * (y1 - y0 + 1) <= BigCells);
+			if (c.linked && isBig == c.big && (isBig || (c.cx0 == (int)x0 && c.cx1 == (int)x1 && c.cy0 == (int)y0 && c.cy1 == (int)y1))) return;
+			Unlink(c);
+			c.big = isBig;
+			c.linked = true;
+			if (isBig) { big.Add(c); return; }
+			c.cx0 = (int)x0; c.cx1 = (int)x1; c.cy0 = (int)y0; c.cy1 = (int)y1;
+			for (int x = c.cx0; x <= c.cx1; x++)
+				for (int y = c.cy0; y <= c.cy1; y++)
+				{
+					if (!cells.TryGetValue(Cell(x, y), out List<Collider> list)) cells[Cell(x, y)] = list = new List<Collider>(4);
+					list.Add(c);
+				}
+			Grow(c);
+		}
+		static void Grow(Collider c)
+		{
+			if (c.cx0 < minCx) minCx = c.cx0;
+			if (c.cx1 > maxCx) maxCx = c.cx1;
+			if (c.cy0 < minCy) minCy = c.cy0;
+			if (c.cy1 > maxCy) maxCy = c.cy1;
+		}
+		static void Unlink(Collider c)
+		{
+			if (!c.linked) return;
+			c.linked = false;
+			if (c.big) { big.Remove(c); return; }
+			for (int x = c.cx0; x <= c.cx1; x++)
+				for (int y = c.cy0; y <= c.cy1; y++)
+					if (cells.TryGetValue(Cell(x, y), out List<Collider> list)) list.Remove(c);
+		}
+
+		// Before each query: new colliders join, moved ones are re-filed. Once a frame every collider is
+		// checked; between those, only the hot ones (bodies and recently moved or resized colliders).
+		static void Sync()
+		{
+			if (pending.Count > 0)
+			{
+				List<Collider> now = pending;
+				pending = pendingNext;
+				foreach (Collider c in now)
+				{
+					if (c.owner == null && !c.destroyed) pending.Add(c);
+					else if (!c.registered && !Dead(c))
+					{
+						c.registered = true;
+						all.Add(c);
+						Refresh(c);
+						Relocate(c);
+					}
+				}
+				now.Clear();
+				pendingNext = now;
+			}
+			if (Time.frameCount != sweptFrame) { SweepAll(); return; }
+			for (int i = 0; i < hot.Count; i++)
+			{
+				Collider c = hot[i];
+				if (!Dead(c) && Refresh(c)) { Relocate(c); c.hotUntil = Time.frameCount + HotFrames; }
+			}
+		}
+
+		static void SweepAll()
+		{
+			int frame = sweptFrame = Time.frameCount, n = 0;
+			minCx = minCy = int.MaxValue; maxCx = maxCy = int.MinValue;
+			for (int i = 0; i < all.Count; i++)
+			{
+				Collider c = all[i];
+				if (Dead(c)) { Unlink(c); c.registered = false; continue; }
+				all[n++] = c;
+				if (Refresh(c)) { Relocate(c); MakeHot(c); }
+				if (c.linked && !c.big) Grow(c);
+			}
+			all.RemoveRange(n, all.Count - n);
+			n = 0;
+			for (int i = 0; i < hot.Count; i++)
+			{
+				Collider c = hot[i];
+				if (c.registered && c.hotUntil >= frame) hot[n++] = c;
+				else c.inHot = false;
+			}
+			hot.RemoveRange(n, hot.Count - n);
+			if (ignored.Count > 64 && (frame & 63) == 0)
+				foreach (var kv in new List<KeyValuePair<long, (Collider a, Collider b)>>(ignored))
+					if (!kv.Value.a || !kv.Value.b) ignored.Remove(kv.Key);
+		}
+
+		static void FlushDeferred()
+		{
+			foreach (Collider c in deferred) { Relocate(c); MakeHot(c); }
+			deferred.Clear();
+		}
+
+		// ---- queries ----
+
+		// The nearest box (grown by half) that the ray from o along d enters within maxDist.
+		static bool Cast(Vector3 o, Vector3 d, float maxDist, Vector3 half, int mask, bool hitTriggers, Collider self, Transform skip, out RaycastHit hit)
+		{
+			hit = default(RaycastHit);
+			float len = d.magnitude;
+			if (!(len > 1e-12f) || !(maxDist >= 0)) return false;
+			Sync();
+			d = d / len;
+			qO = o; qD = d; qHalf = half; qMask = mask; qTriggers = hitTriggers; qSelf = self; qSkip = skip;
+			qBest = maxDist; qBestC = null; qAxis = -1;
+			queryStamp++;
+			for (int i = 0; i < big.Count; i++) Test(big[i]);
+			if (maxCx >= minCx) Traverse(maxDist);
+			FlushDeferred();
+			Collider best = qBestC;
+			qSelf = null; qSkip = null; qBestC = null;
+			if (best == null) return false;
+			Vector3 p = o + d * qBest;
+			p = new Vector3(Mathf.Clamp(p.x, best.lo.x, best.hi.x), Mathf.Clamp(p.y, best.lo.y, best.hi.y), Mathf.Clamp(p.z, best.lo.z, best.hi.z));
+			var n = new Vector3();
+			n[qAxis] = d[qAxis] > 0 ? -1f : 1f;
+			hit = new RaycastHit { m_Point = p, m_Normal = n, m_Distance = qBest, m_Collider = best };
+			return true;
+		}
+
+		// Walks the grid cells under the ray (x/y) in order, with a margin of cells for grown boxes.
+		static void Traverse(float maxDist)
+		{
+			int kx = (int)Math.Min(64, Math.Ceiling(qHalf.x * Inv)), ky = (int)Math.Min(64, Math.Ceiling(qHalf.y * Inv));
+			int gx0 = minCx - kx, gx1 = maxCx + kx, gy0 = minCy - ky, gy1 = maxCy + ky;
+			float t0 = 0f, t1 = maxDist;
+			if (!Clip(qO.x, qD.x, gx0 * S, (gx1 + 1) * S, ref t0, ref t1) || !Clip(qO.y, qD.y, gy0 * S, (gy1 + 1) * S, ref t0, ref t1)) return;
+			int cx = Math.Clamp((int)Math.Floor((qO.x + qD.x * t0) * Inv), gx0, gx1);
+			int cy = Math.Clamp((int)Math.Floor((qO.y + qD.y * t0) * Inv), gy0, gy1);
+			int sx = qD.x > 1e-9f ? 1 : qD.x < -1e-9f ? -1 : 0, sy = qD.y > 1e-9f ? 1 : qD.y < -1e-9f ? -1 : 0;
+			float tmx = sx == 0 ? float.PositiveInfinity : ((cx + (sx > 0 ? 1 : 0)) * S - qO.x) / qD.x;
+			float tmy = sy == 0 ? float.PositiveInfinity : ((cy + (sy > 0 ? 1 : 0)) * S - qO.y) / qD.y;
+			float dtx = sx == 0 ? 0f : S / Math.Abs(qD.x), dty = sy == 0 ? 0f : S / Math.Abs(qD.y);
+			while (true)
+			{
+				for (int x = cx - kx; x <= cx + kx; x++)
+					for (int y = cy - ky; y <= cy + ky; y++)
+						if (cells.TryGetValue(Cell(x, y), out List<Collider> list))
+							for (int i = 0; i < list.Count; i++) Test(list[i]);
+				float exit = Math.Min(tmx, tmy);
+				if ((qBestC != null && qBest <= exit) || !(exit <= t1) || float.IsInfinity(exit)) return;
+				if (tmx < tmy) { cx += sx; tmx += dtx; }
+				else { cy += sy; tmy += dty; }
+				if (cx < gx0 || cx > gx1 || cy < gy0 || cy > gy1) return;
+			}
+		}
+
+		static bool Clip(float o, float d, float lo, float hi, ref float t0, ref float t1)
+		{
+			if (Math.Abs(d) < 1e-9f) return o >= lo && o <= hi;
+			float a = (lo - o) / d, b = (hi - o) / d;
+			if (a > b) { float s = a; a = b; b = s; }
+			if (a > t0) t0 = a;
+			if (b < t1) t1 = b;
+			return t0 <= t1;
+		}
+
+		static void Test(Collider c)
+		{
+			if (c.stamp == queryStamp) return;
+			c.stamp = queryStamp;
+			if (!Usable(c) || (qMask & (1 << c.owner.layer)) == 0 || (c.isTrigger && !qTriggers)) return;
+			if (qSkip != null && c.owner.transformComponent.IsChildOf(qSkip)) return;
+			if (qSelf != null && Ignored(qSelf, c)) return;
+			if (Refresh(c)) deferred.Add(c);
+			float tn = float.NegativeInfinity, tf = float.PositiveInfinity;
+			int axis = -1;
+			if (!Slab(qO.x, qD.x, c.lo.x - qHalf.x, c.hi.x + qHalf.x, 0, ref tn, ref tf, ref axis)) return;
+			if (!Slab(qO.y, qD.y, c.lo.y - qHalf.y, c.hi.y + qHalf.y, 1, ref tn, ref tf, ref axis)) return;
+			if (!Slab(qO.z, qD.z, c.lo.z - qHalf.z, c.hi.z + qHalf.z, 2, ref tn, ref tf, ref axis)) return;
+			// No entry face or an entry behind the origin: the ray starts inside (or the box is behind it).
+			if (axis < 0 || tn < 0 || tn > qBest || (tn == qBest && qBestC != null)) return;
+			qBest = tn; qBestC = c; qAxis = axis;
+		}
+
+		static bool Slab(float o, float d, float lo, float hi, int i, ref float tn, ref float tf, ref int axis)
+		{
+			if (d > -1e-9f && d < 1e-9f) return hi - lo < 1e-6f ? o >= lo - 1e-6f && o <= hi + 1e-6f : o > lo && o < hi;
+			float t1 = (lo - o) / d, t2 = (hi - o) / d;
+			if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
+			if (t1 > tn) { tn = t1; axis = i; }
+			if (t2 < tf) tf = t2;
+			return tn <= tf;
+		}
+
+		// Usable colliders whose boxes come within tol of lo..hi (deduplicated), into result.
+		static void Overlap(Vector3 lo, Vector3 hi, float tol, List<Collider> result)
+		{
+			result.Clear();
+			queryStamp++;
+			foreach (Collider c in big) OverlapTest(c, lo, hi, tol, result);
+			int x0 = (int)Math.Max(minCx, Math.Floor((lo.x - tol - Eps) * Inv)), x1 = (int)Math.Min(maxCx, Math.Floor((hi.x + tol + Eps) * Inv));
+			int y0 = (int)Math.Max(minCy, Math.Floor((lo.y - tol - Eps) * Inv)), y1 = (int)Math.Min(maxCy, Math.Floor((hi.y + tol + Eps) * Inv));
+			if (x1 >= x0 && y1 >= y0 && (long)(x1 - x0 + 1) * (y1 - y0 + 1) > all.Count / 4 + 16)
+				foreach (Collider c in all) { if (c.linked) OverlapTest(c, lo, hi, tol, result); }
+			else
+				for (int x = x0; x <= x1; x++)
+					for (int y = y0; y <= y1; y++)
+						if (cells.TryGetValue(Cell(x, y), out List<Collider> list))
+							for (int i = 0; i < list.Count; i++) OverlapTest(list[i], lo, hi, tol, result);
+			FlushDeferred();
+		}
+
+		static void OverlapTest(Collider c, Vector3 lo, Vector3 hi, float tol, List<Collider> result)
+		{
+			if (c.stamp == queryStamp) return;
+			c.stamp = queryStamp;
+			if (!Usable(c)) return;
+			if (Refresh(c)) deferred.Add(c);
+			if (c.lo.x <= hi.x + tol && c.hi.x >= lo.x - tol && c.lo.y <= hi.y + tol && c.hi.y >= lo.y - tol && c.lo.z <= hi.z + tol && c.hi.z >= lo.z - tol)
+				result.Add(c);
+		}
+
+		internal static bool Sweep(Rigidbody rb, Vector3 direction, out RaycastHit hitInfo, float distance)
+		{
+			hitInfo = default(RaycastHit);
+			bool any = false;
+			foreach (Collider a in rb.GetComponentsInChildren(typeof(Collider)))
+			{
+				if (!Usable(a)) continue;
+				Refresh(a);
+				if (Cast((a.lo + a.hi) * 0.5f, direction, distance, (a.hi - a.lo) * 0.5f, DefaultRaycastLayers, false, a, rb.transform, out RaycastHit h)
+					&& (!any || h.distance < hitInfo.distance)) { hitInfo = h; any = true; }
+			}
+			return any;
+		}
+
+		// ---- the fixed step ----
+
+		internal static void Simulate(float dt)
+		{
+			Sync();
+			step++;
+			live.Clear();
+			bodies.RemoveAll(rb => rb.destroyed || rb.owner == null || rb.owner.destroyed);
+			foreach (Rigidbody rb in bodies)
+				if (rb.owner.activeSelf && !rb.owner.prefab)
+				{
+					live.Add(rb);
+					rb.cols.Clear();
+					Gather(rb, rb.owner.transformComponent, true);
+				}
+			foreach (Rigidbody rb in live)
+				if (!rb.isKinematic) Move(rb, dt);
+				else rb.force = rb.torque = Vector3.zero;
+
+			contactsNow.Clear();
+			triggersNow.Clear();
+			foreach (Rigidbody rb in live)
+				foreach (Collider a in rb.cols)
+				{
+					if (!Usable(a)) continue;
+					bool solid = !rb.isKinematic && !a.isTrigger;
+					Overlap(a.lo, a.hi, solid ? Skin : 0f, found);
+					foreach (Collider c in found)
+					{
+						if ((c.simStamp == step && c.simRb == rb) || Ignored(a, c)) continue;
+						long key = Key(a, c);
+						if (a.isTrigger || c.isTrigger)
+						{
+							if (Touching(a, c, 0f, false) && !triggersNow.ContainsKey(key)) triggersNow[key] = new Pair { a = a, b = c };
+						}
+						else if (solid && !SameRagdoll(a, c) && Touching(a, c, Skin, true) && !contactsNow.ContainsKey(key))
+							contactsNow[key] = Contact(a, c);
+					}
+				}
+
+			var enter = new List<Pair>(); var stay = new List<Pair>(); var exit = new List<Pair>(); var hits = new List<Pair>();
+			foreach (var kv in triggersNow) (triggers.ContainsKey(kv.Key) ? stay : enter).Add(kv.Value);
+			foreach (var kv in triggers) if (!triggersNow.ContainsKey(kv.Key) && kv.Value.a && kv.Value.b) exit.Add(kv.Value);
+			foreach (var kv in contactsNow) if (!contacts.ContainsKey(kv.Key)) hits.Add(kv.Value);
+			(triggers, triggersNow) = (triggersNow, triggers);
+			(contacts, contactsNow) = (contactsNow, contacts);
+
+			foreach (Pair p in enter) { Tell(p.a, "OnTriggerEnter", p.b); Tell(p.b, "OnTriggerEnter", p.a); }
+			foreach (Pair p in stay) { Tell(p.a, "OnTriggerStay", p.b); Tell(p.b, "OnTriggerStay", p.a); }
+			foreach (Pair p in exit) { Tell(p.a, "OnTriggerExit", p.b); Tell(p.b, "OnTriggerExit", p.a); }
+			foreach (Pair p in hits)
+			{
+				Rigidbody ra = p.a.attachedRigidbody, rb = p.b.attachedRigidbody;
+				Vector3 rel = (ra ? ra.velocity : Vector3.zero) - (rb ? rb.velocity : Vector3.zero);
+				Tell(p.a, "OnCollisionEnter", MakeCollision(p.a, p.b, rb, rel, p.point, p.normal));
+				Tell(p.b, "OnCollisionEnter", MakeCollision(p.b, p.a, ra, -rel, p.point, -p.normal));
+			}
+		}
+
+		static Collision MakeCollision(Collider self, Collider other, Rigidbody otherBody, Vector3 rel, Vector3 point, Vector3 normal)
+		{
+			return new Collision
+			{
+				m_Collider = other, m_Rigidbody = otherBody, m_RelativeVelocity = rel,
+				m_Contacts = new[] { new ContactPoint { m_Point = point, m_Normal = normal, m_This = self, m_Other = other } }
+			};
+		}
+
+		// A message to the collider's object and, when it is elsewhere, to its rigidbody's object.
+		static void Tell(Collider self, string message, object arg)
+		{
+			if (!self || !self.owner) return;
+			self.owner.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+			Rigidbody rb = self.attachedRigidbody;
+			if (rb && rb.owner != self.owner) rb.owner.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+		}
+
+		// The colliders of a body: on its object and below, down to objects with a rigidbody of their own.
+		static void Gather(Rigidbody rb, Transform t, bool root)
+		{
+			GameObject go = t.gameObject;
+			if (go.destroyed || (!root && go.GetComponent(typeof(Rigidbody)) != null)) return;
+			foreach (Component comp in go.components)
+				if (comp is Collider c && c.registered && !Dead(c))
+				{
+					c.simStamp = step; c.simRb = rb;
+					rb.cols.Add(c);
+					if (Refresh(c)) Relocate(c);
+					MakeHot(c);
+				}
+			foreach (Transform child in t.children) Gather(rb, child, false);
+		}
+
+		// Parts of one hierarchy that each have a body (a ragdoll) do not push each other.
+		static bool SameRagdoll(Collider a, Collider c)
+		{
+			return c.simStamp == step && c.simRb != null && a.owner.transformComponent.root == c.owner.transformComponent.root;
+		}
+
+		// Overlapping within tol on every axis; for contacts, by more than a touch on at least two axes (a face).
+		static bool Touching(Collider a, Collider c, float tol, bool face)
+		{
+			int thin = 0;
+			for (int i = 0; i < 3; i++)
+			{
+				float o = Math.Min(a.hi[i], c.hi[i]) - Math.Max(a.lo[i], c.lo[i]);
+				if (o < -tol) return false;
+				if (o <= 1e-3f) thin++;
+			}
+			return !face || thin <= 1;
+		}
+
+		// The contact on the face between the boxes; the normal points from c towards a.
+		static Pair Contact(Collider a, Collider c)
+		{
+			int axis = 0;
+			float least = float.PositiveInfinity;
+			Vector3 p = new Vector3(), n = new Vector3();
+			for (int i = 0; i < 3; i++)
+			{
+				float lo = Math.Max(a.lo[i], c.lo[i]), hi = Math.Min(a.hi[i], c.hi[i]);
+				p[i] = (lo + hi) * 0.5f;
+				if (hi - lo < least) { least = hi - lo; axis = i; }
+			}
+			bool above = a.lo[axis] + a.hi[axis] > c.lo[axis] + c.hi[axis];
+			p[axis] = above ? c.hi[axis] : c.lo[axis];
+			n[axis] = above ? 1f : -1f;
+			return new Pair { a = a, b = c, point = p, normal = n };
+		}
+
+		// Forces, gravity, drag, motion and turning, then push-out of the solid colliders it entered.
+		static void Move(Rigidbody rb, float dt)
+		{
+			Transform t = rb.owner.transformComponent;
+			float m = rb.mass > 0 ? rb.mass : 1f;
+			Vector3 v = rb.velocity + rb.force * (dt / m), w = rb.angularVelocity + rb.torque * (dt / m);
+			rb.force = rb.torque = Vector3.zero;
+			if (rb.useGravity) v += gravity * dt;
+			v *= Mathf.Clamp01(1f - rb.drag * dt);
+			w *= Mathf.Clamp01(1f - rb.angularDrag * dt);
+			if (w.magnitude > rb.maxAngularVelocity) w = w.normalized * rb.maxAngularVelocity;
+
+			Vector3 com = Vector3.zero;
+			int count = 0;
+			foreach (Collider a in rb.cols) { a.plo = a.lo; a.phi = a.hi; if (Usable(a)) { com += (a.lo + a.hi) * 0.5f; count++; } }
+			if (!rb.freezeRotation && w.sqrMagnitude > 1e-12f)
+			{
+				Vector3 pivot = count > 0 ? com / count : t.position;
+				Quaternion r = Quaternion.AngleAxis(w.magnitude * dt * Mathf.Rad2Deg, w.normalized);
+				t.position = pivot + r * (t.position - pivot) + v * dt;
+				t.rotation = r * t.rotation;
+			}
+			else if (v.sqrMagnitude > 0) t.position += v * dt;
+			RefreshBody(rb);
+
+			Vector3 offset = Vector3.zero;
+			foreach (Collider a in rb.cols)
+			{
+				if (!Usable(a) || a.isTrigger) continue;
+				Overlap(a.lo + offset, a.hi + offset, 0f, found);
+				order.Clear();
+				foreach (Collider c in found)
+					if (!c.isTrigger && !(c.simStamp == step && c.simRb == rb) && !Ignored(a, c) && !SameRagdoll(a, c))
+						order.Add((Volume(a.lo + offset, a.hi + offset, c), c));
+				order.Sort((x, y) => y.vol.CompareTo(x.vol));
+				foreach (var (_, c) in order)
+				{
+					Vector3 lo = a.lo + offset, hi = a.hi + offset;
+					int axis = -1;
+					float least = float.PositiveInfinity;
+					bool fromOutside = false;
+					for (int i = 0; i < 3; i++)
+					{
+						float o = Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]);
+						if (o <= Eps) { axis = -2; break; }
+						// Prefer an axis on which the box was still outside before this step's move.
+						bool outside = Math.Min(a.phi[i], c.hi[i]) - Math.Max(a.plo[i], c.lo[i]) <= Eps;
+						if ((outside && !fromOutside) || (outside == fromOutside && o < least)) { least = o; axis = i; fromOutside = outside; }
+					}
+					if (axis < 0) continue;
+					float side = lo[axis] + hi[axis] < c.lo[axis] + c.hi[axis] ? -1f : 1f;
+					offset[axis] += side * least;
+					if (v[axis] * side < 0)
+					{
+						float b = (a.bounce + c.bounce) * 0.5f;
+						v[axis] = Math.Abs(v[axis]) > BounceThreshold ? -v[axis] * b : 0f;
+					}
+				}
+			}
+			if (offset.sqrMagnitude > 0) { t.position += offset; RefreshBody(rb); }
+			rb.velocity = v;
+			rb.angularVelocity = w;
+		}
+
+		static void RefreshBody(Rigidbody rb)
+		{
+			foreach (Collider a in rb.cols) if (!Dead(a) && Refresh(a)) Relocate(a);
+		}
+
+		static float Volume(Vector3 lo, Vector3 hi, Collider c)
+		{
+			float v = 1f;
+			for (int i = 0; i < 3; i++) v *= Math.Max(0f, Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]));
+			return v;
+		}
+	}
+}
