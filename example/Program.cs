@@ -32,7 +32,7 @@ public static class Host
 				break;
 			case "down": Input.Press(p[1]); break;
 			case "up": Input.Release(p[1]); break;
-			case "axis": Input.SetAxis(p[1], Number(p[2])); break;
+			case "axis": Input.SetAxis(string.Join(" ", p, 1, p.Length - 2), Number(p[p.Length - 1])); break;
 			case "mouse": Input.SetMouse(Number(p[1]), Number(p[2])); break;
 			default: Console.Error.WriteLine("unknown command: " + line); break;
 		}

@@ -139,7 +139,8 @@ namespace UnityEngine
 			return true;
 		}
 
-		static void Record(string text) { if (!string.IsNullOrEmpty(text)) drawing.Add(text); }
+		// Fully transparent text is not seen, so it is not recorded.
+		static void Record(string text) { if (!string.IsNullOrEmpty(text) && color.a > 0) drawing.Add(text); }
 
 		public static void Label(Rect position, string text, GUIStyle style) { Record(text); }
 

@@ -81,7 +81,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				Physics.Refresh(this);
+				Physics.Update(this);
 				var b = new Bounds();
 				b.SetMinMax(lo, hi);
 				return b;
@@ -205,22 +205,25 @@ namespace UnityEngine
 
 		// Grid cells of S units over x/y; colliders spanning more than BigCells cells are tested on every query.
 		const float S = 2f, Inv = 0.5f, Eps = 1e-4f, Skin = 0.01f, BounceThreshold = 2f;
-		const int BigCells = 256, HotFrames = 30;
+		const int BigCells = 256, HotFrames = 300, SliceMin = 1024, SliceParts = 8;
 
 		struct Pair { public Collider a, b; public Vector3 point, normal; }
+		struct Entry { public Collider c; public Vector3 lo, hi; }
 
 		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
 		static readonly List<Rigidbody> live = new List<Rigidbody>();
 		static List<Collider> pending = new List<Collider>(), pendingNext = new List<Collider>();
-		static readonly List<Collider> all = new List<Collider>(), hot = new List<Collider>(), big = new List<Collider>(),
-			deferred = new List<Collider>(), found = new List<Collider>();
+		static readonly List<Collider> all = new List<Collider>(), hot = new List<Collider>(), deferred = new List<Collider>(), found = new List<Collider>();
+		static readonly List<Entry> big = new List<Entry>();
 		static readonly List<(float vol, Collider c)> order = new List<(float, Collider)>();
-		static readonly Dictionary<long, List<Collider>> cells = new Dictionary<long, List<Collider>>();
+		static readonly Dictionary<long, List<Entry>> cells = new Dictionary<long, List<Entry>>();
 		static readonly Dictionary<long, (Collider, Collider)> ignored = new Dictionary<long, (Collider, Collider)>();
 		static Dictionary<long, Pair> triggers = new Dictionary<long, Pair>(), triggersNow = new Dictionary<long, Pair>(),
 			contacts = new Dictionary<long, Pair>(), contactsNow = new Dictionary<long, Pair>();
+		// The grid's extent in cells, and the one gathered by the current round of the slice check.
 		static int minCx = int.MaxValue, minCy = int.MaxValue, maxCx = int.MinValue, maxCy = int.MinValue;
-		static int sweptFrame = -1, queryStamp, step;
+		static int cMinX = int.MaxValue, cMinY = int.MaxValue, cMaxX = int.MinValue, cMaxY = int.MinValue;
+		static int sweptFrame = -1, cursor, queryStamp, step;
 
 		// The current query (the engine is single-threaded).
 		static Vector3 qO, qD, qHalf;
@@ -266,6 +269,8 @@ namespace UnityEngine
 
 		internal static void Register(Collider c) { pending.Add(c); }
 		internal static void Touch(Collider c) { if (c.registered) MakeHot(c); }
+		// The bounds getter's way in: refreshed and re-filed.
+		internal static void Update(Collider c) { if (Refresh(c) && c.linked) { Relocate(c); MakeHot(c); } }
 		static void MakeHot(Collider c)
 		{
 			c.hotUntil = Time.frameCount + HotFrames;
@@ -282,7 +287,7 @@ namespace UnityEngine
 		static bool Ignored(Collider a, Collider b) { return ignored.Count > 0 && ignored.ContainsKey(Key(a, b)); }
 
 		// Brings the collider's world box up to date; true when it changed.
-		internal static bool Refresh(Collider c)
+		static bool Refresh(Collider c)
 		{
 			Transform t = c.owner.transformComponent;
 			Vector3 unused = t.position;
@@ -294,44 +299,64 @@ namespace UnityEngine
 			return true;
 		}
 
+		// Files the collider's box under every cell it covers (or in the big list).
 		static void Relocate(Collider c)
 		{
 			double x0 = Math.Floor((c.lo.x - Eps) * Inv), x1 = Math.Floor((c.hi.x + Eps) * Inv);
 			double y0 = Math.Floor((c.lo.y - Eps) * Inv), y1 = Math.Floor((c.hi.y + Eps) * Inv);
 			bool isBig = !((x1 - x0 + 1) * (y1 - y0 + 1) <= BigCells);
-			if (c.linked && isBig == c.big && (isBig || (c.cx0 == (int)x0 && c.cx1 == (int)x1 && c.cy0 == (int)y0 && c.cy1 == (int)y1))) return;
+			var e = new Entry { c = c, lo = c.lo, hi = c.hi };
+			if (c.linked && isBig == c.big && (isBig || (c.cx0 == (int)x0 && c.cx1 == (int)x1 && c.cy0 == (int)y0 && c.cy1 == (int)y1)))
+			{
+				if (c.big) Replace(big, e);
+				else
+					for (int x = c.cx0; x <= c.cx1; x++)
+						for (int y = c.cy0; y <= c.cy1; y++) Replace(cells[Cell(x, y)], e);
+				return;
+			}
 			Unlink(c);
 			c.big = isBig;
 			c.linked = true;
-			if (isBig) { big.Add(c); return; }
+			if (isBig) { big.Add(e); return; }
 			c.cx0 = (int)x0; c.cx1 = (int)x1; c.cy0 = (int)y0; c.cy1 = (int)y1;
 			for (int x = c.cx0; x <= c.cx1; x++)
 				for (int y = c.cy0; y <= c.cy1; y++)
 				{
-					if (!cells.TryGetValue(Cell(x, y), out List<Collider> list)) cells[Cell(x, y)] = list = new List<Collider>(4);
-					list.Add(c);
+					if (!cells.TryGetValue(Cell(x, y), out List<Entry> list)) cells[Cell(x, y)] = list = new List<Entry>(4);
+					list.Add(e);
 				}
 			Grow(c);
 		}
+		static void Replace(List<Entry> list, Entry e)
+		{
+			for (int i = 0; i < list.Count; i++) if (ReferenceEquals(list[i].c, e.c)) { list[i] = e; return; }
+		}
+		static void Remove(List<Entry> list, Collider c)
+		{
+			for (int i = 0; i < list.Count; i++) if (ReferenceEquals(list[i].c, c)) { list.RemoveAt(i); return; }
+		}
 		static void Grow(Collider c)
 		{
-			if (c.cx0 < minCx) minCx = c.cx0;
-			if (c.cx1 > maxCx) maxCx = c.cx1;
-			if (c.cy0 < minCy) minCy = c.cy0;
-			if (c.cy1 > maxCy) maxCy = c.cy1;
+			minCx = Math.Min(minCx, c.cx0); maxCx = Math.Max(maxCx, c.cx1); minCy = Math.Min(minCy, c.cy0); maxCy = Math.Max(maxCy, c.cy1);
+			GrowCycle(c);
+		}
+		static void GrowCycle(Collider c)
+		{
+			cMinX = Math.Min(cMinX, c.cx0); cMaxX = Math.Max(cMaxX, c.cx1); cMinY = Math.Min(cMinY, c.cy0); cMaxY = Math.Max(cMaxY, c.cy1);
 		}
 		static void Unlink(Collider c)
 		{
 			if (!c.linked) return;
 			c.linked = false;
-			if (c.big) { big.Remove(c); return; }
+			if (c.big) { Remove(big, c); return; }
 			for (int x = c.cx0; x <= c.cx1; x++)
 				for (int y = c.cy0; y <= c.cy1; y++)
-					if (cells.TryGetValue(Cell(x, y), out List<Collider> list)) list.Remove(c);
+					if (cells.TryGetValue(Cell(x, y), out List<Entry> list)) Remove(list, c);
 		}
 
-		// Before each query: new colliders join, moved ones are re-filed. Once a frame every collider is
-		// checked; between those, only the hot ones (bodies and recently moved or resized colliders).
+		// Before each query: new colliders join; the hot ones (bodies, recently moved or resized colliders)
+		// are re-filed when they changed; once a frame a slice of all colliders is checked the same way, so a
+		// collider that a script moves is found within a few frames (and at once when it is hot).
 		static void Sync()
 		{
 			if (pending.Count > 0)
@@ -352,7 +377,7 @@ namespace UnityEngine
 				now.Clear();
 				pendingNext = now;
 			}
-			if (Time.frameCount != sweptFrame) { SweepAll(); return; }
+			if (Time.frameCount != sweptFrame) SweepSlice();
 			for (int i = 0; i < hot.Count; i++)
 			{
 				Collider c = hot[i];
@@ -360,20 +385,32 @@ namespace UnityEngine
 			}
 		}
 
-		static void SweepAll()
+		static void SweepSlice()
 		{
-			int frame = sweptFrame = Time.frameCount, n = 0;
-			minCx = minCy = int.MaxValue; maxCx = maxCy = int.MinValue;
-			for (int i = 0; i < all.Count; i++)
+			int frame = sweptFrame = Time.frameCount;
+			for (int budget = Math.Max(SliceMin, all.Count / SliceParts); budget > 0 && all.Count > 0; budget--)
 			{
-				Collider c = all[i];
-				if (Dead(c)) { Unlink(c); c.registered = false; continue; }
-				all[n++] = c;
+				if (cursor >= all.Count)
+				{
+					// A full round: the grid's extent becomes what this round saw.
+					cursor = 0;
+					minCx = cMinX; maxCx = cMaxX; minCy = cMinY; maxCy = cMaxY;
+					cMinX = cMinY = int.MaxValue; cMaxX = cMaxY = int.MinValue;
+				}
+				Collider c = all[cursor];
+				if (Dead(c))
+				{
+					Unlink(c);
+					c.registered = false;
+					all[cursor] = all[all.Count - 1];
+					all.RemoveAt(all.Count - 1);
+					continue;
+				}
+				cursor++;
 				if (Refresh(c)) { Relocate(c); MakeHot(c); }
-				if (c.linked && !c.big) Grow(c);
+				if (c.linked && !c.big) GrowCycle(c);
 			}
-			all.RemoveRange(n, all.Count - n);
-			n = 0;
+			int n = 0;
 			for (int i = 0; i < hot.Count; i++)
 			{
 				Collider c = hot[i];
@@ -404,7 +441,6 @@ namespace UnityEngine
 			d = d / len;
 			qO = o; qD = d; qHalf = half; qMask = mask; qTriggers = hitTriggers; qSelf = self; qSkip = skip;
 			qBest = maxDist; qBestC = null; qAxis = -1;
-			queryStamp++;
 			for (int i = 0; i < big.Count; i++) Test(big[i]);
 			if (maxCx >= minCx) Traverse(maxDist);
 			FlushDeferred();
@@ -436,7 +472,7 @@ namespace UnityEngine
 			{
 				for (int x = cx - kx; x <= cx + kx; x++)
 					for (int y = cy - ky; y <= cy + ky; y++)
-						if (cells.TryGetValue(Cell(x, y), out List<Collider> list))
+						if (cells.TryGetValue(Cell(x, y), out List<Entry> list))
 							for (int i = 0; i < list.Count; i++) Test(list[i]);
 				float exit = Math.Min(tmx, tmy);
 				if ((qBestC != null && qBest <= exit) || !(exit <= t1) || float.IsInfinity(exit)) return;
@@ -456,22 +492,28 @@ namespace UnityEngine
 			return t0 <= t1;
 		}
 
-		static void Test(Collider c)
+		// The filed box first (no object touched unless it would be the nearest hit), then the collider itself.
+		static void Test(Entry e)
 		{
-			if (c.stamp == queryStamp) return;
-			c.stamp = queryStamp;
+			if (!Enter(e.lo, e.hi, out float tn, out int axis)) return;
+			Collider c = e.c;
 			if (!Usable(c) || (qMask & (1 << c.owner.layer)) == 0 || (c.isTrigger && !qTriggers)) return;
 			if (qSkip != null && c.owner.transformComponent.IsChildOf(qSkip)) return;
 			if (qSelf != null && Ignored(qSelf, c)) return;
-			if (Refresh(c)) deferred.Add(c);
-			float tn = float.NegativeInfinity, tf = float.PositiveInfinity;
-			int axis = -1;
-			if (!Slab(qO.x, qD.x, c.lo.x - qHalf.x, c.hi.x + qHalf.x, 0, ref tn, ref tf, ref axis)) return;
-			if (!Slab(qO.y, qD.y, c.lo.y - qHalf.y, c.hi.y + qHalf.y, 1, ref tn, ref tf, ref axis)) return;
-			if (!Slab(qO.z, qD.z, c.lo.z - qHalf.z, c.hi.z + qHalf.z, 2, ref tn, ref tf, ref axis)) return;
-			// No entry face or an entry behind the origin: the ray starts inside (or the box is behind it).
-			if (axis < 0 || tn < 0 || tn > qBest || (tn == qBest && qBestC != null)) return;
+			if (Refresh(c)) { deferred.Add(c); if (!Enter(c.lo, c.hi, out tn, out axis)) return; }
 			qBest = tn; qBestC = c; qAxis = axis;
+		}
+
+		// Where the query ray enters the box grown by the query's half size; false when it starts inside
+		// (or the box is behind it, missed, or not nearer than the best so far).
+		static bool Enter(Vector3 lo, Vector3 hi, out float tn, out int axis)
+		{
+			tn = float.NegativeInfinity; axis = -1;
+			float tf = float.PositiveInfinity;
+			if (!Slab(qO.x, qD.x, lo.x - qHalf.x, hi.x + qHalf.x, 0, ref tn, ref tf, ref axis)) return false;
+			if (!Slab(qO.y, qD.y, lo.y - qHalf.y, hi.y + qHalf.y, 1, ref tn, ref tf, ref axis)) return false;
+			if (!Slab(qO.z, qD.z, lo.z - qHalf.z, hi.z + qHalf.z, 2, ref tn, ref tf, ref axis)) return false;
+			return axis >= 0 && tn >= 0 && (tn < qBest || (tn == qBest && qBestC == null));
 		}
 
 		static bool Slab(float o, float d, float lo, float hi, int i, ref float tn, ref float tf, ref int axis)
@@ -484,32 +526,36 @@ namespace UnityEngine
 			return tn <= tf;
 		}
 
-		// Usable colliders whose boxes come within tol of lo..hi (deduplicated), into result.
+		// Usable colliders whose boxes come within tol of lo..hi (each once), into result.
 		static void Overlap(Vector3 lo, Vector3 hi, float tol, List<Collider> result)
 		{
 			result.Clear();
 			queryStamp++;
-			foreach (Collider c in big) OverlapTest(c, lo, hi, tol, result);
+			foreach (Entry e in big) OverlapTest(e.c, e.lo, e.hi, lo, hi, tol, result);
 			int x0 = (int)Math.Max(minCx, Math.Floor((lo.x - tol - Eps) * Inv)), x1 = (int)Math.Min(maxCx, Math.Floor((hi.x + tol + Eps) * Inv));
 			int y0 = (int)Math.Max(minCy, Math.Floor((lo.y - tol - Eps) * Inv)), y1 = (int)Math.Min(maxCy, Math.Floor((hi.y + tol + Eps) * Inv));
 			if (x1 >= x0 && y1 >= y0 && (long)(x1 - x0 + 1) * (y1 - y0 + 1) > all.Count / 4 + 16)
-				foreach (Collider c in all) { if (c.linked) OverlapTest(c, lo, hi, tol, result); }
+				foreach (Collider c in all) { if (c.linked && !c.big) OverlapTest(c, c.lo, c.hi, lo, hi, tol, result); }
 			else
 				for (int x = x0; x <= x1; x++)
 					for (int y = y0; y <= y1; y++)
-						if (cells.TryGetValue(Cell(x, y), out List<Collider> list))
-							for (int i = 0; i < list.Count; i++) OverlapTest(list[i], lo, hi, tol, result);
+						if (cells.TryGetValue(Cell(x, y), out List<Entry> list))
+							for (int i = 0; i < list.Count; i++) OverlapTest(list[i].c, list[i].lo, list[i].hi, lo, hi, tol, result);
 			FlushDeferred();
 		}
 
-		static void OverlapTest(Collider c, Vector3 lo, Vector3 hi, float tol, List<Collider> result)
+		static bool Overlaps(Vector3 alo, Vector3 ahi, Vector3 lo, Vector3 hi, float tol)
 		{
-			if (c.stamp == queryStamp) return;
+			return alo.x <= hi.x + tol && ahi.x >= lo.x - tol && alo.y <= hi.y + tol && ahi.y >= lo.y - tol && alo.z <= hi.z + tol && ahi.z >= lo.z - tol;
+		}
+
+		static void OverlapTest(Collider c, Vector3 clo, Vector3 chi, Vector3 lo, Vector3 hi, float tol, List<Collider> result)
+		{
+			if (!Overlaps(clo, chi, lo, hi, tol) || c.stamp == queryStamp) return;
 			c.stamp = queryStamp;
 			if (!Usable(c)) return;
-			if (Refresh(c)) deferred.Add(c);
-			if (c.lo.x <= hi.x + tol && c.hi.x >= lo.x - tol && c.lo.y <= hi.y + tol && c.hi.y >= lo.y - tol && c.lo.z <= hi.z + tol && c.hi.z >= lo.z - tol)
-				result.Add(c);
+			if (Refresh(c)) { deferred.Add(c); if (!Overlaps(c.lo, c.hi, lo, hi, tol)) return; }
+			result.Add(c);
 		}
 
 		internal static bool Sweep(Rigidbody rb, Vector3 direction, out RaycastHit hitInfo, float distance)
@@ -519,7 +565,7 @@ namespace UnityEngine
 			foreach (Collider a in rb.GetComponentsInChildren(typeof(Collider)))
 			{
 				if (!Usable(a)) continue;
-				Refresh(a);
+				Update(a);
 				if (Cast((a.lo + a.hi) * 0.5f, direction, distance, (a.hi - a.lo) * 0.5f, DefaultRaycastLayers, false, a, rb.transform, out RaycastHit h)
 					&& (!any || h.distance < hitInfo.distance)) { hitInfo = h; any = true; }
 			}

@@ -25,7 +25,8 @@ public class Session
 
 	public Session Do(params string[] commands)
 	{
-		foreach (string c in commands) Host.Command(c);
+		foreach (string c in commands)
+			foreach (string line in c.Split('\n')) Host.Command(line);
 		return this;
 	}
 
