@@ -15,6 +15,7 @@ public static class Scenes
 			case "MainMenu": BuildMainMenu(); return true;
 			case "LevelSelect": BuildLevelSelect(); return true;
 			case "GameOver": BuildGameOver(); return true;
+			case "Generator": BuildGenerator(); return true;
 			default: return false;
 		}
 	}
@@ -84,6 +85,342 @@ public static class Scenes
 		gui.blackoutTexture = Blank();
 	}
 
+	const int TileLayer = 11;
+	const int DirAll = 15;
+
+	// The level: the generator with its prefabs, the robot, the ship, the camera with the HUD and the light.
+	static void BuildGenerator()
+	{
+		GameObject generator = Obj("Generator", Vector3.zero, null, typeof(CaveManager), typeof(GibControl));
+		var caves = generator.GetComponent<CaveManager>();
+		CaveParameters(caves);
+		caves.minRuinsDepth = 0.4f;
+		caves.maxRuinsDepth = 0.8f;
+		caves.chunksPerYield = 40;
+		caves.shipDelay = 0.5f;
+		caves.beamSpawnDelay = 0.5f;
+		caves.terrainParent = Obj("Terrain", Vector3.zero, null).transform;
+
+		Transform tile = TilePrefab("Tile", true);
+		Transform rock = TilePrefab("Rock", false);
+		caves.enemySpawns = new[] {
+			new MonsterSpawn { enemy = GelfisPrefab("Gelfis"), rate = 2, sizeVariation = 0.2f },
+			new MonsterSpawn { enemy = MollumePrefab(tile), rate = 1, sizeVariation = 0.1f } };
+		var rooms = new System.Collections.Generic.List<Transform>();
+		var ruins = new System.Collections.Generic.List<Transform>();
+		for (int dirs = 0; dirs <= DirAll; dirs++)
+		{
+			rooms.Add(Room("Room" + dirs, dirs, tile, false, false));
+			ruins.Add(Room("Ruins" + dirs, dirs, tile, true, false));
+			Transform treasure = Room("TreasureRoom" + dirs, dirs, tile, false, true);
+			rooms.Add(treasure);
+			ruins.Add(treasure);
+		}
+		caves.rooms = rooms.ToArray();
+		caves.ruinsRooms = ruins.ToArray();
+		caves.surfaceRooms = new[] { Clump("Surface", tile, 0), Clump("SurfaceBush", tile, 1) };
+		caves.dirtClumps = new[] { Clump("Dirt", tile, 0) };
+		caves.outerDirtClumps = new[] { Clump("OuterRock", rock, 0) };
+		caves.entranceRooms = new[] { Clump("EntranceLeft", tile, 0), Room("EntranceShaft", 2 | 8, tile, false, false) };
+		caves.landingSite = Clump("LandingSite", rock, 0);
+		caves.leftCliff = Cliff("LeftCliff");
+		caves.rightCliff = Cliff("RightCliff");
+		caves.beamEffectA = Effect("BeamEffectA", 1);
+		caves.beamEffectB = Effect("BeamEffectB", 1);
+		generator.GetComponent<GibControl>().maxGibs = 30;
+
+		GameObject player = PlayerObject(new Vector3(0, 10, 0));
+		GameObject ship = Ship();
+		caves.shipObject = ship.transform;
+		GameObject cam = LevelCamera(caves, player, ship);
+		caves.cameraScript = cam.GetComponent<SideCamera>();
+		caves.guiScript = cam.GetComponent<InGameGUI>();
+		ship.GetComponent<Spaceship>().cameraScript = caves.cameraScript;
+		PlayerLight(player, caves);
+	}
+
+	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, contents and effects.
+	static Transform TilePrefab(string name, bool breakable)
+	{
+		GameObject go = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshFilter), typeof(MeshRenderer), typeof(Tile), typeof(DestroyEffect));
+		go.layer = TileLayer;
+		if (breakable) go.tag = "BreakableTile";
+		go.GetComponent<MeshFilter>().sharedMesh = Quad();
+		go.renderer.sharedMaterial = Mat();
+		var t = go.GetComponent<Tile>();
+		t.breakable = breakable;
+		t.layerMask = 1 << TileLayer;
+		t.tileMeshDataArray = new[] {
+			new TileMeshData { tileMesh = Quad(), chance = 3 },
+			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Effect("Mushrooms", 0) } };
+		t.surfaceMeshes = new[] { Quad() };
+		t.digTileMeshes = new[] { Quad() };
+		t.destroyedTileMeshes = new[] { Quad() };
+		t.gibs = new[] { new TileGibs { prefab = Gib(), count = 2 } };
+		t.explosionChance = 0.05f;
+		t.explosion = Effect("TileExplosion", 1);
+		var effect = go.GetComponent<DestroyEffect>();
+		effect.explosionEffect = Effect("BreakEffect", 1);
+		effect.breakSound = Sound("break");
+		return Prefab(go).transform;
+	}
+
+	static Transform Gib()
+	{
+		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
+		gib.transform.localScale = Vector3.one * 0.2f;
+		return Prefab(gib).transform;
+	}
+
+	// A room of RoomTiles x RoomTiles tiles: a border of tiles with two-tile gaps on its open sides,
+	// an open middle, the variation markers and a background that lightens near the walls.
+	static Transform Room(string name, int dirs, Transform tile, bool ruins, bool treasure)
+	{
+		GameObject room = Obj(name, Vector3.zero, null, typeof(RoomInfo));
+		var info = room.GetComponent<RoomInfo>();
+		info.dirs = dirs;
+		info.noEntryDirs = DirAll & ~dirs;
+		info.isTreasureRoom = treasure;
+		for (int r = 0; r < RoomTiles; r++)
+			for (int c = 0; c < RoomTiles; c++)
+			{
+				bool middleRow = r > 0 && r < RoomTiles - 1, middleColumn = c > 0 && c < RoomTiles - 1;
+				if (middleRow && middleColumn) continue;
+				if ((r == 0 && middleColumn && (dirs & 2) != 0) || (r == RoomTiles - 1 && middleColumn && (dirs & 8) != 0)
+					|| (c == 0 && middleRow && (dirs & 4) != 0) || (c == RoomTiles - 1 && middleRow && (dirs & 1) != 0)) continue;
+				Place(tile, room, c, r);
+			}
+		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
+		bg.GetComponent<MeshFilter>().sharedMesh = Quad();
+		bg.renderer.sharedMaterial = Mat();
+		if (ruins) Marker<RandomReplace>(room, 0, 0).replacement = tile;
+		return Prefab(room).transform;
+	}
+
+	// A solid block of tiles (surface pieces, dirt and rock clumps); variant 1 carries a marker.
+	static Transform Clump(string name, Transform tile, int variant)
+	{
+		GameObject clump = Obj(name, Vector3.zero, null, typeof(RoomInfo));
+		clump.GetComponent<RoomInfo>().canSpawnEnemies = false;
+		for (int r = 0; r < RoomTiles; r++)
+			for (int c = 0; c < RoomTiles; c++) Place(tile, clump, c, r);
+		return Prefab(clump).transform;
+	}
+
+	static void Place(Transform prefab, GameObject parent, float column, float row)
+	{
+		var t = (Transform)UnityEngine.Object.Instantiate(prefab, parent.transform.position + new Vector3(column + 0.5f, -row - 0.5f, 0), prefab.rotation);
+		t.name = prefab.name;
+		t.parent = parent.transform;
+	}
+
+	static T Marker<T>(GameObject parent, float column, float row) where T : Component
+	{
+		return Obj(typeof(T).Name, parent.transform.position + new Vector3(column + 0.5f, -row - 0.5f, 0), parent.transform, typeof(T)).GetComponent<T>();
+	}
+
+	static Transform Cliff(string name)
+	{
+		GameObject cliff = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshRenderer));
+		cliff.GetComponent<BoxCollider>().size = new Vector3(RoomTiles, RoomTiles * 3, 1);
+		return Prefab(cliff).transform;
+	}
+
+	// A short-lived effect: an emitter that stops and an object that goes after lifetime seconds.
+	static Transform Effect(string name, float lifetime)
+	{
+		GameObject effect = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
+		Emitter(effect, 5);
+		if (lifetime > 0) effect.AddComponent<DestroySelf>().lifetime = (int)lifetime;
+		return Prefab(effect).transform;
+	}
+
+	static ParticleEmitter Emitter(GameObject go, float rate)
+	{
+		ParticleEmitter emitter = go.GetComponent<ParticleEmitter>() ?? go.AddComponent<ParticleEmitter>();
+		emitter.minEmission = emitter.maxEmission = rate;
+		emitter.minEnergy = emitter.maxEnergy = 1;
+		return emitter;
+	}
+
+	static readonly string[] RobotClips = { "AimDown90", "AimUp90", "BallToRobot", "BallToRobotAir", "DrillDownEnd", "DrillDownLoop",
+		"DrillDownStart", "DrillForwardEnd", "DrillForwardLoop", "DrillForwardStart", "DrillUpEnd", "DrillUpLoop", "DrillUpStart",
+		"FallLoop", "FlyBackward", "FlyForward", "FlyUp", "GunAim", "GunFire", "Idle1", "Idle2", "Idle3", "Idle4", "IdleBase", "Jump",
+		"Land", "RobotToBall", "RobotToBallAir", "RunLoop", "RunStart", "RunStop" };
+
+	// The robot: its body, suit armature (claw and drill), jet, drilling and footstep emitters, shots and effects.
+	static GameObject PlayerObject(Vector3 position)
+	{
+		GameObject player = Obj("Player", position, null, typeof(Rigidbody), typeof(BoxCollider), typeof(AudioSource), typeof(Player), typeof(AnimatePlayer), typeof(PlayerAnimationEvents));
+		player.tag = "Player";
+		player.rigidbody.isKinematic = true;
+		player.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.7f, 0.8f);
+		player.audio.playOnAwake = false;
+		GameObject suit = Obj("SphereSuit", position, player.transform);
+		Anim(suit, RobotClips);
+		GameObject root = Obj("Root", position, Obj("Armature", position, suit.transform).transform, typeof(MeshRenderer));
+		root.renderer.sharedMaterial = Mat();
+		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform);
+		Obj("Drill", position + new Vector3(0.4f, 0, 0), Obj("DrillBase", position, Obj("UpperShield_R", position, root.transform).transform).transform);
+		GameObject jet = Obj("PlayerJet", position + new Vector3(0, -0.3f, 0), player.transform, typeof(ParticleEmitter));
+		Emitter(jet, 20);
+		Obj("JetLight", jet.transform.position, jet.transform, typeof(Light), typeof(AudioSource)).audio.clip = Sound("jet");
+		Emitter(Obj("DrillingEffect", position, player.transform, typeof(ParticleEmitter)), 20);
+		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
+		Emitter(steps, 0);
+		var script = player.GetComponent<Player>();
+		script.physicMaterial = new PhysicMaterial();
+		script.chargeEffect = Effect("ChargeEffect", 0);
+		script.fullyChargedEffect = Effect("FullyChargedEffect", 1);
+		script.respawnEffectA = Effect("RespawnEffectA", 1);
+		script.respawnEffectB = Effect("RespawnEffectB", 1);
+		script.explosionEffect = Effect("RobotExplosion", 2);
+		script.explosionSound = Sound("explosion");
+		script.drillStartSound = Sound("drillStart");
+		script.drillLoopSound = Sound("drillLoop");
+		script.drillEndSound = Sound("drillEnd");
+		script.digStartSound = Sound("digStart");
+		script.shot = Shot("Shot", 1);
+		script.chargedShot = Shot("ChargedShot", 3);
+		var events = player.GetComponent<PlayerAnimationEvents>();
+		events.mask = 1 << TileLayer;
+		events.effect = steps.transform;
+		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.35f, 0), root.transform).transform;
+		events.rightFoot = Obj("Foot_R", position + new Vector3(0.2f, -0.35f, 0), root.transform).transform;
+		events.stepSound = Sound("step");
+		events.servoSound = Sound("servo");
+		events.landSound = Sound("land");
+		events.jumpSound = Sound("jump");
+		return player;
+	}
+
+	// A shot: flies by its rigidbody, a trigger that hurts what it touches, with its impact effect and sounds.
+	static GameObject Shot(string name, float damage)
+	{
+		GameObject shot = Obj(name, Vector3.zero, null, typeof(Rigidbody), typeof(SphereCollider), typeof(ShotScript));
+		shot.tag = "Shot";
+		shot.rigidbody.useGravity = false;
+		var trigger = shot.GetComponent<SphereCollider>();
+		trigger.isTrigger = true;
+		trigger.radius = 0.15f;
+		var script = shot.GetComponent<ShotScript>();
+		script.damage = damage;
+		script.impactEffect = Effect(name + "Impact", 1);
+		script.spawnSound = Sound("shot");
+		script.hitSound = Sound("hit");
+		return Prefab(shot);
+	}
+
+	// The ship: entry, exit and wait clips, a landing trigger, its armature, engines and trail.
+	static GameObject Ship()
+	{
+		GameObject ship = Obj("Ship", new Vector3(0, 20, 12), null, typeof(Animation), typeof(BoxCollider), typeof(AudioSource), typeof(Spaceship));
+		Anim(ship, "Entry", "Exit", "Wait");
+		var trigger = ship.GetComponent<BoxCollider>();
+		trigger.isTrigger = true;
+		trigger.size = new Vector3(2, 2, 2);
+		ship.audio.playOnAwake = false;
+		var script = ship.GetComponent<Spaceship>();
+		script.shipArmature = Obj("ShipArmature", ship.transform.position, ship.transform).transform;
+		script.engines = new[] { ShipEngine(ship, -1), ShipEngine(ship, 1) };
+		script.engineTrailParticles = Obj("EngineTrail", ship.transform.position, ship.transform, typeof(ParticleEmitter)).transform;
+		Emitter(script.engineTrailParticles.gameObject, 10);
+		script.flyBySound = Sound("flyBy");
+		script.landingSound = Sound("landing");
+		script.exitEffect = Effect("ExitEffect", 1);
+		script.ColourTop = Color.white;
+		script.ColourBottom = Color.grey;
+		return ship;
+	}
+
+	static Transform ShipEngine(GameObject ship, float side)
+	{
+		GameObject engine = Obj("Engine", ship.transform.position + new Vector3(side, -0.5f, 0), ship.transform, typeof(ParticleEmitter), typeof(Light));
+		Emitter(engine, 10);
+		return engine.transform;
+	}
+
+	// The camera: follow and music, the HUD with its minimap cells, the pause options, listener and reverb.
+	static GameObject LevelCamera(CaveManager caves, GameObject player, GameObject ship)
+	{
+		GameObject cam = Obj("Camera", new Vector3(0, 5, -10), null, typeof(Camera), typeof(SideCamera), typeof(InGameGUI), typeof(Options), typeof(AudioListener), typeof(AudioReverbFilter), typeof(LevelData));
+		cam.tag = "MainCamera";
+		OptionsScreen(cam).enabled = false;
+		var follow = cam.GetComponent<SideCamera>();
+		follow.generator = caves;
+		follow.surfaceMusic = new[] { Sound("surface") };
+		follow.depthAMusic = new[] { Sound("depthA") };
+		follow.depthBMusic = new[] { Sound("depthB") };
+		follow.escapeMusicA = Sound("escapeA");
+		follow.escapeMusicB = Sound("escapeB");
+		follow.escapeMusicC = Sound("escapeC");
+		follow.escapeMusicD = Sound("escapeD");
+		var hud = cam.GetComponent<InGameGUI>();
+		hud.generator = caves;
+		hud.gSkin = Skin("Countdown", "Message", "Score", "Lives");
+		hud.loadingBG = hud.loadingBar = hud.loadingBarBG = hud.loadingBarBorder = Blank();
+		hud.healthBarBorder = hud.livesBorder = hud.scoreBorder = hud.healthBar = Blank();
+		hud.minimapBG = hud.whiteoutTexture = hud.blackoutTexture = hud.entranceArrow = Blank();
+		hud.minimapCells = new Texture2D[19];
+		for (int i = 0; i < hud.minimapCells.Length; i++) hud.minimapCells[i] = Blank();
+		hud.minimapCellSize = new Vector2(4, 4);
+		hud.playerObj = player.transform;
+		hud.ship = ship.transform;
+		cam.GetComponent<LevelData>().gui = hud;
+		return cam;
+	}
+
+	// The robot's light, following it, with the sky light above the level.
+	static void PlayerLight(GameObject player, CaveManager caves)
+	{
+		GameObject sky = Obj("SkyLight", new Vector3(0, 30, 0), null, typeof(Light));
+		GameObject light = Obj("PlayerLight", player.transform.position, null, typeof(Light), typeof(PlayerLights));
+		var lights = light.GetComponent<PlayerLights>();
+		lights.target = player.transform;
+		lights.generator = caves;
+		lights.skyLight = sky.transform;
+	}
+
+	// Gelfis: a walking jelly with its model, head bone, pain clip, sounds, corpse and effects.
+	static Transform GelfisPrefab(string name)
+	{
+		GameObject gelfis = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(GelfisScript));
+		gelfis.tag = "Enemy";
+		gelfis.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
+		GameObject model = Obj("Gelfis", Vector3.zero, gelfis.transform, typeof(SkinnedMeshRenderer));
+		model.renderer.sharedMaterial = Mat();
+		Anim(model, "Pain1", "Idle", "Walk");
+		Obj("Head", Vector3.zero, Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
+		var script = gelfis.GetComponent<GelfisScript>();
+		script.collideLayer = 1 << TileLayer;
+		script.corpse = Effect(name + "Corpse", 2);
+		script.popEffect = Effect("PopEffect", 1);
+		script.firefliesEffect = Effect("Fireflies", 2);
+		script.sounds.idleSounds = new[] { Sound("idle") };
+		script.sounds.painSounds = new[] { Sound("pain") };
+		return Prefab(gelfis).transform;
+	}
+
+	// Mollume: a burrowing mole with its model and clips, the block it hides in and its corpse.
+	static Transform MollumePrefab(Transform tile)
+	{
+		GameObject mole = Obj("Mollume", Vector3.zero, null, typeof(BoxCollider), typeof(MollumeScript));
+		mole.tag = "Enemy";
+		mole.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
+		GameObject model = Obj("Mollume", Vector3.zero, mole.transform, typeof(SkinnedMeshRenderer));
+		model.renderer.sharedMaterial = Mat();
+		Anim(model, "Pain", "Hide", "Attack", "Reveal", "Check", "Run", "Walk", "Idle1", "IdleBase", "Jump", "Fall", "Land");
+		var script = mole.GetComponent<MollumeScript>();
+		script.collideLayer = script.hideLayer = 1 << TileLayer;
+		script.hideBlock = tile;
+		script.corpse = Effect("MollumeCorpse", 2);
+		script.exitEffect = Effect("MoleExitEffect", 1);
+		script.attackSound = script.painSound = script.deathSound = script.hideSound = script.revealSound = Sound("mole");
+		return Prefab(mole).transform;
+	}
+
+	static GameObject Prefab(GameObject go) { return Engine.MakePrefab(go); }
+
 	const int PlanetLayer = 8;
 
 	// The cave parameters that the level select and the level share.
@@ -149,6 +486,16 @@ public static class Scenes
 	static AudioClip Sound(string name) { return new AudioClip(name, 1f); }
 	static Texture2D Blank() { return new Texture2D(4, 4); }
 	static Material Mat() { return new Material(Shader.Find("Diffuse")); }
+
+	// A unit quad facing the camera, with white vertex colours.
+	static Mesh Quad()
+	{
+		var mesh = new Mesh { name = "Quad" };
+		mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
+		mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
+		mesh.colors = new[] { Color.white, Color.white, Color.white, Color.white };
+		return mesh;
+	}
 
 	static GUISkin Skin(params string[] styles)
 	{

@@ -400,10 +400,10 @@ public class Tile : MonoBehaviour
                     Random.Range( -0.4f, 0.4f ) ); // A random vector for each gib
 
                 // Instantiate gib at a random offset
-                var spawned = Instantiate(
+                var spawned = ( Instantiate(
                     gib.prefab,
                     this.transform.position + randomVector,
-                    UnityEngine.Random.rotation ) as GameObject;
+                    UnityEngine.Random.rotation ) as Transform ).gameObject;
 
                 // Add gib to gib list
                 GibControl.gibs.Add( spawned );

@@ -118,7 +118,7 @@ namespace UnityEngine
 				IEnumerator top = stack.Peek();
 				bool moved;
 				try { moved = top.MoveNext(); }
-				catch (Exception e) { done = true; Debug.LogError(e.ToString()); return; }
+				catch (Exception e) { done = true; Debug.LogError(Engine.Describe(e)); return; }
 				if (!moved)
 				{
 					stack.Pop();
@@ -841,7 +841,7 @@ namespace UnityEngine
 			}
 			Time.deltaTime = scaled;
 			foreach (MonoBehaviour b in Live())
-				if (!started.Contains(b) && b.enabled && awoken.Contains(b))
+				if (!started.Contains(b) && b.enabled && awoken.Contains(b) && b.owner.activeSelf)
 				{
 					started.Add(b);
 					Call(b, "Start");
@@ -909,7 +909,7 @@ namespace UnityEngine
 			object[] args = ps.Length == 0 ? new object[0] : new[] { Convert(value, ps[0].ParameterType) };
 			object result;
 			try { result = m.Invoke(target, args); }
-			catch (TargetInvocationException e) { Debug.LogError(e.InnerException.ToString()); return null; }
+			catch (TargetInvocationException e) { Debug.LogError(Describe(e.InnerException)); return null; }
 			if (startRoutine && result is IEnumerator routine && target is MonoBehaviour mb)
 			{
 				Coroutine co = mb.StartCoroutine(routine);
@@ -917,6 +917,13 @@ namespace UnityEngine
 				return co;
 			}
 			return result;
+		}
+
+		// An exception on one line: type, message and where the script threw it.
+		internal static string Describe(Exception e)
+		{
+			string at = e.StackTrace?.Split('\n').Select(l => l.Trim()).FirstOrDefault(l => l.Length > 0) ?? "";
+			return e.GetType().Name + ": " + e.Message + " " + at;
 		}
 
 		internal static object Convert(object value, Type type)

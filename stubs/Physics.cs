@@ -73,6 +73,7 @@ namespace UnityEngine
 		internal bool registered, linked, big, inHot;
 		internal int cx0, cy0, cx1, cy1, hotUntil, stamp, simStamp;
 		internal Rigidbody simRb;
+		internal Transform tf;
 
 		public Collider() { Physics.Register(this); }
 
@@ -115,7 +116,7 @@ namespace UnityEngine
 		{
 			var c = (Collider)base.CloneAsset();
 			c.registered = c.linked = c.big = c.inHot = false;
-			c.tver = int.MinValue; c.sver = -1; c.hotUntil = c.stamp = c.simStamp = 0; c.simRb = null;
+			c.tver = int.MinValue; c.sver = -1; c.hotUntil = c.stamp = c.simStamp = 0; c.simRb = null; c.tf = null;
 			Physics.Register(c);
 			return c;
 		}
@@ -205,7 +206,7 @@ namespace UnityEngine
 
 		// Grid cells of S units over x/y; colliders spanning more than BigCells cells are tested on every query.
 		const float S = 2f, Inv = 0.5f, Eps = 1e-4f, Skin = 0.01f, BounceThreshold = 2f;
-		const int BigCells = 256, HotFrames = 300, SliceMin = 1024, SliceParts = 8;
+		const int BigCells = 256, HotFrames = 120, SliceMin = 1024, SliceParts = 8;
 
 		struct Pair { public Collider a, b; public Vector3 point, normal; }
 		struct Entry { public Collider c; public Vector3 lo, hi; }
@@ -289,7 +290,7 @@ namespace UnityEngine
 		// Brings the collider's world box up to date; true when it changed.
 		static bool Refresh(Collider c)
 		{
-			Transform t = c.owner.transformComponent;
+			Transform t = c.tf ?? (c.tf = c.owner.transformComponent);
 			Vector3 unused = t.position;
 			if (t.version == c.tver && c.sver == c.shape) return false;
 			c.tver = t.version; c.sver = c.shape;
@@ -381,7 +382,7 @@ namespace UnityEngine
 			for (int i = 0; i < hot.Count; i++)
 			{
 				Collider c = hot[i];
-				if (!Dead(c) && Refresh(c)) { Relocate(c); c.hotUntil = Time.frameCount + HotFrames; }
+				if (!c.destroyed && Refresh(c)) { Relocate(c); c.hotUntil = Time.frameCount + HotFrames; }
 			}
 		}
 
