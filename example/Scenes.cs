@@ -110,9 +110,9 @@ public static class Scenes
 		var ruins = new System.Collections.Generic.List<Transform>();
 		for (int dirs = 0; dirs <= DirAll; dirs++)
 		{
-			rooms.Add(Room("Room" + dirs, dirs, tile, false, false));
-			ruins.Add(Room("Ruins" + dirs, dirs, tile, true, false));
-			Transform treasure = Room("TreasureRoom" + dirs, dirs, tile, false, true);
+			rooms.Add(Room("Room" + dirs, dirs, tile, rock, false, false));
+			ruins.Add(Room("Ruins" + dirs, dirs, tile, rock, true, false));
+			Transform treasure = Room("TreasureRoom" + dirs, dirs, tile, rock, false, true);
 			rooms.Add(treasure);
 			ruins.Add(treasure);
 		}
@@ -121,7 +121,7 @@ public static class Scenes
 		caves.surfaceRooms = new[] { Clump("Surface", tile, 0), Clump("SurfaceBush", tile, 1) };
 		caves.dirtClumps = new[] { Clump("Dirt", tile, 0) };
 		caves.outerDirtClumps = new[] { Clump("OuterRock", rock, 0) };
-		caves.entranceRooms = new[] { Clump("EntranceLeft", tile, 0), Room("EntranceShaft", 2 | 8, tile, false, false) };
+		caves.entranceRooms = new[] { Clump("EntranceLeft", tile, 0), Room("EntranceShaft", 2 | 8, tile, rock, false, false) };
 		caves.landingSite = Clump("LandingSite", rock, 0);
 		caves.leftCliff = Cliff("LeftCliff");
 		caves.rightCliff = Cliff("RightCliff");
@@ -174,7 +174,7 @@ public static class Scenes
 
 	// A room of RoomTiles x RoomTiles tiles: a border of tiles with two-tile gaps on its open sides,
 	// an open middle, the variation markers and a background that lightens near the walls.
-	static Transform Room(string name, int dirs, Transform tile, bool ruins, bool treasure)
+	static Transform Room(string name, int dirs, Transform tile, Transform rock, bool ruins, bool treasure)
 	{
 		GameObject room = Obj(name, Vector3.zero, null, typeof(RoomInfo));
 		var info = room.GetComponent<RoomInfo>();
@@ -188,35 +188,54 @@ public static class Scenes
 				if (middleRow && middleColumn) continue;
 				if ((r == 0 && middleColumn && (dirs & 2) != 0) || (r == RoomTiles - 1 && middleColumn && (dirs & 8) != 0)
 					|| (c == 0 && middleRow && (dirs & 4) != 0) || (c == RoomTiles - 1 && middleRow && (dirs & 1) != 0)) continue;
-				Place(tile, room, c, r);
+				Transform placed = Place(tile, room, c, r);
+				if (r == 0 && c == 0) placed.gameObject.AddComponent<RandomErase>().chanceToErase = 0.3f;
+				if (ruins && r == RoomTiles - 1 && c == 0)
+				{
+					var replace = placed.gameObject.AddComponent<RandomReplace>();
+					replace.chanceToReplace = 0.5f;
+					replace.replacement = rock;
+				}
 			}
+		// An inner tile that goes where the room opens up or left; a chance of one more at the bottom right.
+		Place(tile, room, 1, 1).gameObject.AddComponent<EraseOnDir>().eraseDirection = 2 | 4;
+		var random = Marker<PlaceRandomObject>(room, RoomTiles - 2, RoomTiles - 2);
+		random.chanceToPlace = 0.3f;
+		random.objects = new[] { new RandomObjectInfo { @object = tile, chance = 2 }, new RandomObjectInfo { @object = rock, chance = 1 } };
+		Marker<PlaceEnemy>(room, 1, 2);
 		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
 		bg.GetComponent<MeshFilter>().sharedMesh = Quad();
 		bg.renderer.sharedMaterial = Mat();
-		if (ruins) Marker<RandomReplace>(room, 0, 0).replacement = tile;
 		return Prefab(room).transform;
 	}
 
-	// A solid block of tiles (surface pieces, dirt and rock clumps); variant 1 carries a marker.
+	// A solid block of tiles (surface pieces, dirt and rock clumps) with a pair of which variant 1
+	// erases one, and places its corner tile through a marker.
 	static Transform Clump(string name, Transform tile, int variant)
 	{
 		GameObject clump = Obj(name, Vector3.zero, null, typeof(RoomInfo));
 		clump.GetComponent<RoomInfo>().canSpawnEnemies = false;
+		GameObject pair = Obj("Pair", clump.transform.position, clump.transform, typeof(EraseXChildren));
+		pair.GetComponent<EraseXChildren>().maxCount = variant;
 		for (int r = 0; r < RoomTiles; r++)
-			for (int c = 0; c < RoomTiles; c++) Place(tile, clump, c, r);
+			for (int c = 0; c < RoomTiles; c++)
+				if (r == 0 && c == 0 && variant == 1) Marker<PlaceObject>(clump, c, r).tileToPlace = tile;
+				else Place(tile, r == 1 && c < 2 ? pair : clump, c, r);
 		return Prefab(clump).transform;
 	}
 
-	static void Place(Transform prefab, GameObject parent, float column, float row)
+	static Transform Place(Transform prefab, GameObject parent, float column, float row)
 	{
-		var t = (Transform)UnityEngine.Object.Instantiate(prefab, parent.transform.position + new Vector3(column + 0.5f, -row - 0.5f, 0), prefab.rotation);
+		Vector3 corner = parent.transform.root.position;
+		var t = (Transform)UnityEngine.Object.Instantiate(prefab, corner + new Vector3(column + 0.5f, -row - 0.5f, 0), prefab.rotation);
 		t.name = prefab.name;
 		t.parent = parent.transform;
+		return t;
 	}
 
 	static T Marker<T>(GameObject parent, float column, float row) where T : Component
 	{
-		return Obj(typeof(T).Name, parent.transform.position + new Vector3(column + 0.5f, -row - 0.5f, 0), parent.transform, typeof(T)).GetComponent<T>();
+		return Obj(typeof(T).Name, parent.transform.root.position + new Vector3(column + 0.5f, -row - 0.5f, 0), parent.transform, typeof(T)).GetComponent<T>();
 	}
 
 	static Transform Cliff(string name)

@@ -1,25 +1,161 @@
 using System.Linq;
 using UnityEngine;
+using UnityScript.Lang;
 using Xunit;
-using Xunit.Abstractions;
 
-public class LevelTests
+// One generated level, shared by the tests that read it (generating takes a few seconds).
+public class GeneratedLevel
 {
-	readonly ITestOutputHelper output;
-	public LevelTests(ITestOutputHelper output) { this.output = output; }
+	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 900");
+}
+
+public class LevelTests : IClassFixture<GeneratedLevel>
+{
+	readonly Session s;
+	public LevelTests(GeneratedLevel level) { s = level.Session; }
+
+	static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 	[Fact]
-	public void Diagnose()
+	public void GenerationPlacesRoomsForTheirOpeningsAndBringsThePlayerIn()
 	{
-		var s = new Session("Generator").Do("wait 900");
 		var caves = Session.Find<CaveManager>();
-		var tiles = UnityEngine.Object.FindObjectsOfType(typeof(Tile)).Cast<Tile>().ToList();
-		output.WriteLine("tiles " + tiles.Count + " surface " + tiles.Count(t => t.isSurface) + " obscured " + tiles.Count(t => t.fullyObscured));
-		output.WriteLine("rooms " + UnityEngine.Object.FindObjectsOfType(typeof(RoomInfo)).Length);
-		output.WriteLine("enemies " + UnityEngine.Object.FindObjectsOfType(typeof(GelfisScript)).Length + " " + UnityEngine.Object.FindObjectsOfType(typeof(MollumeScript)).Length);
-		var player = GameObject.FindWithTag("Player");
-		output.WriteLine("player " + (player ? player.transform.position.ToString() : "none") + " ship " + caves.shipObject.position + " loaded " + CaveManager.doneLoading + " tilesToLoad " + CaveManager.tilesToLoad);
-		output.WriteLine("markers " + UnityEngine.Object.FindObjectsOfType(typeof(RandomReplace)).Length);
-		foreach (var l in s.Lines.Take(30)) output.WriteLine(l);
+		Assert.True(CaveManager.doneLoading);
+		Assert.Equal(1f, caves.guiScript.percentLoaded);
+		Assert.Contains(s.Lines, l => l.EndsWith("gui: 0 | 2"));
+		var rooms = All<RoomInfo>().Where(r => r.name.StartsWith("Room") || r.name.StartsWith("Ruins") || r.name.StartsWith("Treasure")).ToList();
+		Assert.Contains(rooms, r => r.dirs != 0);
+		// A room's own openings are the cell's, which were written into dirs.
+		Assert.All(rooms, r => Assert.Equal(r.name.Substring(r.name.IndexOfAny("0123456789".ToCharArray())).Replace("(Clone)", ""), r.dirs.ToString()));
+		var treasure = Assert.Single(rooms, r => r.isTreasureRoom);
+		Vector2 end = caves.GridToReal(new Vector2(caves.GetXFromIndex(caves.endRoom, caves.gridSize), caves.GetYFromIndex(caves.endRoom, caves.gridSize)));
+		Assert.Equal(end.x, treasure.transform.position.x, 3);
+		Assert.Equal(end.y, treasure.transform.position.y, 3);
+		Assert.Contains(rooms, r => r.name.StartsWith("Ruins"));
+		Assert.NotEmpty(All<Transform>().Where(t => t.name.StartsWith("LeftCliff")));
+		GameObject player = GameObject.FindWithTag("Player");
+		Assert.True(player.active);
+		Assert.True(caves.shipObject.gameObject.active);
+		Assert.Equal(player.GetComponent<Player>().respawnPoint.x, player.transform.position.x, 3);
+		Assert.True(player.transform.position.y > 0);
+		Assert.Same(player.GetComponent<Player>(), caves.cameraScript.target);
+	}
+
+	[Fact]
+	public void TilesAreShadedAndSurfaceTilesFound()
+	{
+		var tiles = All<Tile>();
+		Assert.Contains(tiles, t => t.isSurface);
+		Assert.DoesNotContain(tiles, t => t.isSurface && t.transform.position.y < 0);
+		Tile buried = tiles.First(t => t.fullyObscured && t.collider);
+		Assert.All(buried.GetComponent<MeshFilter>().mesh.colors, c => Assert.Equal(0f, c.a, 3));
+		Tile open = tiles.First(t => t.obscuredDirections == 0 || (!t.fullyObscured && !t.isSurface));
+		Assert.Contains(open.GetComponent<MeshFilter>().mesh.colors, c => c.a > 0.5f);
+	}
+
+	[Fact]
+	public void EnemiesStandOnTilesWithSpaceAbove()
+	{
+		var enemies = All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()).ToList();
+		Assert.True(enemies.Count > 0);
+		Assert.All(enemies, e => Assert.InRange(e.transform.localScale.x, 0.89f, 1.11f));
+		Assert.Contains(All<RoomInfo>(), r => r.enemyCount > 0);
+	}
+
+	[Fact]
+	public void VariationMarkersAreResolved()
+	{
+		Assert.Empty(All<RandomErase>());
+		Assert.Empty(All<RandomReplace>());
+		Assert.Empty(All<EraseOnDir>());
+		Assert.Empty(All<EraseXChildren>());
+		Assert.Empty(All<PlaceObject>());
+		Assert.Empty(All<PlaceRandomObject>());
+		// EraseOnDir kept its tile only in rooms that open neither up nor left.
+		foreach (RoomInfo room in All<RoomInfo>().Where(r => r.name.StartsWith("Room")))
+		{
+			bool inner = room.GetComponentsInChildren(typeof(Tile)).Any(t => Vector3.Distance(t.transform.position, room.transform.position + new Vector3(1.5f, -1.5f, 0)) < 0.1f);
+			Assert.Equal((room.dirs & 6) == 0, inner);
+		}
+	}
+
+	[Fact]
+	public void BackgroundsLightenNearWalls()
+	{
+		var backgrounds = All<LightenBG>();
+		Assert.Contains(backgrounds, b => b.GetComponent<MeshFilter>().mesh.colors.All(c => c == Color.white));
+	}
+
+	[Fact]
+	public void DiggingOutATileSwapsItsMeshDropsTheColliderAndSpawnsGibs()
+	{
+		Tile tile = All<Tile>().Last(t => t.breakable && t.fullyObscured);
+		Mesh before = tile.GetComponent<MeshFilter>().sharedMesh;
+		int gibs = GibControl.gibs.length;
+		tile.SendMessage("OnDigOut", CaveManager.DIR_RIGHT);
+		// Long enough for the neighbours to finish reshading, so the other tests read a settled level.
+		s.Do("wait 120");
+		Assert.Null(tile.collider);
+		Assert.NotSame(before, tile.GetComponent<MeshFilter>().sharedMesh);
+		Assert.Equal(gibs + 2, GibControl.gibs.length);
+		Assert.All(Enumerable.Range(gibs, 2), i => Assert.IsType<GameObject>(GibControl.gibs[i]));
+	}
+}
+
+public class CaveRuleTests
+{
+	static RoomInfo Info(int dirs, bool treasure = false, float weight = 1)
+	{
+		var go = new GameObject("Room" + dirs, typeof(RoomInfo));
+		var info = go.GetComponent<RoomInfo>();
+		info.dirs = dirs;
+		info.noEntryDirs = 15 & ~dirs;
+		info.isTreasureRoom = treasure;
+		info.spawnWeighting = weight;
+		return info;
+	}
+
+	[Fact]
+	public void RoomsFitOnlyTheirOwnOpeningsAndTreasureKind()
+	{
+		new Session("Loader");
+		var caves = new GameObject("Caves", typeof(CaveManager)).GetComponent<CaveManager>();
+		var rooms = new[] { Info(1).transform, Info(1 | 2).transform, Info(1 | 2, true).transform, Info(0).transform };
+		Array fits = caves.GetEligibleRooms(rooms, 1 | 2, false);
+		Assert.Equal(new object[] { rooms[1] }, fits.ToBuiltin(typeof(object)));
+		Assert.Equal(new object[] { rooms[2] }, caves.GetEligibleRooms(rooms, 1 | 2, true).ToBuiltin(typeof(object)));
+		Assert.Equal(3, caves.GetEligibleRooms(rooms, -1, false).length);
+	}
+
+	[Fact]
+	public void WeightedPickFollowsCumulativeBounds()
+	{
+		var s = new Session("Loader", seed: 3);
+		var caves = new GameObject("Caves", typeof(CaveManager)).GetComponent<CaveManager>();
+		var pool = new Array(Info(1, weight: 1).transform, Info(2, weight: 3).transform);
+		int heavy = Enumerable.Range(0, 400).Count(_ => caves.ChooseEligibleRoom(pool) == pool[1]);
+		Assert.InRange(heavy, 260, 340);
+	}
+
+	[Fact]
+	public void GridIndexClampsOntoTheBorder()
+	{
+		new Session("Loader");
+		var caves = new GameObject("Caves", typeof(CaveManager)).GetComponent<CaveManager>();
+		Assert.Equal(1560f, caves.GetIndexFromCoords(-3, 45, new Vector2(40, 40)));
+		Assert.Equal(39f, caves.GetIndexFromCoords(50, -2, new Vector2(40, 40)));
+	}
+
+	[Fact]
+	public void RoomSpawnsReplaceSharedOnesByNameAndNormalise()
+	{
+		new Session("Loader");
+		Transform gelfis = new GameObject("Gelfis").transform, mole = new GameObject("Mollume").transform, other = new GameObject("Other").transform;
+		CaveManager.unprocessedEnemySpawns = new[] { new MonsterSpawn { enemy = gelfis, rate = 1 }, new MonsterSpawn { enemy = mole, rate = 1 } };
+		var room = new GameObject("Room", typeof(RoomInfo)).GetComponent<RoomInfo>();
+		room.enemySpawns = new[] { new MonsterSpawn { enemy = mole, rate = 2 }, new MonsterSpawn { enemy = other, rate = 1 } };
+		room.Start();
+		Assert.Equal(new[] { gelfis, mole, other }, room.enemySpawns.Select(m => m.enemy));
+		Assert.Equal(new[] { 0.25f, 0.75f, 1f }, room.enemySpawns.Select(m => m.rate));
 	}
 }

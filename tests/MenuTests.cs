@@ -89,9 +89,10 @@ public class MenuTests
 	[Fact]
 	public void GameOverWaitsForThePromptThenSubmitsAndResets()
 	{
+		var s = new Session("GameOver");
 		PersistentData.score = 250;
 		PersistentData.lives = 0;
-		var s = new Session("GameOver").Do("wait 2");
+		s.Do("wait 2");
 		Assert.Contains("gui: GAME OVER | FINAL SCORE: | 250", s.Lines.Last());
 		// A key before the prompt fades in does nothing.
 		s.Do("down Jump", "wait 1", "up Jump", "wait 200");

@@ -20,6 +20,11 @@ public class Session
 		Directory.CreateDirectory(Path.GetDirectoryName(PrefsPath));
 		if (prefs != null) File.WriteAllText(PrefsPath, prefs);
 		Environment.SetEnvironmentVariable("GAME_PREFS", PrefsPath);
+		// The game's own statics, as a new run of the program has them (a level left while loading keeps tiles counted).
+		CaveManager.tilesToLoad = 0;
+		CaveManager.doneLoading = false;
+		PersistentData.score = 0;
+		PersistentData.lives = 3;
 		Host.Start(scene, Lines.Add, seed);
 	}
 
