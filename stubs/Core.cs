@@ -196,6 +196,7 @@ namespace UnityEngine
 				Serializer.FillDefaults(mb);
 				Engine.behaviours.Add(mb);
 			}
+			if (c is IEngineTick) Engine.tickers.Add(c);
 			if (!Engine.building && !prefab && activeSelf) Engine.Awaken(this);
 			return c;
 		}
@@ -392,6 +393,8 @@ namespace UnityEngine
 		{
 			if (dirty) return;
 			dirty = true;
+			// Physics re-files a collider that moved before its next query.
+			if (owner != null) foreach (Component c in owner.components) if (c is Collider col) Physics.Touch(col);
 			foreach (Transform c in children) c.Invalidate();
 		}
 		void Refresh()
@@ -743,6 +746,7 @@ namespace UnityEngine
 	{
 		internal static readonly List<GameObject> objects = new List<GameObject>();
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
+		internal static readonly List<Component> tickers = new List<Component>();
 		internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 		internal static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
 		internal static readonly HashSet<Behaviour> awoken = new HashSet<Behaviour>();
@@ -789,7 +793,7 @@ namespace UnityEngine
 		public static void Reset()
 		{
 			foreach (GameObject go in objects) go.destroyed = true;
-			objects.Clear(); behaviours.Clear(); coroutines.Clear(); destroyQueue.Clear(); awoken.Clear(); started.Clear();
+			objects.Clear(); behaviours.Clear(); tickers.Clear(); coroutines.Clear(); destroyQueue.Clear(); awoken.Clear(); started.Clear();
 			Time.time = Time.deltaTime = Time.fixedTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0; Time.timeScale = 1;
 			sceneName = ""; pendingScene = null;
 			Input.Reset();
@@ -850,10 +854,9 @@ namespace UnityEngine
 			Resume(c => !(c.waitingFor is WaitForEndOfFrame) && !(c.waitingFor is WaitForFixedUpdate) &&
 				(!(c.waitingFor is WaitForSeconds) || Time.time >= c.resumeAt) &&
 				(!(c.waitingFor is Coroutine other) || other.done));
-			foreach (GameObject go in SceneObjects)
-				if (go.activeSelf)
-					foreach (Component c in go.components.ToArray())
-						if (c is IEngineTick t && !c.destroyed) t.EngineTick(scaled);
+			tickers.RemoveAll(c => c.destroyed);
+			foreach (Component c in tickers.ToArray())
+				if (!c.destroyed && !c.owner.prefab && c.owner.activeSelf) ((IEngineTick)c).EngineTick(scaled);
 			ForEachBehaviour("LateUpdate");
 			GUI.BeginFrame();
 			ForEachBehaviour("OnGUI");
@@ -1046,6 +1049,7 @@ namespace UnityEngine
 					parent?.children.Add(t);
 				}
 				if (copy is MonoBehaviour mb) behaviours.Add(mb);
+				if (copy is IEngineTick) tickers.Add(copy);
 			}
 			foreach (Transform child in source.transform.children)
 				if (!child.destroyed) CopyObject(child.gameObject, go.transform, map, pairs);
