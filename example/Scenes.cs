@@ -61,7 +61,7 @@ public static class Scenes
 		planet.layer = PlanetLayer;
 		planet.GetComponent<SphereCollider>().radius = 8;
 		planet.renderer.sharedMaterial = Mat();
-		Obj("Arrow", new Vector3(0, 10, 0), planet.transform);
+		Obj("Arrow", new Vector3(0, 10, 0), planet.transform, typeof(Spinner)).GetComponent<Spinner>().rotationVector = new Vector3(0, 0, 90);
 		Panel("EmbarkPlane", new Vector3(3, -2, -20)).transform.parent = cam.transform;
 		var select = cam.GetComponent<LevelSelect>();
 		select.planet = planet.transform;
@@ -126,7 +126,10 @@ public static class Scenes
 		caves.leftCliff = Cliff("LeftCliff");
 		caves.rightCliff = Cliff("RightCliff");
 		caves.beamEffectA = Effect("BeamEffectA", 1);
+		Obj("BeamSparks", Vector3.zero, caves.beamEffectA, typeof(ParticleEmitter), typeof(DetachFromParent), typeof(DestroySelf)).GetComponent<DestroySelf>().lifetime = 2;
+		// The second beam flashes the screen white as the robot arrives.
 		caves.beamEffectB = Effect("BeamEffectB", 1);
+		caves.beamEffectB.gameObject.AddComponent<BlindPlayer>();
 		generator.GetComponent<GibControl>().maxGibs = 30;
 
 		GameObject player = PlayerObject(new Vector3(0, 10, 0));
@@ -137,6 +140,30 @@ public static class Scenes
 		caves.guiScript = cam.GetComponent<InGameGUI>();
 		ship.GetComponent<Spaceship>().cameraScript = caves.cameraScript;
 		PlayerLight(player, caves);
+		Sky(player);
+	}
+
+	// Clouds over the surface: a sky emitter that follows the robot across, and a volumetric cloud.
+	static void Sky(GameObject player)
+	{
+		GameObject sky = Obj("Sky", new Vector3(0, 20, 30), null, typeof(ParticleEmitter), typeof(SkyParticleSystem), typeof(FollowTargetScript));
+		Emitter(sky, 0).emit = false;
+		var clouds = sky.GetComponent<SkyParticleSystem>();
+		clouds.cloudPosStart = new Vector3(-40, 0, 0);
+		clouds.cloudPosEnd = new Vector3(40, 10, 10);
+		clouds.cloudNumber = 3;
+		clouds.cloudParticles = 10;
+		clouds.cloudTopColour = Color.white;
+		clouds.cloudBottomColour = Color.grey;
+		var follow = sky.GetComponent<FollowTargetScript>();
+		follow.target = player.transform;
+		follow.followX = true;
+		follow.offset = new Vector3(0, 20, 30);
+		GameObject cloud = Obj("Cloud", new Vector3(0, 40, 40), null, typeof(EllipsoidParticleEmitter), typeof(VolumetriccloudScript));
+		Emitter(cloud, 20).emit = false;
+		var volume = cloud.GetComponent<VolumetriccloudScript>();
+		volume.CloudColor = Color.grey;
+		volume.CloudHighlight = Color.white;
 	}
 
 	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, contents and effects.
@@ -152,7 +179,7 @@ public static class Scenes
 		t.layerMask = 1 << TileLayer;
 		t.tileMeshDataArray = new[] {
 			new TileMeshData { tileMesh = Quad(), chance = 3 },
-			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Effect("Mushrooms", 0) } };
+			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Mushrooms() } };
 		t.surfaceMeshes = new[] { Quad() };
 		t.digTileMeshes = new[] { Quad() };
 		t.destroyedTileMeshes = new[] { Quad() };
@@ -165,9 +192,18 @@ public static class Scenes
 		return Prefab(go).transform;
 	}
 
+	// Glowing mushrooms on a tile: an emitter that runs only near the robot, with a flickering light.
+	static Transform Mushrooms()
+	{
+		Transform effect = Effect("Mushrooms", 0);
+		effect.gameObject.AddComponent<TurnOffWhenOffscreen>();
+		Obj("Glow", Vector3.zero, effect, typeof(Light), typeof(LightRandomPulse));
+		return effect;
+	}
+
 	static Transform Gib()
 	{
-		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
+		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(NoZPhysics));
 		gib.transform.localScale = Vector3.one * 0.2f;
 		return Prefab(gib).transform;
 	}
@@ -245,12 +281,16 @@ public static class Scenes
 		return Prefab(cliff).transform;
 	}
 
-	// A short-lived effect: an emitter that stops and an object that goes after lifetime seconds.
+	// A short-lived effect: an emitter that stops after lifetime seconds and an object that goes a second later.
 	static Transform Effect(string name, float lifetime)
 	{
 		GameObject effect = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
 		Emitter(effect, 5);
-		if (lifetime > 0) effect.AddComponent<DestroySelf>().lifetime = (int)lifetime;
+		if (lifetime > 0)
+		{
+			effect.AddComponent<TimedStopEmitting>().lifetime = (int)lifetime;
+			effect.AddComponent<DestroySelf>().lifetime = (int)lifetime + 1;
+		}
 		return Prefab(effect).transform;
 	}
 

@@ -32,7 +32,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.Equal(end.x, treasure.transform.position.x, 3);
 		Assert.Equal(end.y, treasure.transform.position.y, 3);
 		Assert.Contains(rooms, r => r.name.StartsWith("Ruins"));
-		Assert.NotEmpty(All<Transform>().Where(t => t.name.StartsWith("LeftCliff")));
+		Assert.Contains(All<Transform>(), t => t.name.StartsWith("LeftCliff"));
 		GameObject player = GameObject.FindWithTag("Player");
 		Assert.True(player.active);
 		Assert.True(caves.shipObject.gameObject.active);
