@@ -798,6 +798,8 @@ namespace UnityEngine
 			sceneName = ""; pendingScene = null;
 			Input.Reset();
 			PlayerPrefs.Reload();
+			AudioListener.volume = 1;
+			AudioListener.pause = false;
 		}
 
 		// Destroys all but the kept objects and builds the named scene.
