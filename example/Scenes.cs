@@ -16,6 +16,7 @@ public static class Scenes
 			case "LevelSelect": BuildLevelSelect(); return true;
 			case "GameOver": BuildGameOver(); return true;
 			case "Generator": BuildGenerator(); return true;
+			case "Tutorial": BuildTutorial(); return true;
 			default: return false;
 		}
 	}
@@ -139,6 +140,60 @@ public static class Scenes
 		PlayerLight(player, caves);
 	}
 
+	// The tutorial: a fixed strip of ground over two rooms (the second holds a fuel cell that cannot
+	// explode), walled with rock; its map for the HUD's minimap (cells of RoomTiles, two columns left
+	// of x 0); the robot, the ship, the camera with the HUD and hint boxes in sets.
+	static void BuildTutorial()
+	{
+		var caves = Obj("Caves", Vector3.zero, null, typeof(CaveManager)).GetComponent<CaveManager>();
+		caves.toCreate = false;
+		caves.roomSize = new Vector2(RoomTiles, RoomTiles);
+		caves.entryPos = new Vector3(4, 0, 0);
+		caves.furthestDistance = new Vector2(8, -4);
+		caves.croppedRoomsSize = new Vector2(6, 3);
+		caves.croppedRooms = new bool[18];
+		caves.croppedDirs = new int[18];
+		caves.croppedRooms[9] = caves.croppedRooms[10] = true;
+		caves.croppedDirs[9] = 2 | 1;
+		caves.croppedDirs[10] = 4;
+		GameObject terrain = Obj("Terrain", Vector3.zero, null);
+		Transform tile = TilePrefab("Tile", true), rock = TilePrefab("Rock", false);
+		for (int c = -8; c < 16; c++)
+			for (int r = -4; r < 5; r++)
+				if (r == -1 || (r >= 0 && (c < 4 || c > 11 || r == 4)) || c == -8 || c == 15) Place(r == -1 && c > -8 && c < 15 ? tile : rock, terrain, c, r);
+		Transform start = (Transform)UnityEngine.Object.Instantiate(Room("Start", 2 | 1, tile, rock, false, false), new Vector3(4, 0, 0), Quaternion.identity);
+		Transform end = (Transform)UnityEngine.Object.Instantiate(Room("FuelRoom", 4, tile, rock, false, true), new Vector3(8, 0, 0), Quaternion.identity);
+		start.parent = end.parent = terrain.transform;
+		((FuelCell)end.GetComponentInChildren(typeof(FuelCell))).canExplode = false;
+
+		GameObject player = PlayerObject(new Vector3(0, 4, 0));
+		GameObject ship = Ship();
+		GameObject cam = LevelCamera(caves, player, ship);
+		var tutorial = Obj("Tutorial", Vector3.zero, null, typeof(Tutorial)).GetComponent<Tutorial>();
+		tutorial.shipObject = ship.transform;
+		tutorial.cameraScript = ship.GetComponent<Spaceship>().cameraScript = cam.GetComponent<SideCamera>();
+		tutorial.guiScript = cam.GetComponent<InGameGUI>();
+		tutorial.guiScript.minimapOffset = new Vector2(2, 0);
+		tutorial.landingPos = player.transform.position;
+		tutorial.terrainParent = terrain.transform;
+		tutorial.beamEffectA = Effect("BeamEffectA", 1);
+		tutorial.beamEffectB = Effect("BeamEffectB", 1);
+		tutorial.beamSpawnDelay = tutorial.shipDelay = 0.5f;
+		PlayerLight(player, caves);
+		Hint(tutorial.guiScript, "Walk with the arrow keys", 0, new Vector3(3, 2.5f, 0)).toIncrement = true;
+		Hint(tutorial.guiScript, "Hold down and Fire2 to drill", 1, new Vector3(6, 2.5f, 0));
+		Hint(tutorial.guiScript, "Carry the fuel cell back to the ship", 1, new Vector3(10, -2, 0));
+	}
+
+	static HintBox Hint(InGameGUI gui, string text, int set, Vector3 position)
+	{
+		var hint = TriggerBox<HintBox>("HintBox", position, new Vector3(2, 3, 1), null);
+		hint.guiScript = gui;
+		hint.hint = text;
+		hint.hintSet = set;
+		return hint;
+	}
+
 	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, contents and effects.
 	static Transform TilePrefab(string name, bool breakable)
 	{
@@ -206,7 +261,48 @@ public static class Scenes
 		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
 		bg.GetComponent<MeshFilter>().sharedMesh = Quad();
 		bg.renderer.sharedMaterial = Mat();
+		// Treasure rooms hold the fuel cell, rooms open downward a treasure, other dead ends are secret rooms.
+		Vector3 middle = new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 0);
+		if (treasure) FuelCellObject(middle + Vector3.left * 0.5f, room.transform);
+		if ((dirs & 8) != 0)
+		{
+			var pickup = TriggerBox<Treasure>("Treasure", middle + Vector3.down * 0.5f, Vector3.one * 0.6f, room.transform);
+			pickup.scoreValue = 100;
+			pickup.collectSound = Sound("collect");
+		}
+		if (!treasure && dirs != 0 && (dirs & (dirs - 1)) == 0) TriggerBox<SecretRoom>("SecretRoom", middle, new Vector3(2, 2, 1), room.transform);
 		return Prefab(room).transform;
+	}
+
+	// The fuel cell: hovers on its own rigidbody; its light and emitters grow while it is carried, with rumble and quake sounds.
+	static void FuelCellObject(Vector3 position, Transform parent)
+	{
+		GameObject cell = Obj("FuelCell", position, parent, typeof(Rigidbody), typeof(SphereCollider), typeof(FuelCell));
+		cell.tag = "Fuel";
+		cell.transform.localScale = Vector3.one * 0.2f;
+		cell.GetComponent<SphereCollider>().radius = 1.5f;
+		cell.GetComponent<FuelCell>().floatLayer = 1 << TileLayer;
+		foreach (string name in new[] { "rumble", "lightQuake", "heavyQuake" })
+		{
+			AudioSource source = cell.AddComponent<AudioSource>();
+			source.clip = Sound(name);
+			source.loop = true;
+			source.playOnAwake = false;
+		}
+		Obj("Intense Light", position, cell.transform, typeof(Light));
+		Emitter(Obj("Beams", position, cell.transform, typeof(ParticleEmitter)), 10);
+		Emitter(Obj("Centre Glow", position, cell.transform, typeof(ParticleEmitter)), 5);
+	}
+
+	// A trigger box on layer 2 (left out of raycasts) with its script: treasure, secret rooms, hint boxes.
+	static T TriggerBox<T>(string name, Vector3 position, Vector3 size, Transform parent) where T : Component
+	{
+		GameObject go = Obj(name, position, parent, typeof(BoxCollider), typeof(T));
+		go.layer = 2;
+		var box = go.GetComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = size;
+		return go.GetComponent<T>();
 	}
 
 	// A solid block of tiles (surface pieces, dirt and rock clumps) with a pair of which variant 1
@@ -337,13 +433,16 @@ public static class Scenes
 		Anim(ship, "Entry", "Exit", "Wait");
 		var trigger = ship.GetComponent<BoxCollider>();
 		trigger.isTrigger = true;
-		trigger.size = new Vector3(2, 2, 2);
+		// The ship waits 12 units back; its landing trigger is where the robot beams down, 3 below it.
+		trigger.size = new Vector3(2, 3, 2);
+		trigger.center = new Vector3(0, -2, -12);
 		ship.audio.playOnAwake = false;
 		var script = ship.GetComponent<Spaceship>();
 		script.shipArmature = Obj("ShipArmature", ship.transform.position, ship.transform).transform;
 		script.engines = new[] { ShipEngine(ship, -1), ShipEngine(ship, 1) };
 		script.engineTrailParticles = Obj("EngineTrail", ship.transform.position, ship.transform, typeof(ParticleEmitter)).transform;
-		Emitter(script.engineTrailParticles.gameObject, 10);
+		// The trail is emitted by the script while the engines run.
+		Emitter(script.engineTrailParticles.gameObject, 0).emit = false;
 		script.flyBySound = Sound("flyBy");
 		script.landingSound = Sound("landing");
 		script.exitEffect = Effect("ExitEffect", 1);
@@ -355,7 +454,7 @@ public static class Scenes
 	static Transform ShipEngine(GameObject ship, float side)
 	{
 		GameObject engine = Obj("Engine", ship.transform.position + new Vector3(side, -0.5f, 0), ship.transform, typeof(ParticleEmitter), typeof(Light));
-		Emitter(engine, 10);
+		Emitter(engine, 10).emit = false;
 		return engine.transform;
 	}
 

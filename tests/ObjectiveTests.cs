@@ -1,0 +1,275 @@
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// One generated level, shared by the tests that visit its treasure, secret rooms, HUD and ship.
+public class ObjectiveLevel
+{
+	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 900");
+}
+
+public class ObjectiveTests : IClassFixture<ObjectiveLevel>
+{
+	readonly Session s;
+	public ObjectiveTests(ObjectiveLevel level) { s = level.Session; }
+
+	internal static T[] All<T>() where T : Object { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
+	internal static Transform Robot { get { return GameObject.FindWithTag("Player").transform; } }
+	internal static string Gui(Session s) { return s.Matching("gui").Last().Split(' ', 2)[1]; }
+
+	[Fact]
+	public void TreasureAddsItsScoreAndPlaysTheCollectSound()
+	{
+		int score = PersistentData.score;
+		Treasure treasure = All<Treasure>().First();
+		Robot.position = treasure.transform.position;
+		s.Do("wait 3");
+		Assert.False(treasure);
+		Assert.Equal(score + 100, PersistentData.score);
+		Assert.Equal("gui: " + (score + 100) + " | 2", Gui(s));
+		Assert.Contains(All<AudioSource>(), a => a.clip && a.clip.name == "collect" && a.isPlaying);
+	}
+
+	[Fact]
+	public void EnteringASecretRoomSubmitsFoundSecretRoomEachTime()
+	{
+		SecretRoom room = All<SecretRoom>().First();
+		int before = s.Matching("FoundSecretRoom").Count();
+		Robot.position = room.transform.position;
+		s.Do("wait 3");
+		Robot.position = room.transform.position + new Vector3(0, 40, 0);
+		s.Do("wait 3");
+		Robot.position = room.transform.position;
+		s.Do("wait 3");
+		Assert.Equal(before + 2, s.Matching("call kongregate.stats.submit FoundSecretRoom 1").Count());
+	}
+
+	static bool[] Visited() { return (bool[])typeof(InGameGUI).GetField("visitedCells", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Session.Find<InGameGUI>()); }
+
+	static int Cell(Vector3 position)
+	{
+		var caves = Session.Find<CaveManager>();
+		Vector2 cell = caves.RealToGrid(position);
+		return (int)caves.GetIndexFromCoords((int)cell.x, (int)cell.y, caves.croppedRoomsSize);
+	}
+
+	[Fact]
+	public void HudShowsScoreAndLivesAndHoldingMinimapDrawsTheVisitedMap()
+	{
+		Assert.Contains("223 gui: 0 | 2", s.Lines);
+		int errors = s.Matching("error").Count();
+		s.Do("down Minimap", "wait 3", "up Minimap", "wait 1");
+		Assert.Equal(errors, s.Matching("error").Count());
+		var caves = Session.Find<CaveManager>();
+		bool[] visited = Visited();
+		Assert.Equal(caves.croppedRooms.Length, visited.Length);
+		Assert.All(Enumerable.Range(0, (int)caves.croppedRoomsSize.x), i => Assert.True(visited[i]));
+		Assert.True(visited[Cell(caves.entryPos)]);
+		Assert.True(visited[Cell(Robot.position)]);
+	}
+
+	[Fact]
+	public void MinimapMarksACellOnlyOnceTheRobotIsInIt()
+	{
+		var caves = Session.Find<CaveManager>();
+		RoomInfo far = All<RoomInfo>().First(r => r.isTreasureRoom);
+		Vector3 middle = far.transform.position + new Vector3(2, -2, 0);
+		s.Do("wait 1");
+		bool before = Visited()[Cell(middle)];
+		Robot.position = middle;
+		s.Do("wait 2");
+		Assert.False(before);
+		Assert.True(Visited()[Cell(middle)]);
+	}
+
+	[Fact]
+	public void PauseStopsTimeAndShowsTheOptionsUntilPauseOrReturn()
+	{
+		s.Do("down Pause", "wait 1", "up Pause", "wait 1");
+		Assert.Equal(0f, Time.timeScale);
+		Assert.True(AudioListener.pause);
+		Assert.StartsWith("gui: Volume", Gui(s));
+		float time = Time.time;
+		s.Do("wait 10");
+		Assert.Equal(time, Time.time);
+		s.Do("down Pause", "wait 1", "up Pause", "wait 1");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(AudioListener.pause);
+		Assert.EndsWith("| 2", Gui(s));
+		// Return on the options screen closes it, and the game goes on the next frame.
+		s.Do("down Pause", "wait 1", "up Pause", "mouse 300 76", "down mouse0", "wait 1", "up mouse0", "wait 1");
+		Assert.Equal(1f, Time.timeScale);
+		Assert.False(Session.Find<Options>().enabled);
+	}
+
+	[Fact]
+	public void ShipClipEventsRunTheEnginesTheirSoundsAndTheShake()
+	{
+		var ship = Session.Find<Spaceship>();
+		ship.SendMessage("MainEnginesOn");
+		s.Do("wait 2");
+		Assert.All(ship.engines, e => Assert.True(e.particleEmitter.emit));
+		int trail = ship.engineTrailParticles.particleEmitter.particleCount;
+		Assert.True(trail >= 24);
+		ship.SendMessage("MainEnginesOff");
+		s.Do("wait 2");
+		Assert.All(ship.engines, e => Assert.False(e.particleEmitter.emit));
+		Assert.InRange(ship.engineTrailParticles.particleEmitter.particleCount, trail, trail + 24);
+		ship.SendMessage("PassSound");
+		ship.SendMessage("LandingSound");
+		Assert.Equal(new[] { "flyBy", "landing" }, ship.GetComponents(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
+		ship.SendMessage("ShakeCamera");
+		s.Do("wait 1");
+		Assert.InRange(ship.cameraScript.shakeAmount, 0.06f, 0.075f);
+		s.Do("wait 40");
+		Assert.Equal(0f, ship.cameraScript.shakeAmount, 3);
+	}
+}
+
+public class FuelCellTests
+{
+	[Fact]
+	public void CarriedFuelCellCountsDownFromTheLevelsDistancesQuakesAndKillsTheRobotAtZero()
+	{
+		var s = new Session("Generator", seed: 7);
+		var caves = Session.Find<CaveManager>();
+		// A short escape: the cells' own time scale, set on the treasure rooms before they are placed.
+		foreach (Transform room in caves.rooms)
+			foreach (FuelCell f in room.GetComponentsInChildren(typeof(FuelCell))) f.escapeTimeScale = 0.1f;
+		s.Do("wait 900");
+		FuelCell cell = Session.Find<FuelCell>();
+		ObjectiveTests.Robot.position = cell.transform.position;
+		s.Do("wait 3");
+		Assert.Same(cell.transform, ObjectiveTests.Robot.GetComponent<Player>().heldObject);
+		Assert.True(LevelData.escaping);
+		float escape = (Mathf.Abs(caves.furthestDistance.x) + Mathf.Abs(caves.furthestDistance.y) + caves.shipDistance.magnitude) * 0.1f;
+		Assert.Equal(escape, LevelData.escapeTime, 3);
+		s.Do("wait 60");
+		var shown = s.Lines.Select(l => l.Split(' ')).Where(p => p.Length == 7 && p[1] == "gui:").Select(p => float.Parse(p[2])).ToList();
+		Assert.True(shown.Count > 5);
+		Assert.Equal(shown.OrderByDescending(t => t), shown);
+		Assert.InRange(shown.First(), escape - 0.2f, escape);
+
+		// Each quake comes in past its third of the time, its volume rising with progress up to its cap.
+		var sounds = cell.GetComponents(typeof(AudioSource)).Cast<AudioSource>().ToArray();
+		float progress = 0;
+		foreach (float until in new[] { 0.5f, 0.8f })
+		{
+			while ((progress = 1 - LevelData.timeLeft / escape) < until) s.Do("wait 1");
+			Assert.True(sounds[0].isPlaying);
+			Assert.True(sounds[1].isPlaying);
+			Assert.Equal(Mathf.Min(progress - 1 / 3f, 0.4f), sounds[1].volume, 3);
+			Assert.Equal(Mathf.Max(progress - 2 / 3f, 0), sounds[2].volume, 3);
+			Assert.Equal(until > 0.67f, sounds[2].isPlaying);
+			Assert.Equal(0.1f * progress, Session.Find<SideCamera>().shakeAmount, 3);
+		}
+
+		// At zero the robot dies with a whiteout that silences the game for a while.
+		float volume = AudioListener.volume;
+		while (LevelData.timeLeft > 0) s.Do("wait 1");
+		s.Do("wait 90");
+		Assert.True(PersistentData.lives < 3);
+		Assert.True(s.Printed("call kongregate.stats.submit OrbDeaths 1"));
+		Assert.Equal(-1f, LevelData.timeLeft);
+		Assert.Equal(0f, AudioListener.volume, 2);
+		s.Do("wait 400");
+		Assert.False(LevelData.escaping);
+		Assert.True(AudioListener.volume > volume * 0.5f);
+	}
+}
+
+public class TutorialTests
+{
+	static Session Tutorial()
+	{
+		HintBox.currentSet = 0;
+		return new Session("Tutorial").Do("wait 600");
+	}
+
+	[Fact]
+	public void TutorialLoadsLandsTheShipBeamsTheRobotDownAndShowsTheFirstHint()
+	{
+		var s = Tutorial();
+		Assert.Equal("0 scene Tutorial", s.Lines[0]);
+		var tutorial = Session.Find<Tutorial>();
+		Assert.Equal(0f, CaveManager.tilesToLoad);
+		Assert.Contains(ObjectiveTests.All<Tile>(), t => t.isSurface);
+		Assert.Equal(tutorial.landingPos + new Vector3(0, 0, 12), tutorial.shipObject.position);
+		Assert.Equal(1f, tutorial.shipObject.animation["Entry"].normalizedTime);
+		Transform robot = ObjectiveTests.Robot;
+		Assert.Equal(tutorial.landingPos, robot.GetComponent<Player>().respawnPoint);
+		Assert.Equal(0f, robot.position.x, 2);
+		Assert.Same(robot.GetComponent<Player>(), tutorial.cameraScript.target);
+		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+		s.Do("axis Horizontal 1", "wait 60");
+		Assert.Equal("gui: Walk with the arrow keys | 0 | 2", ObjectiveTests.Gui(s));
+	}
+
+	[Fact]
+	public void BringingTheFuelCellIntoTheShipEndsTheLevel()
+	{
+		var s = Tutorial();
+		FuelCell cell = Session.Find<FuelCell>();
+		// It hovers over the floor until carried.
+		Assert.True(Physics.Raycast(cell.transform.position, Vector3.down, out RaycastHit ground, 2, 1 << 11));
+		Assert.InRange(ground.distance, 0.39f, 0.61f);
+		ObjectiveTests.Robot.position = cell.transform.position;
+		s.Do("wait 3");
+		Assert.Same(cell.transform, ObjectiveTests.Robot.GetComponent<Player>().heldObject);
+		ObjectiveTests.Robot.position = Session.Find<Tutorial>().landingPos + Vector3.down * 2.5f;
+		s.Do("wait 3");
+		Assert.False(cell.enabled);
+		Assert.True(cell.transform.position.y > 99);
+		Assert.Null(GameObject.FindWithTag("Player"));
+		Assert.True(Session.Find<Spaceship>().animation.IsPlaying("Exit"));
+		Assert.Equal(new[] { "OrbsRetrieved 1", "CompletedLevel 1", "HighScore 0" }, s.Matching("call").Select(l => l.Split(' ', 4)[3]));
+		s.Do("wait 70");
+		Assert.EndsWith("scene LevelSelect", s.Matching("scene").Last());
+	}
+
+	[Fact]
+	public void HintsShowSetBySet()
+	{
+		var s = Tutorial();
+		Vector3 walkBox = new Vector3(3, 1.4f, 0), drillBox = new Vector3(6, 1.4f, 0), outside = new Vector3(0, 1.4f, 0);
+		ObjectiveTests.Robot.position = drillBox;
+		s.Do("wait 30");
+		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+		ObjectiveTests.Robot.position = walkBox;
+		s.Do("wait 30");
+		Assert.Equal("gui: Walk with the arrow keys | 0 | 2", ObjectiveTests.Gui(s));
+		// Leaving the box that increments moves on to the next set and fades its hint.
+		ObjectiveTests.Robot.position = outside;
+		s.Do("wait 90");
+		Assert.Equal(1, HintBox.currentSet);
+		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+		ObjectiveTests.Robot.position = drillBox;
+		s.Do("wait 30");
+		Assert.Equal("gui: Hold down and Fire2 to drill | 0 | 2", ObjectiveTests.Gui(s));
+		ObjectiveTests.Robot.position = outside;
+		s.Do("wait 90");
+		Assert.Equal(1, HintBox.currentSet);
+		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+	}
+
+	[Fact]
+	public void EscapeMusicStartsWithTheFirstClipThenFollowsTheTimeLeft()
+	{
+		var s = Tutorial();
+		var cam = Session.Find<SideCamera>();
+		LevelData.escaping = true;
+		LevelData.escapeTime = 40;
+		LevelData.timeLeft = 30;
+		s.Do("wait 1");
+		Assert.Equal(new[] { "escapeA" }, cam.GetComponentsInChildren(typeof(AudioSource)).Cast<AudioSource>().Select(a => a.clip.name));
+		// A later pass (the coroutine restarted, as at the end of a clip) picks by the fraction left.
+		foreach (var (left, clip) in new[] { (10f, "escapeB"), (20f, "escapeC"), (35f, "escapeD") })
+		{
+			LevelData.timeLeft = left;
+			cam.StopCoroutine("PlayMusic");
+			cam.StartCoroutine("PlayMusic");
+			Assert.Equal(clip, cam.GetComponentsInChildren(typeof(AudioSource)).Cast<AudioSource>().Last().clip.name);
+		}
+	}
+}
