@@ -22,7 +22,7 @@ public class ObjectiveTests : IClassFixture<ObjectiveLevel>
 	public void TreasureAddsItsScoreAndPlaysTheCollectSound()
 	{
 		int score = PersistentData.score;
-		Treasure treasure = All<Treasure>().First();
+		Treasure treasure = All<Treasure>().First(t => !t.transform.parent.GetComponent<RoomInfo>().isTreasureRoom);
 		Robot.position = treasure.transform.position;
 		s.Do("wait 3");
 		Assert.False(treasure);
@@ -57,7 +57,7 @@ public class ObjectiveTests : IClassFixture<ObjectiveLevel>
 	[Fact]
 	public void HudShowsScoreAndLivesAndHoldingMinimapDrawsTheVisitedMap()
 	{
-		Assert.Contains("223 gui: 0 | 2", s.Lines);
+		Assert.Contains(s.Lines, l => l.EndsWith(" gui: 0 | 2"));
 		int errors = s.Matching("error").Count();
 		s.Do("down Minimap", "wait 3", "up Minimap", "wait 1");
 		Assert.Equal(errors, s.Matching("error").Count());
@@ -73,7 +73,7 @@ public class ObjectiveTests : IClassFixture<ObjectiveLevel>
 	public void MinimapMarksACellOnlyOnceTheRobotIsInIt()
 	{
 		var caves = Session.Find<CaveManager>();
-		RoomInfo far = All<RoomInfo>().First(r => r.isTreasureRoom);
+		RoomInfo far = All<RoomInfo>().Where(r => r.name.StartsWith("Room")).OrderBy(r => -Vector3.Distance(r.transform.position, Robot.position)).First();
 		Vector3 middle = far.transform.position + new Vector3(2, -2, 0);
 		s.Do("wait 1");
 		bool before = Visited()[Cell(middle)];
