@@ -104,8 +104,12 @@ public static class Scenes
 		Transform tile = TilePrefab("Tile", true);
 		Transform rock = TilePrefab("Rock", false);
 		caves.enemySpawns = new[] {
-			new MonsterSpawn { enemy = GelfisPrefab("Gelfis"), rate = 2, sizeVariation = 0.2f },
-			new MonsterSpawn { enemy = MollumePrefab(tile), rate = 1, sizeVariation = 0.1f } };
+			new MonsterSpawn { enemy = GelfisPrefab("Gelfis", 0.8f, 3, null), rate = 2, sizeVariation = 0.2f },
+			new MonsterSpawn { enemy = GelfisPrefab("Gelfizz", 0.8f, 3, Hazard("GelfizzAcid", 2, 1.5f)), rate = 1, sizeVariation = 0.2f },
+			new MonsterSpawn { enemy = GelfisPrefab("Gelfoom", 0.8f, 3, Hazard("GelfoomBurst", 0.5f, 2.5f)), rate = 1, sizeVariation = 0.2f },
+			new MonsterSpawn { enemy = GelfisPrefab("Gigelfis", 1f, 8, null), rate = 0.5f, sizeVariation = 0.1f },
+			new MonsterSpawn { enemy = GelfisPrefab("BabyGelfis", 0.5f, 1, null), rate = 1, sizeVariation = 0.2f },
+			new MonsterSpawn { enemy = MollumePrefab(), rate = 1, sizeVariation = 0.1f } };
 		var rooms = new System.Collections.Generic.List<Transform>();
 		var ruins = new System.Collections.Generic.List<Transform>();
 		for (int dirs = 0; dirs <= DirAll; dirs++)
@@ -158,16 +162,50 @@ public static class Scenes
 		t.destroyedTileMeshes = new[] { Quad() };
 		t.gibs = new[] { new TileGibs { prefab = Gib(), count = 2 } };
 		t.explosionChance = 0.05f;
-		t.explosion = Effect("TileExplosion", 1);
+		t.explosion = ExplosionPrefab();
 		var effect = go.GetComponent<DestroyEffect>();
 		effect.explosionEffect = Effect("BreakEffect", 1);
 		effect.breakSound = Sound("break");
 		return Prefab(go).transform;
 	}
 
+	// The gas pocket a dug tile may set off: branching fire, smoke and sparks, a fading light, shrapnel and a
+	// short-lived blast trigger (with a kinematic body, as tiles have none) that breaks tiles and hurts the robot.
+	static Transform ExplosionPrefab()
+	{
+		GameObject boom = Obj("GasPocketExplosion", Vector3.zero, null, typeof(ExplosionSystem));
+		var script = boom.GetComponent<ExplosionSystem>();
+		Transform[] parts = Array.ConvertAll(new[] { "ExplosionFire", "ExplosionSmoke", "ExplosionSparks" }, n =>
+		{
+			GameObject part = Obj(n, Vector3.zero, boom.transform, typeof(ParticleEmitter), typeof(ParticleAnimator));
+			Emitter(part, 0).emit = false;
+			return part.transform;
+		});
+		script.explosionFire = parts[0];
+		script.explosionSmoke = parts[1];
+		script.explosionSparks = parts[2];
+		GameObject light = Obj("ExplosionLight", Vector3.zero, boom.transform, typeof(Light), typeof(LightFadeWithTime));
+		light.light.intensity = 2;
+		light.GetComponent<LightFadeWithTime>().lifetime = 3;
+		script.explosionLight = light.transform;
+		GameObject shrapnel = Obj("Shrapnel", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(DestroySelf));
+		shrapnel.layer = IgnoreRaycast;
+		shrapnel.transform.localScale = Vector3.one * 0.1f;
+		shrapnel.GetComponent<DestroySelf>().lifetime = 3;
+		script.explosionShrapnel = Prefab(shrapnel).transform;
+		DamageTrigger blast = DamageZone(boom.transform, new Vector3(2.4f, 2.4f, 3), 0);
+		blast.name = "ExplodeRadius";
+		blast.lifetime = 0.25f;
+		blast.damage = 2;
+		blast.gameObject.AddComponent<ExplodeRadius>();
+		blast.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+		return Prefab(boom).transform;
+	}
+
 	static Transform Gib()
 	{
 		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
+		gib.layer = IgnoreRaycast;
 		gib.transform.localScale = Vector3.one * 0.2f;
 		return Prefab(gib).transform;
 	}
@@ -203,11 +241,57 @@ public static class Scenes
 		random.chanceToPlace = 0.3f;
 		random.objects = new[] { new RandomObjectInfo { @object = tile, chance = 2 }, new RandomObjectInfo { @object = rock, chance = 1 } };
 		Marker<PlaceEnemy>(room, 1, 2);
+		if (ruins) LaserObject(room.transform, new Vector3(1.05f, -2.5f, 0), (dirs & 1) == 0);
+		else if (!treasure && (dirs & 8) == 0)
+		{
+			var spikes = Marker<PlaceRandomObject>(room, 1.5f, 2);
+			spikes.chanceToPlace = 0.3f;
+			spikes.objects = new[] { new RandomObjectInfo { @object = Hazard("Spikes", 0, 1) } };
+		}
 		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
 		bg.GetComponent<MeshFilter>().sharedMesh = Quad();
 		bg.renderer.sharedMaterial = Mat();
 		return Prefab(room).transform;
 	}
+
+	// A laser on a room wall aiming right: its beam, impact and muzzle emitters; it sweeps, or slides and pulses.
+	static void LaserObject(Transform room, Vector3 offset, bool sweep)
+	{
+		GameObject laser = Obj("Laser", room.position + offset, room, typeof(Laser));
+		GameObject beam = Obj("LaserEffect", laser.transform.position, laser.transform, typeof(MeshFilter), typeof(MeshRenderer));
+		beam.GetComponent<MeshFilter>().sharedMesh = Quad();
+		beam.renderer.sharedMaterial = Mat();
+		foreach (string part in new[] { "LaserImpact", "LaserFire" })
+			Emitter(Obj(part, laser.transform.position, laser.transform, typeof(ParticleEmitter)), 10);
+		var script = laser.GetComponent<Laser>();
+		script.laserStopLayer = 1 << TileLayer;
+		script.rotationSettings = new LaserRotateSettings { toRotate = sweep, minimumAngle = -30, maximumAngle = 30, speed = 0.8f };
+		script.slideSettings = new LaserSlideSettings { toSlide = !sweep, slideOffset = 0.4f, speed = 1.5f };
+		script.pulseSpeed = sweep ? 0 : 2;
+	}
+
+	// A hurting hazard (spikes, acid, a burst): its emitter and a damage zone under it, gone after lifetime when one is given.
+	static Transform Hazard(string name, float lifetime, float size)
+	{
+		GameObject hazard = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
+		Emitter(hazard, 5);
+		if (lifetime > 0) hazard.AddComponent<DestroySelf>().lifetime = (int)Mathf.Ceil(lifetime + 1);
+		DamageZone(hazard.transform, lifetime > 0 ? new Vector3(size, size, 3) : new Vector3(2, 0.3f, 1), lifetime > 0 ? 0 : -0.35f).lifetime = lifetime;
+		return Prefab(hazard).transform;
+	}
+
+	// A damage zone: a trigger on the Ignore Raycast layer (so no mask the scripts cast with meets it) under its parent.
+	static DamageTrigger DamageZone(Transform parent, Vector3 size, float y)
+	{
+		GameObject zone = Obj("DamageZone", parent.position + new Vector3(0, y, 0), parent, typeof(BoxCollider), typeof(DamageTrigger));
+		zone.layer = IgnoreRaycast;
+		var box = zone.GetComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = size;
+		return zone.GetComponent<DamageTrigger>();
+	}
+
+	const int IgnoreRaycast = 2;
 
 	// A solid block of tiles (surface pieces, dirt and rock clumps) with a pair of which variant 1
 	// erases one, and places its corner tile through a marker.
@@ -400,39 +484,71 @@ public static class Scenes
 		lights.skyLight = sky.transform;
 	}
 
-	// Gelfis: a walking jelly with its model, head bone, pain clip, sounds, corpse and effects.
-	static Transform GelfisPrefab(string name)
+	// A Gelfis kind: a walking jelly of the given size with its model, head bone, pain clip, sounds, corpse,
+	// pop (a hazard of its own for some kinds) and fireflies effects, and a damage zone.
+	static Transform GelfisPrefab(string name, float size, int health, Transform pop)
 	{
 		GameObject gelfis = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(GelfisScript));
 		gelfis.tag = "Enemy";
-		gelfis.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
+		gelfis.GetComponent<BoxCollider>().size = Vector3.one * size;
 		GameObject model = Obj("Gelfis", Vector3.zero, gelfis.transform, typeof(SkinnedMeshRenderer));
+		model.transform.localScale = Vector3.one * size;
 		model.renderer.sharedMaterial = Mat();
 		Anim(model, "Pain1", "Idle", "Walk");
-		Obj("Head", Vector3.zero, Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
+		Obj("Head", new Vector3(0, 0.3f * size, 0), Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
+		DamageZone(gelfis.transform, Vector3.one * (size + 0.2f), 0);
 		var script = gelfis.GetComponent<GelfisScript>();
+		script.isHuge = size >= 1;
+		script.health = health;
+		script.colliderSize = Vector3.one * size;
 		script.collideLayer = 1 << TileLayer;
-		script.corpse = Effect(name + "Corpse", 2);
-		script.popEffect = Effect("PopEffect", 1);
-		script.firefliesEffect = Effect("Fireflies", 2);
+		script.corpse = Corpse(name + "Corpse");
+		script.popEffect = pop ?? Effect("PopEffect", 1);
+		script.firefliesEffect = Effect("Fireflies", 3);
+		script.firefliesEffect.gameObject.AddComponent<TimedStopEmitting>().lifetime = 2;
 		script.sounds.idleSounds = new[] { Sound("idle") };
 		script.sounds.painSounds = new[] { Sound("pain") };
 		return Prefab(gelfis).transform;
 	}
 
-	// Mollume: a burrowing mole with its model and clips, the block it hides in and its corpse.
-	static Transform MollumePrefab(Transform tile)
+	// A corpse that lies a while: its pieces (named as the model's, so they take its pose) with rigidbodies.
+	static Transform Corpse(string name, params string[] pieces)
+	{
+		GameObject corpse = Obj(name, Vector3.zero, null, typeof(MeshRenderer), typeof(DestroySelf));
+		corpse.GetComponent<DestroySelf>().lifetime = 5;
+		foreach (string piece in pieces)
+		{
+			GameObject part = Obj(piece, Vector3.zero, corpse.transform, typeof(BoxCollider), typeof(Rigidbody));
+			part.layer = IgnoreRaycast;
+			part.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
+		}
+		return Prefab(corpse).transform;
+	}
+
+	// Mollume: a burrowing mole with its model and clips, its corpse, the dirt it throws, the triggers that
+	// sense shots sideways and upwards, and a damage zone.
+	static Transform MollumePrefab()
 	{
 		GameObject mole = Obj("Mollume", Vector3.zero, null, typeof(BoxCollider), typeof(MollumeScript));
 		mole.tag = "Enemy";
 		mole.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
 		GameObject model = Obj("Mollume", Vector3.zero, mole.transform, typeof(SkinnedMeshRenderer));
 		model.renderer.sharedMaterial = Mat();
-		Anim(model, "Pain", "Hide", "Attack", "Reveal", "Check", "Run", "Walk", "Idle1", "IdleBase", "Jump", "Fall", "Land");
+		Anim(model, "Pain", "Hide", "Attack", "Reveal", "Check", "Run", "Walk", "Idle1", "IdleBase");
+		Obj("Body", Vector3.zero, model.transform);
+		Obj("Head", new Vector3(0.2f, 0.2f, 0), model.transform);
+		for (int vertical = 0; vertical < 2; vertical++)
+		{
+			GameObject sense = Obj("MoleSense", Vector3.zero, mole.transform, typeof(BoxCollider), typeof(MoleSenseBullet));
+			sense.layer = IgnoreRaycast;
+			sense.GetComponent<BoxCollider>().isTrigger = true;
+			sense.GetComponent<BoxCollider>().size = vertical == 1 ? new Vector3(1, 6, 2) : new Vector3(6, 1, 2);
+			sense.GetComponent<MoleSenseBullet>().isVertical = vertical == 1;
+		}
+		DamageZone(mole.transform, Vector3.one * 0.9f, 0);
 		var script = mole.GetComponent<MollumeScript>();
 		script.collideLayer = script.hideLayer = 1 << TileLayer;
-		script.hideBlock = tile;
-		script.corpse = Effect("MollumeCorpse", 2);
+		script.corpse = Corpse("MollumeCorpse", "Body", "Head");
 		script.exitEffect = Effect("MoleExitEffect", 1);
 		script.attackSound = script.painSound = script.deathSound = script.hideSound = script.revealSound = Sound("mole");
 		return Prefab(mole).transform;
