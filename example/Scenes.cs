@@ -241,7 +241,7 @@ public static class Scenes
 		random.chanceToPlace = 0.3f;
 		random.objects = new[] { new RandomObjectInfo { @object = tile, chance = 2 }, new RandomObjectInfo { @object = rock, chance = 1 } };
 		Marker<PlaceEnemy>(room, 1, 2);
-		if (ruins) LaserObject(room.transform, new Vector3(1.05f, -2.5f, 0), (dirs & 1) == 0);
+		if (ruins) LaserObject(room.transform, new Vector3(1.05f, -1.5f, 0), (dirs & 1) == 0);
 		else if (!treasure && (dirs & 8) == 0)
 		{
 			var spikes = Marker<PlaceRandomObject>(room, 1.5f, 2);

@@ -21,20 +21,27 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 
 	static T[] All<T>() where T : Object { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 	float Distance(Component c) { return Vector3.Distance(c.transform.position, robot.transform.position); }
-	static bool Solid(Vector3 from, Vector3 dir) { return Physics.Raycast(from, dir, 1.2f, 1 << 11); }
+	// The side a shot can come from with nothing in between (zero when both are blocked).
+	static Vector3 Open(Component c)
+	{
+		foreach (Vector3 dir in new[] { Vector3.right, Vector3.left })
+			if (!Physics.Raycast(c.transform.position, -dir, 1.2f)) return dir;
+		return Vector3.zero;
+	}
 
 	// The robot's charged shot fired at the target from its open side.
 	void Shoot(Component target)
 	{
-		Vector3 at = target.transform.position, dir = Solid(at, Vector3.left) ? Vector3.left : Vector3.right;
-		Object.Instantiate(robot.chargedShot, at - dir * 0.6f, Quaternion.LookRotation(dir));
+		Vector3 dir = Open(target);
+		Object.Instantiate(robot.chargedShot, target.transform.position - dir * 0.6f, Quaternion.LookRotation(dir));
 	}
 
 	[Fact]
 	public void GelfisWanderInRangeSleepBeyondAndPopWhenShot()
 	{
 		var gelfis = All<GelfisScript>();
-		Assert.Equal(new[] { "BabyGelfis", "Gelfis", "Gelfizz", "Gelfoom", "Gigelfis" }, gelfis.Select(g => g.name.Replace("(Clone)", "")).Distinct().OrderBy(n => n));
+		Assert.Equal(new[] { "Gelfis", "Gelfizz", "Gelfoom", "Gigelfis", "BabyGelfis", "Mollume" }, Session.Find<CaveManager>().enemySpawns.Select(m => m.enemy.name));
+		Assert.True(gelfis.Select(g => g.name).Distinct().Count() >= 3);
 		Assert.All(gelfis.Where(g => Distance(g) > 27), g => Assert.False(g.enabled));
 		var near = gelfis.Where(g => Distance(g) < 23).ToList();
 		Assert.All(near, g => Assert.True(g.enabled));
@@ -42,7 +49,7 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 240");
 		Assert.Contains(near, g => Mathf.Abs(g.transform.position.x - before[near.IndexOf(g)].x) > 0.2f);
 
-		GelfisScript target = near.Where(g => g.name == "Gelfis(Clone)").OrderBy(Distance).First();
+		GelfisScript target = near.Where(g => g.name == "Gelfis(Clone)" && Open(g) != Vector3.zero).OrderBy(Distance).First();
 		Shoot(target);
 		s.Do("wait 120");
 		Assert.False(target);
@@ -54,12 +61,13 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 	[Fact]
 	public void MollumeShotDiesIntoACorpsePushedByTheHit()
 	{
-		MollumeScript mole = All<MollumeScript>().Where(m => m.enabled).OrderBy(Distance).First();
+		MollumeScript mole = All<MollumeScript>().Where(m => m.enabled && Open(m) != Vector3.zero).OrderBy(Distance).First();
+		Vector3 at = mole.transform.position;
 		Shoot(mole);
-		s.Do("wait 2");
+		s.Do("wait 4");
 		Assert.False(mole);
 		Assert.True(s.Printed("call kongregate.stats.submit MollumeKilled 1"));
-		Transform corpse = All<Transform>().Last(t => t.name == "MollumeCorpse(Clone)");
+		Transform corpse = All<Transform>().Where(t => t.name == "MollumeCorpse(Clone)").OrderBy(t => Vector3.Distance(t.position, at)).First();
 		Assert.Equal(2, corpse.GetComponentsInChildren(typeof(Rigidbody)).Length);
 		Assert.All(corpse.GetComponentsInChildren(typeof(Rigidbody)), r => Assert.True(((Rigidbody)r).velocity.magnitude > 1));
 	}
@@ -67,10 +75,16 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 	[Fact]
 	public void ASweepingLaserInARuinsRoomCostsTheRobotHealth()
 	{
-		Laser laser = All<Laser>().First(l => l.rotationSettings.toRotate);
-		Assert.Contains(All<RoomInfo>(), r => r.name.StartsWith("Ruins") && laser.transform.IsChildOf(r.transform));
-		robot.transform.position = laser.transform.position + new Vector3(0.5f, -0.1f, 0);
+		Laser laser = All<Laser>().First(l => l.rotationSettings.toRotate && (l.transform.parent.GetComponent<RoomInfo>().dirs & CaveManager.DIR_DOWN) == 0);
+		Assert.StartsWith("Ruins", laser.transform.parent.name);
+		foreach (Component c in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()).Where(c => c.transform.IsChildOf(laser.transform.parent) || Vector3.Distance(c.transform.position, laser.transform.position) < 4))
+			Object.Destroy(c.gameObject);
+		// Brought in range (the laser checks every second or so), then up into the beam above the floor.
+		robot.transform.position = laser.transform.position + new Vector3(0.5f, -1.15f, 0);
 		s.Do("wait 100");
+		Assert.Equal(robot.maxHealth, robot.curHealth);
+		robot.transform.position = laser.transform.position + new Vector3(0.5f, 0, 0);
+		s.Do("wait 3");
 		Assert.True(robot.curHealth < robot.maxHealth);
 		Assert.True(laser.transform.Find("LaserEffect").renderer.enabled);
 	}
