@@ -61,7 +61,7 @@ public static class Scenes
 		planet.layer = PlanetLayer;
 		planet.GetComponent<SphereCollider>().radius = 8;
 		planet.renderer.sharedMaterial = Mat();
-		Obj("Arrow", new Vector3(0, 10, 0), planet.transform);
+		Obj("Arrow", new Vector3(0, 10, 0), planet.transform, typeof(Spinner)).GetComponent<Spinner>().rotationVector = new Vector3(0, 0, 90);
 		Panel("EmbarkPlane", new Vector3(3, -2, -20)).transform.parent = cam.transform;
 		var select = cam.GetComponent<LevelSelect>();
 		select.planet = planet.transform;
@@ -130,7 +130,10 @@ public static class Scenes
 		caves.leftCliff = Cliff("LeftCliff");
 		caves.rightCliff = Cliff("RightCliff");
 		caves.beamEffectA = Effect("BeamEffectA", 1);
+		Obj("BeamSparks", Vector3.zero, caves.beamEffectA, typeof(ParticleEmitter), typeof(DetachFromParent), typeof(DestroySelf)).GetComponent<DestroySelf>().lifetime = 2;
+		// The second beam flashes the screen white as the robot arrives.
 		caves.beamEffectB = Effect("BeamEffectB", 1);
+		caves.beamEffectB.gameObject.AddComponent<BlindPlayer>();
 		generator.GetComponent<GibControl>().maxGibs = 30;
 
 		GameObject player = PlayerObject(new Vector3(0, 10, 0));
@@ -141,6 +144,30 @@ public static class Scenes
 		caves.guiScript = cam.GetComponent<InGameGUI>();
 		ship.GetComponent<Spaceship>().cameraScript = caves.cameraScript;
 		PlayerLight(player, caves);
+		Sky(player);
+	}
+
+	// Clouds over the surface: a sky emitter that follows the robot across, and a volumetric cloud.
+	static void Sky(GameObject player)
+	{
+		GameObject sky = Obj("Sky", new Vector3(0, 20, 30), null, typeof(ParticleEmitter), typeof(SkyParticleSystem), typeof(FollowTargetScript));
+		Emitter(sky, 0).emit = false;
+		var clouds = sky.GetComponent<SkyParticleSystem>();
+		clouds.cloudPosStart = new Vector3(-40, 0, 0);
+		clouds.cloudPosEnd = new Vector3(40, 10, 10);
+		clouds.cloudNumber = 3;
+		clouds.cloudParticles = 10;
+		clouds.cloudTopColour = Color.white;
+		clouds.cloudBottomColour = Color.grey;
+		var follow = sky.GetComponent<FollowTargetScript>();
+		follow.target = player.transform;
+		follow.followX = true;
+		follow.offset = new Vector3(0, 20, 30);
+		GameObject cloud = Obj("Cloud", new Vector3(0, 40, 40), null, typeof(EllipsoidParticleEmitter), typeof(VolumetriccloudScript));
+		Emitter(cloud, 20).emit = false;
+		var volume = cloud.GetComponent<VolumetriccloudScript>();
+		volume.CloudColor = Color.grey;
+		volume.CloudHighlight = Color.white;
 	}
 
 	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, contents and effects.
@@ -156,7 +183,7 @@ public static class Scenes
 		t.layerMask = 1 << TileLayer;
 		t.tileMeshDataArray = new[] {
 			new TileMeshData { tileMesh = Quad(), chance = 3 },
-			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Effect("Mushrooms", 0) } };
+			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Mushrooms() } };
 		t.surfaceMeshes = new[] { Quad() };
 		t.digTileMeshes = new[] { Quad() };
 		t.destroyedTileMeshes = new[] { Quad() };
@@ -167,6 +194,15 @@ public static class Scenes
 		effect.explosionEffect = Effect("BreakEffect", 1);
 		effect.breakSound = Sound("break");
 		return Prefab(go).transform;
+	}
+
+	// Glowing mushrooms on a tile: an emitter that runs only near the robot, with a flickering light.
+	static Transform Mushrooms()
+	{
+		Transform effect = Effect("Mushrooms", 0);
+		effect.gameObject.AddComponent<TurnOffWhenOffscreen>();
+		Obj("Glow", Vector3.zero, effect, typeof(Light), typeof(LightRandomPulse));
+		return effect;
 	}
 
 	// The gas pocket a dug tile may set off: branching fire, smoke and sparks, a fading light, shrapnel and a
@@ -204,7 +240,7 @@ public static class Scenes
 
 	static Transform Gib()
 	{
-		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer));
+		GameObject gib = Obj("Gib", Vector3.zero, null, typeof(BoxCollider), typeof(Rigidbody), typeof(MeshRenderer), typeof(NoZPhysics));
 		gib.layer = IgnoreRaycast;
 		gib.transform.localScale = Vector3.one * 0.2f;
 		return Prefab(gib).transform;
@@ -244,7 +280,7 @@ public static class Scenes
 		if (ruins) LaserObject(room.transform, new Vector3(1.05f, -1.5f, 0), (dirs & 1) == 0);
 		else if (!treasure && (dirs & 8) == 0)
 		{
-			var spikes = Marker<PlaceRandomObject>(room, 1.5f, 2);
+			var spikes = Marker<PlaceRandomObject>(room, 1.5f, 2.35f);
 			spikes.chanceToPlace = 0.3f;
 			spikes.objects = new[] { new RandomObjectInfo { @object = Hazard("Spikes", 0, 1) } };
 		}
@@ -276,7 +312,7 @@ public static class Scenes
 		GameObject hazard = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
 		Emitter(hazard, 5);
 		if (lifetime > 0) hazard.AddComponent<DestroySelf>().lifetime = (int)Mathf.Ceil(lifetime + 1);
-		DamageZone(hazard.transform, lifetime > 0 ? new Vector3(size, size, 3) : new Vector3(2, 0.3f, 1), lifetime > 0 ? 0 : -0.35f).lifetime = lifetime;
+		DamageZone(hazard.transform, lifetime > 0 ? new Vector3(size, size, 3) : new Vector3(2, 0.3f, 1), 0).lifetime = lifetime;
 		return Prefab(hazard).transform;
 	}
 
@@ -329,12 +365,16 @@ public static class Scenes
 		return Prefab(cliff).transform;
 	}
 
-	// A short-lived effect: an emitter that stops and an object that goes after lifetime seconds.
+	// A short-lived effect: an emitter that stops after lifetime seconds and an object that goes a second later.
 	static Transform Effect(string name, float lifetime)
 	{
 		GameObject effect = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
 		Emitter(effect, 5);
-		if (lifetime > 0) effect.AddComponent<DestroySelf>().lifetime = (int)lifetime;
+		if (lifetime > 0)
+		{
+			effect.AddComponent<TimedStopEmitting>().lifetime = (int)lifetime;
+			effect.AddComponent<DestroySelf>().lifetime = (int)lifetime + 1;
+		}
 		return Prefab(effect).transform;
 	}
 
@@ -505,7 +545,6 @@ public static class Scenes
 		script.corpse = Corpse(name + "Corpse");
 		script.popEffect = pop ?? Effect("PopEffect", 1);
 		script.firefliesEffect = Effect("Fireflies", 3);
-		script.firefliesEffect.gameObject.AddComponent<TimedStopEmitting>().lifetime = 2;
 		script.sounds.idleSounds = new[] { Sound("idle") };
 		script.sounds.painSounds = new[] { Sound("pain") };
 		return Prefab(gelfis).transform;

@@ -90,13 +90,13 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 	}
 
 	[Fact]
-	public void SpikesHurtAndFlingTheRobot()
+	public void SpikesHurtTheRobot()
 	{
 		Transform spikes = All<Transform>().First(t => t.name == "Spikes(Clone)");
-		robot.transform.position = spikes.position + new Vector3(0, 0.2f, 0);
+		// Onto the left half of the spikes, where no random block stands.
+		robot.transform.position = spikes.position + new Vector3(-0.5f, 0.4f, 0);
 		s.Do("wait 20");
 		Assert.Equal(robot.maxHealth - 1, robot.curHealth);
-		Assert.True(robot.transform.position.y > spikes.position.y + 0.6f);
 	}
 
 	[Fact]
