@@ -16,6 +16,8 @@ public static class Host
 		Engine.Reset();
 		UnityEngine.Random.seed = seed ?? Environment.TickCount;
 		Engine.SceneBuilder = Scenes.Build;
+		// The robot's animation reads its state before the robot moves this frame (it turns from a standstill).
+		Engine.ExecutionOrder[typeof(AnimatePlayer)] = -1;
 		Engine.Output = line => output(Time.frameCount + " " + line);
 		Engine.LoadScene(scene);
 	}

@@ -276,10 +276,12 @@ public static class Scenes
 		player.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.7f, 0.8f);
 		player.audio.playOnAwake = false;
 		GameObject suit = Obj("SphereSuit", position, player.transform);
+		suit.transform.rotation = Quaternion.Euler(0, 90, 0);
 		Anim(suit, RobotClips);
 		GameObject root = Obj("Root", position, Obj("Armature", position, suit.transform).transform, typeof(MeshRenderer));
 		root.renderer.sharedMaterial = Mat();
-		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform);
+		// The suit faces right; the claw's -right points ahead of it, where shots and carried objects go.
+		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform).transform.rotation = Quaternion.Euler(0, 180, 0);
 		Obj("Drill", position + new Vector3(0.4f, 0, 0), Obj("DrillBase", position, Obj("UpperShield_R", position, root.transform).transform).transform);
 		GameObject jet = Obj("PlayerJet", position + new Vector3(0, -0.3f, 0), player.transform, typeof(ParticleEmitter));
 		Emitter(jet, 20);
@@ -288,7 +290,8 @@ public static class Scenes
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
 		Emitter(steps, 0);
 		var script = player.GetComponent<Player>();
-		script.physicMaterial = new PhysicMaterial();
+		script.collideLayer = 1 << TileLayer;
+		script.physicMaterial = new PhysicMaterial("RobotBall");
 		script.chargeEffect = Effect("ChargeEffect", 0);
 		script.fullyChargedEffect = Effect("FullyChargedEffect", 1);
 		script.respawnEffectA = Effect("RespawnEffectA", 1);

@@ -1137,9 +1137,9 @@ public class Player : MonoBehaviour
 		}
 		else
 		{
-			object guiScript = GameObject.Find("Camera").GetComponent(typeof(InGameGUI));
-			// EnableBlackout is called through reflection with a single argument of 0.5f.
-			guiScript.GetType().GetMethod("EnableBlackout").Invoke(guiScript, new object[]{0.5f});
+			InGameGUI guiScript = GameObject.Find("Camera").GetComponent(typeof(InGameGUI)) as InGameGUI;
+			// The blackout runs as a coroutine on the HUD, fading in at 0.5 a second.
+			guiScript.StartCoroutine(guiScript.EnableBlackout(0.5f));
 			yield return new WaitForSeconds(2.5f);
 			Application.LoadLevelAsync("GameOver");
 		}

@@ -760,6 +760,8 @@ namespace UnityEngine
 		public static Func<string, bool> SceneBuilder = name => false;
 		// Every printed line (the host adds the frame number).
 		public static Action<string> Output = Console.WriteLine;
+		// The project's script execution order (a host setting): lower runs first, unlisted scripts at 0.
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(o => !o.destroyed && !o.prefab).ToList(); } }
 		public static string LoadedScene { get { return sceneName; } }
@@ -874,7 +876,8 @@ namespace UnityEngine
 
 		static List<MonoBehaviour> Live()
 		{
-			return behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf).ToList();
+			var live = behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf);
+			return (ExecutionOrder.Count == 0 ? live : live.OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out int o) ? o : 0)).ToList();
 		}
 
 		static void ForEachBehaviour(string method)
