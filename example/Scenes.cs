@@ -288,7 +288,7 @@ public static class Scenes
 		Obj("JetLight", jet.transform.position, jet.transform, typeof(Light), typeof(AudioSource)).audio.clip = Sound("jet");
 		Emitter(Obj("DrillingEffect", position, player.transform, typeof(ParticleEmitter)), 20);
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
-		Emitter(steps, 0);
+		Emitter(steps, 5);
 		var script = player.GetComponent<Player>();
 		script.collideLayer = 1 << TileLayer;
 		script.physicMaterial = new PhysicMaterial("RobotBall");
@@ -307,8 +307,8 @@ public static class Scenes
 		var events = player.GetComponent<PlayerAnimationEvents>();
 		events.mask = 1 << TileLayer;
 		events.effect = steps.transform;
-		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.35f, 0), root.transform).transform;
-		events.rightFoot = Obj("Foot_R", position + new Vector3(0.2f, -0.35f, 0), root.transform).transform;
+		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.3f, 0), root.transform).transform;
+		events.rightFoot = Obj("Foot_R", position + new Vector3(0.2f, -0.3f, 0), root.transform).transform;
 		events.stepSound = Sound("step");
 		events.servoSound = Sound("servo");
 		events.landSound = Sound("land");
@@ -401,6 +401,8 @@ public static class Scenes
 		lights.target = player.transform;
 		lights.generator = caves;
 		lights.skyLight = sky.transform;
+		lights.warmColour = new Color(1f, 0.9f, 0.75f);
+		lights.coldColour = new Color(0.6f, 0.75f, 1f);
 	}
 
 	// Gelfis: a walking jelly with its model, head bone, pain clip, sounds, corpse and effects.
