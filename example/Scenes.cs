@@ -86,6 +86,8 @@ public static class Scenes
 	}
 
 	const int TileLayer = 11;
+	// The surface's end walls: solid to the robot, not tiles.
+	const int CliffLayer = 12;
 	const int DirAll = 15;
 
 	// The level: the generator with its prefabs, the robot, the ship, the camera with the HUD and the light.
@@ -241,6 +243,7 @@ public static class Scenes
 	static Transform Cliff(string name)
 	{
 		GameObject cliff = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshRenderer));
+		cliff.layer = CliffLayer;
 		cliff.GetComponent<BoxCollider>().size = new Vector3(RoomTiles, RoomTiles * 3, 1);
 		return Prefab(cliff).transform;
 	}
@@ -290,7 +293,7 @@ public static class Scenes
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
 		Emitter(steps, 5);
 		var script = player.GetComponent<Player>();
-		script.collideLayer = 1 << TileLayer;
+		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
 		script.physicMaterial = new PhysicMaterial("RobotBall");
 		script.chargeEffect = Effect("ChargeEffect", 0);
 		script.fullyChargedEffect = Effect("FullyChargedEffect", 1);
@@ -416,7 +419,7 @@ public static class Scenes
 		Anim(model, "Pain1", "Idle", "Walk");
 		Obj("Head", Vector3.zero, Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
 		var script = gelfis.GetComponent<GelfisScript>();
-		script.collideLayer = 1 << TileLayer;
+		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
 		script.corpse = Effect(name + "Corpse", 2);
 		script.popEffect = Effect("PopEffect", 1);
 		script.firefliesEffect = Effect("Fireflies", 2);

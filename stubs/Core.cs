@@ -916,6 +916,8 @@ namespace UnityEngine
 			object result;
 			try { result = m.Invoke(target, args); }
 			catch (TargetInvocationException e) { Debug.LogError(Describe(e.InnerException)); return null; }
+			// An argument the method cannot take is the receiver's error; the sender goes on.
+			catch (ArgumentException e) { Debug.LogError(Describe(e)); return null; }
 			if (startRoutine && result is IEnumerator routine && target is MonoBehaviour mb)
 			{
 				Coroutine co = mb.StartCoroutine(routine);

@@ -31,9 +31,15 @@ public class RobotTests : IClassFixture<RobotLevel>
 		p = Session.Find<Player>();
 		t = p.transform;
 		s.Do("up Jump", "up Fire1", "up Fire2", "up Fire3", "axis Horizontal 0", "axis Vertical 0", "wait 1");
-		if (p.ballMode) p.ExitBall();
+		if (p.ballMode) Unball();
 		p.curHealth = p.maxHealth;
 		Stand(0);
+	}
+
+	void Unball()
+	{
+		p.ExitBall();
+		t.eulerAngles = Vector3.zero;
 	}
 
 	// The robot on the ground dx columns from the landing point.
@@ -434,7 +440,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Vector3 centre = p.collider.bounds.center;
 		Assert.Equal(centre.x, ct.position.x, 3);
 		Assert.Equal(centre.y, ct.position.y, 3);
-		p.ExitBall();
+		Unball();
 		cam.shakeAmount = 0.5f;
 		s.Do("wait 1");
 		Vector3 shaken = ct.position;
