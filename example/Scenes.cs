@@ -419,7 +419,7 @@ public static class Scenes
 		Anim(model, "Pain1", "Idle", "Walk");
 		Obj("Head", Vector3.zero, Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
 		var script = gelfis.GetComponent<GelfisScript>();
-		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
+		script.collideLayer = 1 << TileLayer;
 		script.corpse = Effect(name + "Corpse", 2);
 		script.popEffect = Effect("PopEffect", 1);
 		script.firefliesEffect = Effect("Fireflies", 2);

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using Array = UnityScript.Lang.Array;
 using System.Reflection;
+using Array = UnityScript.Lang.Array;
 using UnityEngine;
 using Xunit;
 
@@ -59,9 +59,10 @@ public class RobotTests : IClassFixture<RobotLevel>
 		return n;
 	}
 
+	// A wall on the cliffs' layer: solid to the robot, not a tile.
 	static GameObject Block(Vector3 at, Vector3 size)
 	{
-		var block = new GameObject("Block", typeof(BoxCollider)) { layer = 11 };
+		var block = new GameObject("Block", typeof(BoxCollider)) { layer = 12 };
 		block.transform.position = at;
 		block.GetComponent<BoxCollider>().size = size;
 		return block;
