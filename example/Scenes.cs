@@ -87,6 +87,8 @@ public static class Scenes
 	}
 
 	const int TileLayer = 11;
+	// The surface's end walls: solid to the robot, not tiles.
+	const int CliffLayer = 12;
 	const int DirAll = 15;
 
 	// The level: the generator with its prefabs, the robot, the ship, the camera with the HUD and the light.
@@ -457,6 +459,7 @@ public static class Scenes
 	static Transform Cliff(string name)
 	{
 		GameObject cliff = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshRenderer));
+		cliff.layer = CliffLayer;
 		cliff.GetComponent<BoxCollider>().size = new Vector3(RoomTiles, RoomTiles * 3, 1);
 		return Prefab(cliff).transform;
 	}
@@ -496,19 +499,22 @@ public static class Scenes
 		player.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.7f, 0.8f);
 		player.audio.playOnAwake = false;
 		GameObject suit = Obj("SphereSuit", position, player.transform);
+		suit.transform.rotation = Quaternion.Euler(0, 90, 0);
 		Anim(suit, RobotClips);
 		GameObject root = Obj("Root", position, Obj("Armature", position, suit.transform).transform, typeof(MeshRenderer));
 		root.renderer.sharedMaterial = Mat();
-		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform);
+		// The suit faces right; the claw's -right points ahead of it, where shots and carried objects go.
+		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform).transform.rotation = Quaternion.Euler(0, 180, 0);
 		Obj("Drill", position + new Vector3(0.4f, 0, 0), Obj("DrillBase", position, Obj("UpperShield_R", position, root.transform).transform).transform);
 		GameObject jet = Obj("PlayerJet", position + new Vector3(0, -0.3f, 0), player.transform, typeof(ParticleEmitter));
 		Emitter(jet, 20);
 		Obj("JetLight", jet.transform.position, jet.transform, typeof(Light), typeof(AudioSource)).audio.clip = Sound("jet");
 		Emitter(Obj("DrillingEffect", position, player.transform, typeof(ParticleEmitter)), 20);
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
-		Emitter(steps, 0);
+		Emitter(steps, 5);
 		var script = player.GetComponent<Player>();
-		script.physicMaterial = new PhysicMaterial();
+		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
+		script.physicMaterial = new PhysicMaterial("RobotBall");
 		script.chargeEffect = Effect("ChargeEffect", 0);
 		script.fullyChargedEffect = Effect("FullyChargedEffect", 1);
 		script.respawnEffectA = Effect("RespawnEffectA", 1);
@@ -524,8 +530,8 @@ public static class Scenes
 		var events = player.GetComponent<PlayerAnimationEvents>();
 		events.mask = 1 << TileLayer;
 		events.effect = steps.transform;
-		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.35f, 0), root.transform).transform;
-		events.rightFoot = Obj("Foot_R", position + new Vector3(0.2f, -0.35f, 0), root.transform).transform;
+		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.3f, 0), root.transform).transform;
+		events.rightFoot = Obj("Foot_R", position + new Vector3(0.2f, -0.3f, 0), root.transform).transform;
 		events.stepSound = Sound("step");
 		events.servoSound = Sound("servo");
 		events.landSound = Sound("land");
@@ -621,6 +627,8 @@ public static class Scenes
 		lights.target = player.transform;
 		lights.generator = caves;
 		lights.skyLight = sky.transform;
+		lights.warmColour = new Color(1f, 0.9f, 0.75f);
+		lights.coldColour = new Color(0.6f, 0.75f, 1f);
 	}
 
 	// A Gelfis kind: a walking jelly of the given size with its model, head bone, pain clip, sounds, corpse,

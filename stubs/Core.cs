@@ -760,6 +760,8 @@ namespace UnityEngine
 		public static Func<string, bool> SceneBuilder = name => false;
 		// Every printed line (the host adds the frame number).
 		public static Action<string> Output = Console.WriteLine;
+		// The project's script execution order (a host setting): lower runs first, unlisted scripts at 0.
+		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(o => !o.destroyed && !o.prefab).ToList(); } }
 		public static string LoadedScene { get { return sceneName; } }
@@ -876,7 +878,8 @@ namespace UnityEngine
 
 		static List<MonoBehaviour> Live()
 		{
-			return behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf).ToList();
+			var live = behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf);
+			return (ExecutionOrder.Count == 0 ? live : live.OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out int o) ? o : 0)).ToList();
 		}
 
 		static void ForEachBehaviour(string method)
@@ -915,6 +918,8 @@ namespace UnityEngine
 			object result;
 			try { result = m.Invoke(target, args); }
 			catch (TargetInvocationException e) { Debug.LogError(Describe(e.InnerException)); return null; }
+			// An argument the method cannot take is the receiver's error; the sender goes on.
+			catch (ArgumentException e) { Debug.LogError(Describe(e)); return null; }
 			if (startRoutine && result is IEnumerator routine && target is MonoBehaviour mb)
 			{
 				Coroutine co = mb.StartCoroutine(routine);
