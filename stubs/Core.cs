@@ -794,7 +794,11 @@ namespace UnityEngine
 		// Forgets every object and all timing: a fresh start, as a new run of the program.
 		public static void Reset()
 		{
-			foreach (GameObject go in objects) go.destroyed = true;
+			foreach (GameObject go in objects)
+			{
+				go.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			objects.Clear(); behaviours.Clear(); tickers.Clear(); coroutines.Clear(); destroyQueue.Clear(); awoken.Clear(); started.Clear();
 			Time.time = Time.deltaTime = Time.fixedTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0; Time.timeScale = 1;
 			sceneName = ""; pendingScene = null;

@@ -49,7 +49,10 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 240");
 		Assert.Contains(near, g => Mathf.Abs(g.transform.position.x - before[near.IndexOf(g)].x) > 0.2f);
 
-		GelfisScript target = near.Where(g => g.name == "Gelfis(Clone)" && Open(g) != Vector3.zero).OrderBy(Distance).First();
+		GelfisScript target = near.Where(g => g && g.enabled && g.name == "Gelfis(Clone)" && Open(g) != Vector3.zero).OrderBy(Distance).First();
+		// Creatures crowding it would take the shot instead.
+		foreach (Component other in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()))
+			if (other != target && Vector3.Distance(other.transform.position, target.transform.position) < 2) Object.DestroyImmediate(other.gameObject);
 		Shoot(target);
 		s.Do("wait 120");
 		Assert.False(target);

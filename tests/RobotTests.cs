@@ -9,6 +9,16 @@ using Xunit;
 public class RobotLevel
 {
 	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 330");
+
+	// The robot's jobs are read in a calm level: no creatures, hazards or fuel cell about, and the
+	// ship (whose trigger takes in a carried fuel cell) lifted away.
+	public RobotLevel()
+	{
+		foreach (System.Type kind in new[] { typeof(GelfisScript), typeof(MollumeScript), typeof(Laser), typeof(DamageTrigger), typeof(FuelCell) })
+			foreach (Component c in UnityEngine.Object.FindObjectsOfType(kind)) UnityEngine.Object.Destroy(c.transform.root == c.transform.parent?.root && c is DamageTrigger ? c.transform.parent.gameObject : c.gameObject);
+		Session.Find<Spaceship>().transform.position += new Vector3(0, 50, 0);
+		Session.Do("wait 1");
+	}
 }
 
 // A designer's test target: keeps what hurt it.

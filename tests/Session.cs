@@ -23,6 +23,7 @@ public class Session
 		// The game's own statics, as a new run of the program has them (a level left while loading keeps tiles counted).
 		CaveManager.tilesToLoad = 0;
 		CaveManager.doneLoading = false;
+		CaveManager.playerObject = null;
 		PersistentData.score = 0;
 		PersistentData.lives = 3;
 		Host.Start(scene, Lines.Add, seed);
