@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static Session;
 using Array = UnityScript.Lang.Array;
 
 // Enemies and hazards in the generated level: each job as the level runs it.
@@ -19,7 +20,6 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 120");
 	}
 
-	static T[] All<T>() where T : Object { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 	float Distance(Component c) { return Vector3.Distance(c.transform.position, robot.transform.position); }
 	// The side a shot can come from with nothing in between (zero when both are blocked).
 	static Vector3 Open(Component c)

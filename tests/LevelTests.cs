@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityScript.Lang;
 using Xunit;
+using static Session;
 
 // One generated level, shared by the tests that read it (generating takes a few seconds).
 public class GeneratedLevel
@@ -13,8 +14,6 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 {
 	readonly Session s;
 	public LevelTests(GeneratedLevel level) { s = level.Session; }
-
-	static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 
 	[Fact]
 	public void GenerationPlacesRoomsForTheirOpeningsAndBringsThePlayerIn()

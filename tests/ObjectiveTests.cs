@@ -2,19 +2,14 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Session;
 
 // One generated level, shared by the tests that visit its treasure, secret rooms, HUD and ship.
-public class ObjectiveLevel
-{
-	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 900");
-}
-
-public class ObjectiveTests : IClassFixture<ObjectiveLevel>
+public class ObjectiveTests : IClassFixture<GeneratedLevel>
 {
 	readonly Session s;
-	public ObjectiveTests(ObjectiveLevel level) { s = level.Session; }
+	public ObjectiveTests(GeneratedLevel level) { s = level.Session; }
 
-	internal static T[] All<T>() where T : Object { return Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 	internal static Transform Robot { get { return GameObject.FindWithTag("Player").transform; } }
 	internal static string Gui(Session s) { return s.Matching("gui").Last().Split(' ', 2)[1]; }
 
@@ -194,7 +189,7 @@ public class TutorialTests
 		Assert.Equal("0 scene Tutorial", s.Lines[0]);
 		var tutorial = Session.Find<Tutorial>();
 		Assert.Equal(0f, CaveManager.tilesToLoad);
-		Assert.Contains(ObjectiveTests.All<Tile>(), t => t.isSurface);
+		Assert.Contains(All<Tile>(), t => t.isSurface);
 		Assert.Equal(tutorial.landingPos + new Vector3(0, 0, 12), tutorial.shipObject.position);
 		Assert.Equal(1f, tutorial.shipObject.animation["Entry"].normalizedTime);
 		Transform robot = ObjectiveTests.Robot;

@@ -40,4 +40,5 @@ public class Session
 	public bool Printed(string text) { return Lines.Any(l => l.Contains(text)); }
 	public IEnumerable<string> Matching(string text) { return Lines.Where(l => l.Contains(text)); }
 	public static T Find<T>() where T : UnityEngine.Object { return (T)UnityEngine.Object.FindObjectOfType(typeof(T)); }
+	public static T[] All<T>() where T : UnityEngine.Object { return UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 }
