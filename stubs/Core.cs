@@ -194,7 +194,7 @@ namespace UnityEngine
 			if (c is MonoBehaviour mb)
 			{
 				Serializer.FillDefaults(mb);
-				Engine.behaviours.Add(mb);
+				Engine.AddBehaviour(mb);
 			}
 			if (c is IEngineTick) Engine.tickers.Add(c);
 			if (!Engine.building && !prefab && activeSelf) Engine.Awaken(this);
@@ -760,7 +760,8 @@ namespace UnityEngine
 		public static Func<string, bool> SceneBuilder = name => false;
 		// Every printed line (the host adds the frame number).
 		public static Action<string> Output = Console.WriteLine;
-		// The project's script execution order (a host setting): lower runs first, unlisted scripts at 0.
+		// The project's script execution order (a host setting, made before a scene loads): lower runs
+		// first, unlisted scripts at 0.
 		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(o => !o.destroyed && !o.prefab).ToList(); } }
@@ -870,20 +871,25 @@ namespace UnityEngine
 			ForEachBehaviour("OnGUI");
 			GUI.EndFrame();
 			Resume(c => c.waitingFor is WaitForEndOfFrame);
-			foreach (var d in destroyQueue.ToList())
-				if (d.at <= Time.time)
-				{
-					destroyQueue.Remove(d);
-					DestroyNow(d.obj);
-				}
+			var due = destroyQueue.Where(d => d.at <= Time.time).ToList();
+			destroyQueue.RemoveAll(d => d.at <= Time.time);
+			foreach (var d in due) DestroyNow(d.obj);
 			Input.EndFrame();
 			if (pendingScene != null) LoadScene(pendingScene);
 		}
 
+		// Behaviours are kept in the execution order (lower first, else the order added), so the loop needs no sort.
+		internal static void AddBehaviour(MonoBehaviour b)
+		{
+			int order = Order(b), i = behaviours.Count;
+			while (i > 0 && Order(behaviours[i - 1]) > order) i--;
+			behaviours.Insert(i, b);
+		}
+		static int Order(MonoBehaviour b) { return ExecutionOrder.TryGetValue(b.GetType(), out int o) ? o : 0; }
+
 		static List<MonoBehaviour> Live()
 		{
-			var live = behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf);
-			return (ExecutionOrder.Count == 0 ? live : live.OrderBy(b => ExecutionOrder.TryGetValue(b.GetType(), out int o) ? o : 0)).ToList();
+			return behaviours.Where(b => !b.destroyed && !b.owner.prefab && b.owner.activeSelf).ToList();
 		}
 
 		static void ForEachBehaviour(string method)
@@ -1059,7 +1065,7 @@ namespace UnityEngine
 					t.CopyLocal((Transform)c);
 					parent?.children.Add(t);
 				}
-				if (copy is MonoBehaviour mb) behaviours.Add(mb);
+				if (copy is MonoBehaviour mb) AddBehaviour(mb);
 				if (copy is IEngineTick) tickers.Add(copy);
 			}
 			foreach (Transform child in source.transform.children)
