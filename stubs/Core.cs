@@ -108,10 +108,12 @@ namespace UnityEngine
 		internal bool done;
 		internal float resumeAt;
 		internal object waitingFor;
+		internal int frame;
 
-		// Runs the routine up to its next yield and records what it waits for.
+		// Runs the routine up to its next yield and records what it waits for (and the frame it ran in).
 		internal void Step()
 		{
+			frame = Time.frameCount;
 			while (!done)
 			{
 				if (!owner || !owner.gameObject.active) { done = true; return; }
@@ -860,7 +862,8 @@ namespace UnityEngine
 					Call(b, "Start");
 				}
 			ForEachBehaviour("Update");
-			Resume(c => !(c.waitingFor is WaitForEndOfFrame) && !(c.waitingFor is WaitForFixedUpdate) &&
+			// A routine that already ran this frame waits for the next one (end-of-frame waits end in their own).
+			Resume(c => c.frame != Time.frameCount && !(c.waitingFor is WaitForEndOfFrame) && !(c.waitingFor is WaitForFixedUpdate) &&
 				(!(c.waitingFor is WaitForSeconds) || Time.time >= c.resumeAt) &&
 				(!(c.waitingFor is Coroutine other) || other.done));
 			tickers.RemoveAll(c => c.destroyed);

@@ -250,7 +250,7 @@ namespace UnityEngine
 		{
 			return Cast(ray.origin, ray.direction, distance, Vector3.zero, layerMask, true, null, null, out hitInfo);
 		}
-		// The ray against every box grown by the radius.
+		// The ray against every box (and sphere collider's sphere) grown by the radius.
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Cast(origin, direction, distance, new Vector3(radius, radius, radius), layerMask, true, null, null, out hitInfo);
@@ -432,7 +432,8 @@ namespace UnityEngine
 
 		// ---- queries ----
 
-		// The nearest box (grown by half) that the ray from o along d enters within maxDist.
+		// The nearest box (grown by half) that the ray from o along d enters within maxDist; for a ray or sphere
+		// cast (no self), a sphere collider's sphere grown by half.x instead.
 		static bool Cast(Vector3 o, Vector3 d, float maxDist, Vector3 half, int mask, bool hitTriggers, Collider self, Transform skip, out RaycastHit hit)
 		{
 			hit = default(RaycastHit);
@@ -448,10 +449,18 @@ namespace UnityEngine
 			Collider best = qBestC;
 			qSelf = null; qSkip = null; qBestC = null;
 			if (best == null) return false;
-			Vector3 p = o + d * qBest;
-			p = new Vector3(Mathf.Clamp(p.x, best.lo.x, best.hi.x), Mathf.Clamp(p.y, best.lo.y, best.hi.y), Mathf.Clamp(p.z, best.lo.z, best.hi.z));
-			var n = new Vector3();
-			n[qAxis] = d[qAxis] > 0 ? -1f : 1f;
+			Vector3 p = o + d * qBest, n = new Vector3();
+			if (qAxis == 3)
+			{
+				Vector3 m = (best.lo + best.hi) * 0.5f;
+				n = (p - m).normalized;
+				p = m + n * ((best.hi.x - best.lo.x) * 0.5f);
+			}
+			else
+			{
+				p = new Vector3(Mathf.Clamp(p.x, best.lo.x, best.hi.x), Mathf.Clamp(p.y, best.lo.y, best.hi.y), Mathf.Clamp(p.z, best.lo.z, best.hi.z));
+				n[qAxis] = d[qAxis] > 0 ? -1f : 1f;
+			}
 			hit = new RaycastHit { m_Point = p, m_Normal = n, m_Distance = qBest, m_Collider = best };
 			return true;
 		}
@@ -493,16 +502,30 @@ namespace UnityEngine
 			return t0 <= t1;
 		}
 
-		// The filed box first (no object touched unless it would be the nearest hit), then the collider itself.
+		// The filed box first (no object touched unless it would be the nearest hit), then the collider itself;
+		// a sphere met by a ray or sphere cast is tested as a sphere (axis 3).
 		static void Test(Entry e)
 		{
-			if (!Enter(e.lo, e.hi, out float tn, out int axis)) return;
 			Collider c = e.c;
+			bool round = qSelf == null && c is SphereCollider;
+			float tn = 0f;
+			int axis = 3;
+			if (!round && !Enter(e.lo, e.hi, out tn, out axis)) return;
 			if (!Usable(c) || (qMask & (1 << c.owner.layer)) == 0 || (c.isTrigger && !qTriggers)) return;
 			if (qSkip != null && c.owner.transformComponent.IsChildOf(qSkip)) return;
 			if (qSelf != null && Ignored(qSelf, c)) return;
-			if (Refresh(c)) { deferred.Add(c); if (!Enter(c.lo, c.hi, out tn, out axis)) return; }
+			if (Refresh(c)) { deferred.Add(c); if (!round && !Enter(c.lo, c.hi, out tn, out axis)) return; }
+			if (round && !EnterSphere(c, out tn)) return;
 			qBest = tn; qBestC = c; qAxis = axis;
+		}
+
+		// Where the query ray enters the collider's sphere grown by the cast's radius; false as Enter is.
+		static bool EnterSphere(Collider c, out float tn)
+		{
+			Vector3 oc = qO - (c.lo + c.hi) * 0.5f;
+			float r = (c.hi.x - c.lo.x) * 0.5f + qHalf.x, b = Vector3.Dot(oc, qD), q = oc.sqrMagnitude - r * r, disc = b * b - q;
+			tn = -b - Mathf.Sqrt(Math.Max(disc, 0f));
+			return q > 0 && b < 0 && disc >= 0 && (tn < qBest || (tn == qBest && qBestC == null));
 		}
 
 		// Where the query ray enters the box grown by the query's half size; false when it starts inside

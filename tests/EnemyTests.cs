@@ -49,7 +49,9 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 240");
 		Assert.Contains(near, g => Mathf.Abs(g.transform.position.x - before[near.IndexOf(g)].x) > 0.2f);
 
-		GelfisScript target = near.Where(g => g && g.enabled && g.name == "Gelfis(Clone)" && Open(g) != Vector3.zero).OrderBy(Distance).First();
+		// The nearest open one a charged shot pops (any kind but the huge one).
+		GelfisScript target = near.Where(g => g && g.enabled && !g.isHuge && Open(g) != Vector3.zero).OrderBy(Distance).First();
+		string kind = target.name.Replace("(Clone)", "");
 		// Creatures crowding it would take the shot instead.
 		foreach (Component other in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()))
 			if (other != target && Vector3.Distance(other.transform.position, target.transform.position) < 2) Object.DestroyImmediate(other.gameObject);
@@ -57,8 +59,8 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 120");
 		Assert.False(target);
 		Assert.True(s.Printed("call kongregate.stats.submit MonstersKilled 1"));
-		Assert.True(s.Printed("call kongregate.stats.submit GelfisKilled 1"));
-		Assert.Contains(All<Transform>(), t => t.name == "GelfisCorpse(Clone)");
+		Assert.True(s.Printed("call kongregate.stats.submit " + kind + "Killed 1"));
+		Assert.Contains(All<Transform>(), t => t.name == kind + "Corpse(Clone)");
 	}
 
 	[Fact]

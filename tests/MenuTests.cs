@@ -72,7 +72,11 @@ public class MenuTests
 	[Fact]
 	public void LevelSelectDrawsACaveSpinsThePlanetAndEmbarks()
 	{
-		var s = new Session("LevelSelect").Do("wait 70", "mouse 300 225", "down mouse0", "wait 1");
+		// A click on Embark before any pick chooses no cave.
+		var s = new Session("LevelSelect").Do("wait 70", Click(417, 147), "wait 100");
+		Assert.False(s.Printed("Cave Size"));
+		Assert.False(s.Printed("scene Generator"));
+		s.Do("mouse 300 225", "down mouse0", "wait 1");
 		Transform arrow = GameObject.Find("Arrow").transform;
 		Assert.Equal(-18f, arrow.position.z, 2);
 		Assert.Matches("gui: Cave Size: \\| (Small|Medium|Large|Gigantic) \\|", s.Lines.Last());
@@ -80,8 +84,10 @@ public class MenuTests
 		Transform pivot = GameObject.Find("Pivot").transform;
 		s.Do("axis Mouse X 1", "wait 10", "up mouse0", "axis Mouse X 0");
 		Assert.True(pivot.eulerAngles.y > 10);
+		var map = Session.Find<CaveManager>().furthestDistance;
 		s.Do("mouse 417 147", "wait 2", Click(417, 147), "wait 80");
 		Assert.False(s.Printed("scene Generator"));
+		Assert.Equal(map, Session.Find<CaveManager>().furthestDistance);
 		s.Do("wait 20");
 		Assert.True(s.Printed("scene Generator"));
 	}

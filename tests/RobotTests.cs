@@ -188,11 +188,17 @@ public class RobotTests : IClassFixture<RobotLevel>
 	{
 		Tile tile = OverBreakable();
 		int stats = s.Matching("BlocksDrilled").Count();
+		var sides = Session.All<Tile>().Where(n => n != tile && Vector3.Distance(n.transform.position, tile.transform.position) < 1.1f)
+			.Select(n => (n, n.obscuredDirections, n.GetComponent<MeshFilter>().mesh.colors)).ToList();
 		s.Do("axis Vertical -1", "down Fire2", "wait 2");
 		Assert.Same(tile.gameObject, p.drillBlock);
 		Assert.Contains(Sounds, a => a.clip && a.clip.name == "digStart");
 		s.Do("wait 70", "up Fire2", "axis Vertical 0", "wait 10");
 		Assert.Null(tile.collider);
+		// The side neighbours (Tile job) no longer count the dug side as obscured; those it shaded change colour.
+		Assert.NotEmpty(sides);
+		Assert.All(sides, x => Assert.NotEqual(x.obscuredDirections, x.n.obscuredDirections));
+		Assert.Contains(sides, x => !x.colors.SequenceEqual(x.n.GetComponent<MeshFilter>().mesh.colors));
 		Assert.Null(p.drillBlock);
 		Assert.True(t.position.y < tile.transform.position.y + 0.5f);
 		Assert.Equal(stats + 1, s.Matching("BlocksDrilled 1").Count());
