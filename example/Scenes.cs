@@ -493,14 +493,21 @@ public static class Scenes
 	// The robot: its body, suit armature (claw and drill), jet, drilling and footstep emitters, shots and effects.
 	static GameObject PlayerObject(Vector3 position)
 	{
-		GameObject player = Obj("Player", position, null, typeof(Rigidbody), typeof(BoxCollider), typeof(AudioSource), typeof(Player), typeof(AnimatePlayer), typeof(PlayerAnimationEvents));
+		GameObject player = Obj("Player", position, null, typeof(Rigidbody), typeof(BoxCollider), typeof(AudioSource), typeof(Player), typeof(AnimatePlayer));
 		player.tag = "Player";
 		player.rigidbody.isKinematic = true;
 		player.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.7f, 0.8f);
 		player.audio.playOnAwake = false;
-		GameObject suit = Obj("SphereSuit", position, player.transform);
+		// The suit holds the clips, so their events come to it.
+		GameObject suit = Obj("SphereSuit", position, player.transform, typeof(PlayerAnimationEvents));
 		suit.transform.rotation = Quaternion.Euler(0, 90, 0);
-		Anim(suit, RobotClips);
+		Animation anim = Anim(suit, RobotClips);
+		anim["RunLoop"].clip.wrapMode = WrapMode.Loop;
+		Events(anim, "RunLoop", "LeftStep", "RightStep");
+		Events(anim, "RunStart", "ServoSound");
+		Events(anim, "RunStop", "ServoSound");
+		Events(anim, "Jump", "JumpSound");
+		Events(anim, "Land", "BothStep");
 		GameObject root = Obj("Root", position, Obj("Armature", position, suit.transform).transform, typeof(MeshRenderer));
 		root.renderer.sharedMaterial = Mat();
 		// The suit faces right; the claw's -right points ahead of it, where shots and carried objects go.
@@ -511,7 +518,7 @@ public static class Scenes
 		Obj("JetLight", jet.transform.position, jet.transform, typeof(Light), typeof(AudioSource)).audio.clip = Sound("jet");
 		Emitter(Obj("DrillingEffect", position, player.transform, typeof(ParticleEmitter)), 20);
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
-		Emitter(steps, 5);
+		Emitter(steps, 5).emit = false;
 		var script = player.GetComponent<Player>();
 		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
 		script.physicMaterial = new PhysicMaterial("RobotBall");
@@ -527,7 +534,7 @@ public static class Scenes
 		script.digStartSound = Sound("digStart");
 		script.shot = Shot("Shot", 1);
 		script.chargedShot = Shot("ChargedShot", 3);
-		var events = player.GetComponent<PlayerAnimationEvents>();
+		var events = suit.GetComponent<PlayerAnimationEvents>();
 		events.mask = 1 << TileLayer;
 		events.effect = steps.transform;
 		events.leftFoot = Obj("Foot_L", position + new Vector3(-0.2f, -0.3f, 0), root.transform).transform;
@@ -560,7 +567,9 @@ public static class Scenes
 	static GameObject Ship()
 	{
 		GameObject ship = Obj("Ship", new Vector3(0, 20, 12), null, typeof(Animation), typeof(BoxCollider), typeof(AudioSource), typeof(Spaceship));
-		Anim(ship, "Entry", "Exit", "Wait");
+		Animation anim = Anim(ship, "Entry", "Exit", "Wait");
+		Events(anim, "Entry", "PassSound", "MainEnginesOn", "LandingSound", "ShakeCamera", "MainEnginesOff");
+		Events(anim, "Exit", "MainEnginesOn");
 		var trigger = ship.GetComponent<BoxCollider>();
 		trigger.isTrigger = true;
 		// The ship waits 12 units back; its landing trigger is where the robot beams down, 3 below it.
@@ -762,6 +771,13 @@ public static class Scenes
 		Animation anim = go.GetComponent<Animation>() ?? go.AddComponent<Animation>();
 		foreach (string name in clips) anim.AddClip(new AnimationClip(name, 1f), name);
 		return anim;
+	}
+
+	// Events spread evenly over the clip from its start, in the order given.
+	static void Events(Animation anim, string clip, params string[] functions)
+	{
+		AnimationClip c = anim[clip].clip;
+		for (int i = 0; i < functions.Length; i++) c.AddEvent(new AnimationEvent { time = c.length * i / functions.Length, functionName = functions[i] });
 	}
 
 	static AudioClip Sound(string name) { return new AudioClip(name, 1f); }

@@ -1,6 +1,6 @@
-// Stand-in for the game engine's legacy animation, written for these scripts: clips with a length,
-// states by name, Play/Stop/CrossFade/Blend/PlayQueued/Rewind, weights fading, and state time that
-// runs while a state plays. Nothing is posed and placeholder clips carry no animation events.
+// Stand-in for the game engine's legacy animation, written for these scripts: clips with a length and
+// events, states by name, Play/Stop/CrossFade/Blend/PlayQueued/Rewind, weights fading, and state time
+// that runs while a state plays, sending the events it passes. Nothing is posed.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,12 +13,20 @@ namespace UnityEngine
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
 
+	public sealed class AnimationEvent
+	{
+		public float time;
+		public string functionName;
+	}
+
 	// An asset; the host makes placeholders with new AnimationClip("name", 1f).
 	public class AnimationClip : Object
 	{
 		public float length { get; private set; }
 		public WrapMode wrapMode;
+		internal List<AnimationEvent> events = new List<AnimationEvent>();
 		public AnimationClip(string name, float length) { this.name = name; this.length = length; }
+		public void AddEvent(AnimationEvent evt) { events.Add(evt); }
 	}
 
 	public sealed class AnimationState
@@ -63,6 +71,19 @@ namespace UnityEngine
 		}
 		public void AddMixingTransform(Transform mix) { AddMixingTransform(mix, true); }
 		public void AddMixingTransform(Transform mix, bool recursive) { if (!mixingTransforms.Contains(mix)) mixingTransforms.Add(mix); }
+
+		// The events whose time the state passed going from one time to the next, on each pass of a loop.
+		internal IEnumerable<string> Passed(float from, float to)
+		{
+			bool loop = Looping && length > 0f;
+			if (!clip || !loop && from >= length) yield break;
+			for (float pass = loop ? Mathf.Floor(from / length) * length : 0f; pass < to; pass += length)
+			{
+				foreach (AnimationEvent e in clip.events)
+					if (from <= pass + e.time && pass + e.time < to) yield return e.functionName;
+				if (!loop) break;
+			}
+		}
 
 		internal WrapMode Wrap
 		{
@@ -229,6 +250,7 @@ namespace UnityEngine
 		void IEngineTick.EngineTick(float dt)
 		{
 			if (!enabled) return;
+			var passed = new List<string>();
 			foreach (AnimationState s in states)
 			{
 				if (s.fadeRate > 0f)
@@ -238,8 +260,9 @@ namespace UnityEngine
 				}
 				// Time does not run for a state started this frame.
 				if (!s.enabled || s.startFrame == Time.frameCount) continue;
-				float len = s.length;
+				float len = s.length, from = s.stateTime;
 				s.stateTime += dt * s.speed;
+				passed.AddRange(s.Passed(from, s.stateTime));
 				switch (s.Wrap)
 				{
 					case WrapMode.Loop:
@@ -264,6 +287,8 @@ namespace UnityEngine
 					q.weight = q.targetWeight = 1f;
 					q.fadeRate = 0f;
 				}
+			// Clip events go to this object, as SendMessage sends them.
+			foreach (string function in passed) SendMessage(function);
 		}
 
 		// A clip that does not loop stops at its end and keeps its time there (normalizedTime 1).

@@ -97,29 +97,6 @@ public class ObjectiveTests : IClassFixture<GeneratedLevel>
 		Assert.Equal(1f, Time.timeScale);
 		Assert.False(Session.Find<Options>().enabled);
 	}
-
-	[Fact]
-	public void ShipClipEventsRunTheEnginesTheirSoundsAndTheShake()
-	{
-		var ship = Session.Find<Spaceship>();
-		ship.SendMessage("MainEnginesOn");
-		s.Do("wait 2");
-		Assert.All(ship.engines, e => Assert.True(e.particleEmitter.emit));
-		int trail = ship.engineTrailParticles.particleEmitter.particleCount;
-		Assert.True(trail >= 24);
-		ship.SendMessage("MainEnginesOff");
-		s.Do("wait 2");
-		Assert.All(ship.engines, e => Assert.False(e.particleEmitter.emit));
-		Assert.InRange(ship.engineTrailParticles.particleEmitter.particleCount, trail, trail + 24);
-		ship.SendMessage("PassSound");
-		ship.SendMessage("LandingSound");
-		Assert.Equal(new[] { "flyBy", "landing" }, ship.GetComponents(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying).Select(a => a.clip.name));
-		ship.SendMessage("ShakeCamera");
-		s.Do("wait 1");
-		Assert.InRange(ship.cameraScript.shakeAmount, 0.06f, 0.075f);
-		s.Do("wait 40");
-		Assert.Equal(0f, ship.cameraScript.shakeAmount, 3);
-	}
 }
 
 public class FuelCellTests
@@ -199,6 +176,32 @@ public class TutorialTests
 		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
 		s.Do("axis Horizontal 1", "wait 60");
 		Assert.Equal("gui: Walk with the arrow keys | 0 | 2", ObjectiveTests.Gui(s));
+	}
+
+	// Job 29: the Entry clip's events run the engines and trail, the fly-by and landing sounds and the shake, then stop the engines.
+	[Fact]
+	public void TheShipsEntryRunsItsEnginesSoundsAndShake()
+	{
+		var s = new Session("Tutorial");
+		var ship = Session.Find<Spaceship>();
+		var sounds = new System.Collections.Generic.List<string>();
+		bool emitted = false;
+		float shake = 0;
+		while (ship.animation["Entry"].normalizedTime < 1)
+		{
+			s.Do("wait 1");
+			sounds.AddRange(ship.GetComponents(typeof(AudioSource)).Cast<AudioSource>().Where(a => a.isPlaying && !sounds.Contains(a.clip.name)).Select(a => a.clip.name));
+			emitted |= ship.engines.All(e => e.particleEmitter.emit);
+			shake = Mathf.Max(shake, ship.cameraScript.shakeAmount);
+		}
+		Assert.Equal(new[] { "flyBy", "landing" }, sounds);
+		Assert.True(emitted);
+		Assert.InRange(shake, 0.06f, 0.075f);
+		Assert.All(ship.engines, e => Assert.False(e.particleEmitter.emit));
+		int trail = ship.engineTrailParticles.particleEmitter.particleCount;
+		Assert.True(trail > 0);
+		s.Do("wait 10");
+		Assert.Equal(trail, ship.engineTrailParticles.particleEmitter.particleCount);
 	}
 
 	[Fact]

@@ -391,21 +391,30 @@ public class RobotTests : IClassFixture<RobotLevel>
 	[Fact]
 	public void TheRobotsClipsFollowItsStateAndItsEventsMakeSoundAndDust()
 	{
+		var events = Anim.GetComponent<PlayerAnimationEvents>();
+		var dust = events.effect.particleEmitter;
+		Func<string, bool> playing = clip => Anim.GetComponents(typeof(AudioSource)).Cast<AudioSource>().Any(a => a.isPlaying && a.clip.name == clip);
 		s.Do("axis Horizontal -1", "wait 40");
-		Assert.True(Anim.IsPlaying("RunStart") || Anim.IsPlaying("RunLoop"));
+		Assert.True(Anim.IsPlaying("RunStart"));
 		Assert.Equal(270f, Anim.transform.eulerAngles.y, 1);
-		s.Do("axis Horizontal 0", "down Jump", "wait 3", "up Jump");
+		Assert.True(playing("servo"));
+		Assert.False(playing("step"));
+		s.Do("wait 60");
+		Assert.True(Anim.IsPlaying("RunLoop"));
+		Assert.True(playing("step"));
+		Assert.NotEmpty(dust.particles);
+		Assert.All(dust.particles, q => Assert.Equal(events.leftFoot.position.y, q.position.y, 3));
+		// The servo sound of the start has ended; stopping plays it again.
+		s.Do("axis Horizontal 0", "wait 5");
+		Assert.True(playing("servo"));
+		s.Do("down Jump", "wait 3", "up Jump");
 		Assert.True(Anim.IsPlaying("Jump"));
+		Assert.True(playing("jump"));
 		Until(() => p.IsGrounded() != 0);
 		Assert.True(Anim.IsPlaying("Land"));
-		var events = p.GetComponent<PlayerAnimationEvents>();
-		var dust = events.effect.particleEmitter;
-		int particles = dust.particleCount;
-		foreach (string handler in new[] { "LeftStep", "BothStep", "ServoSound", "JumpSound" }) p.SendMessage(handler);
-		Assert.True(dust.particleCount > particles);
+		s.Do("wait 1");
+		Assert.True(playing("land"));
 		Assert.Equal(events.rightFoot.position, events.effect.position);
-		var sounds = Sounds.Where(a => a.isPlaying).Select(a => a.clip.name).ToList();
-		Assert.Equal(new[] { "step", "land", "servo", "jump" }, sounds.Intersect(new[] { "step", "land", "servo", "jump" }));
 	}
 
 	// Job 19
