@@ -260,11 +260,12 @@ public class FuelCell : MonoBehaviour
 
 	public virtual IEnumerator Explode()
 	{
-		// The cell returns to its spawn point before the player is killed so it can be picked up
+		LevelGenerator.playerObject.SendMessage("Die", transform);
+		// The cell returns to its spawn point once the player has dropped it so it can be picked up
 		// again.
 		transform.position = spawnPos;
 		pickedUp = false;
-		LevelGenerator.playerObject.SendMessage("Die", transform);
+		heldTimer = 0;
 		object guiScript = GameObject.Find("Camera").GetComponent(typeof(InGameGUI));
 		UnityRuntimeServices.Invoke(guiScript, "EnableWhiteout", new object[] { 1 }, typeof(MonoBehaviour));
 		yield return new WaitForSeconds(5);

@@ -1059,6 +1059,7 @@ public class Player : MonoBehaviour
 			Physics.IgnoreCollision(this.collider, heldObject.collider, false);
 			heldObject.position = myTransform.position;
 			heldObject = null;
+			pickUpTimer = 0;
 		}
 		if (curCharge)
 			Destroy (curCharge.gameObject);

@@ -131,14 +131,15 @@ public class FuelCellTests
 		var caves = Session.Find<CaveManager>();
 		// A short escape: the cells' own time scale, set on the treasure rooms before they are placed.
 		foreach (Transform room in caves.rooms)
-			foreach (FuelCell f in room.GetComponentsInChildren(typeof(FuelCell))) f.escapeTimeScale = 0.1f;
+			foreach (FuelCell f in room.GetComponentsInChildren(typeof(FuelCell))) f.escapeTimeScale = 0.15f;
 		s.Do("wait 900");
 		FuelCell cell = Session.Find<FuelCell>();
+		Vector3 spawn = cell.transform.position;
 		ObjectiveTests.Robot.position = cell.transform.position;
 		s.Do("wait 3");
 		Assert.Same(cell.transform, ObjectiveTests.Robot.GetComponent<Player>().heldObject);
 		Assert.True(LevelData.escaping);
-		float escape = (Mathf.Abs(caves.furthestDistance.x) + Mathf.Abs(caves.furthestDistance.y) + caves.shipDistance.magnitude) * 0.1f;
+		float escape = (Mathf.Abs(caves.furthestDistance.x) + Mathf.Abs(caves.furthestDistance.y) + caves.shipDistance.magnitude) * 0.15f;
 		Assert.Equal(escape, LevelData.escapeTime, 3);
 		s.Do("wait 60");
 		var shown = s.Lines.Select(l => l.Split(' ')).Where(p => p.Length == 7 && p[1] == "gui:").Select(p => float.Parse(p[2])).ToList();
@@ -160,17 +161,33 @@ public class FuelCellTests
 			Assert.Equal(0.1f * progress, Session.Find<SideCamera>().shakeAmount, 3);
 		}
 
-		// At zero the robot dies with a whiteout that silences the game for a while.
+		// At zero the robot, carried off elsewhere, dies with a whiteout that silences the game for a while.
+		ObjectiveTests.Robot.position = All<RoomInfo>().First(r => r.name.StartsWith("Room") && !r.GetComponentInChildren(typeof(SecretRoom))).transform.position + new Vector3(2, -2, 0);
 		float volume = AudioListener.volume;
 		while (LevelData.timeLeft > 0) s.Do("wait 1");
 		s.Do("wait 90");
-		Assert.True(PersistentData.lives < 3);
+		Assert.Equal(2, PersistentData.lives);
 		Assert.True(s.Printed("call kongregate.stats.submit OrbDeaths 1"));
 		Assert.Equal(-1f, LevelData.timeLeft);
 		Assert.Equal(0f, AudioListener.volume, 2);
 		s.Do("wait 400");
 		Assert.False(LevelData.escaping);
 		Assert.True(AudioListener.volume > volume * 0.5f);
+
+		// The robot respawns empty-handed, the cell is back where it lay, and a new pick-up starts a new countdown.
+		Player robot = ObjectiveTests.Robot.GetComponent<Player>();
+		Assert.Null(robot.heldObject);
+		Assert.InRange(Vector3.Distance(spawn, cell.transform.position), 0, 0.5f);
+		robot.transform.position = cell.transform.position;
+		s.Do("wait 30");
+		Assert.Same(cell.transform, robot.heldObject);
+		Assert.InRange(LevelData.timeLeft, 0, escape - 0.3f);
+		// Killed by a creature while carrying it, the robot drops it for good and the level goes on.
+		robot.StartCoroutine(robot.Die(All<GelfisScript>().First().transform));
+		s.Do("wait 350");
+		Assert.True(robot.enabled);
+		Assert.Null(robot.heldObject);
+		Assert.EndsWith("scene Generator", s.Matching("scene").Last());
 	}
 }
 
