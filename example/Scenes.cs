@@ -87,8 +87,6 @@ public static class Scenes
 	}
 
 	const int TileLayer = 11;
-	// The surface's end walls: solid to the robot, not tiles.
-	const int CliffLayer = 12;
 	const int DirAll = 15;
 
 	// The level: the generator with its prefabs, the robot, the ship, the camera with the HUD and the light.
@@ -104,21 +102,25 @@ public static class Scenes
 		caves.beamSpawnDelay = 0.5f;
 		caves.terrainParent = Obj("Terrain", Vector3.zero, null).transform;
 
-		Transform tile = TilePrefab("Tile", true);
+		Transform tile = TilePrefab("Tile-Dirt", true);
 		Transform rock = TilePrefab("Rock", false);
+		Transform mole = MollumePrefab();
 		caves.enemySpawns = new[] {
 			new MonsterSpawn { enemy = GelfisPrefab("Gelfis", 0.8f, 3, null), rate = 2, sizeVariation = 0.2f },
 			new MonsterSpawn { enemy = GelfisPrefab("Gelfizz", 0.8f, 3, Hazard("GelfizzAcid", 2, 1.5f)), rate = 1, sizeVariation = 0.2f },
 			new MonsterSpawn { enemy = GelfisPrefab("Gelfoom", 0.8f, 3, Hazard("GelfoomBurst", 0.5f, 2.5f)), rate = 1, sizeVariation = 0.2f },
 			new MonsterSpawn { enemy = GelfisPrefab("Gigelfis", 1f, 8, null), rate = 0.5f, sizeVariation = 0.1f },
 			new MonsterSpawn { enemy = GelfisPrefab("BabyGelfis", 0.5f, 1, null), rate = 1, sizeVariation = 0.2f },
-			new MonsterSpawn { enemy = MollumePrefab(), rate = 1, sizeVariation = 0.1f } };
+			new MonsterSpawn { enemy = mole, rate = 1, sizeVariation = 0.1f } };
 		var rooms = new System.Collections.Generic.List<Transform>();
 		var ruins = new System.Collections.Generic.List<Transform>();
 		for (int dirs = 0; dirs <= DirAll; dirs++)
 		{
 			rooms.Add(Room("Room" + dirs, dirs, tile, rock, false, false));
-			ruins.Add(Room("Ruins" + dirs, dirs, tile, rock, true, false));
+			Transform ruin = Room("Ruins" + dirs, dirs, tile, rock, true, false);
+			// Ruins rooms favour the Mollume.
+			ruin.GetComponent<RoomInfo>().enemySpawns = new[] { new MonsterSpawn { enemy = mole, rate = 4, sizeVariation = 0.1f } };
+			ruins.Add(ruin);
 			Transform treasure = Room("TreasureRoom" + dirs, dirs, tile, rock, false, true);
 			rooms.Add(treasure);
 			ruins.Add(treasure);
@@ -130,8 +132,8 @@ public static class Scenes
 		caves.outerDirtClumps = new[] { Clump("OuterRock", rock, 0) };
 		caves.entranceRooms = new[] { Clump("EntranceLeft", tile, 0), Room("EntranceShaft", 2 | 8, tile, rock, false, false) };
 		caves.landingSite = Clump("LandingSite", rock, 0);
-		caves.leftCliff = Cliff("LeftCliff");
-		caves.rightCliff = Cliff("RightCliff");
+		caves.leftCliff = Cliff("LeftCliff", rock, RoomTiles - 1);
+		caves.rightCliff = Cliff("RightCliff", rock, 0);
 		caves.beamEffectA = Effect("BeamEffectA", 1);
 		Obj("BeamSparks", Vector3.zero, caves.beamEffectA, typeof(ParticleEmitter), typeof(DetachFromParent), typeof(DestroySelf)).GetComponent<DestroySelf>().lifetime = 2;
 		// The second beam flashes the screen white as the robot arrives.
@@ -178,7 +180,7 @@ public static class Scenes
 	// of x 0); the robot, the ship, the camera with the HUD and hint boxes in sets.
 	static void BuildTutorial()
 	{
-		var caves = Obj("Caves", Vector3.zero, null, typeof(CaveManager)).GetComponent<CaveManager>();
+		var caves = Obj("Caves", Vector3.zero, null, typeof(CaveManager), typeof(GibControl)).GetComponent<CaveManager>();
 		caves.toCreate = false;
 		caves.roomSize = new Vector2(RoomTiles, RoomTiles);
 		caves.entryPos = new Vector3(4, 0, 0);
@@ -190,7 +192,7 @@ public static class Scenes
 		caves.croppedDirs[9] = 2 | 1;
 		caves.croppedDirs[10] = 4;
 		GameObject terrain = Obj("Terrain", Vector3.zero, null);
-		Transform tile = TilePrefab("Tile", true), rock = TilePrefab("Rock", false);
+		Transform tile = TilePrefab("Tile-Dirt", true), rock = TilePrefab("Rock", false);
 		for (int c = -8; c < 16; c++)
 			for (int r = -4; r < 5; r++)
 				if (r == -1 || (r >= 0 && (c < 4 || c > 11 || r == 4)) || c == -8 || c == 15) Place(r == -1 && c > -8 && c < 15 ? tile : rock, terrain, c, r);
@@ -227,7 +229,7 @@ public static class Scenes
 		return hint;
 	}
 
-	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, contents and effects.
+	// A breakable (or solid) tile: collider, quad mesh, shading, dig and gib art, foliage (dirt only), contents and effects.
 	static Transform TilePrefab(string name, bool breakable)
 	{
 		GameObject go = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshFilter), typeof(MeshRenderer), typeof(Tile), typeof(DestroyEffect));
@@ -237,10 +239,11 @@ public static class Scenes
 		go.renderer.sharedMaterial = Mat();
 		var t = go.GetComponent<Tile>();
 		t.breakable = breakable;
+		if (breakable) t.surfaceFoliage = Prefab(Obj("Foliage", Vector3.zero, null, typeof(MeshRenderer))).transform;
 		t.layerMask = 1 << TileLayer;
 		t.tileMeshDataArray = new[] {
 			new TileMeshData { tileMesh = Quad(), chance = 3 },
-			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Mushrooms() } };
+			new TileMeshData { tileMesh = Quad(), chance = 1, meshEffect = Mushrooms(), tileContents = Prefab(TreasureObject(Vector3.zero, null)).transform, tileContentCount = 1 } };
 		t.surfaceMeshes = new[] { Quad() };
 		t.digTileMeshes = new[] { Quad() };
 		t.destroyedTileMeshes = new[] { Quad() };
@@ -342,19 +345,23 @@ public static class Scenes
 			spikes.objects = new[] { new RandomObjectInfo { @object = Hazard("Spikes", 0, 1) } };
 		}
 		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
-		bg.GetComponent<MeshFilter>().sharedMesh = Quad();
+		bg.GetComponent<MeshFilter>().sharedMesh = Backdrop();
 		bg.renderer.sharedMaterial = Mat();
 		// Treasure rooms hold the fuel cell, rooms open downward a treasure, other dead ends are secret rooms.
 		Vector3 middle = new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 0);
 		if (treasure) FuelCellObject(middle + Vector3.left * 0.5f, room.transform);
-		if ((dirs & 8) != 0)
-		{
-			var pickup = TriggerBox<Treasure>("Treasure", middle + Vector3.down * 0.5f, Vector3.one * 0.6f, room.transform);
-			pickup.scoreValue = 100;
-			pickup.collectSound = Sound("collect");
-		}
+		if ((dirs & 8) != 0) TreasureObject(middle + Vector3.down * 0.5f, room.transform);
 		if (!treasure && dirs != 0 && (dirs & (dirs - 1)) == 0) TriggerBox<SecretRoom>("SecretRoom", middle, new Vector3(2, 2, 1), room.transform);
 		return Prefab(room).transform;
+	}
+
+	// A treasure to pick up: in rooms that open downward, and what some dug tiles leave.
+	static GameObject TreasureObject(Vector3 position, Transform parent)
+	{
+		var pickup = TriggerBox<Treasure>("Treasure", position, Vector3.one * 0.6f, parent);
+		pickup.scoreValue = 100;
+		pickup.collectSound = Sound("collect");
+		return pickup.gameObject;
 	}
 
 	// The fuel cell: hovers on its own rigidbody; its light and emitters grow while it is carried, with rumble and quake sounds.
@@ -456,11 +463,12 @@ public static class Scenes
 		return Obj(typeof(T).Name, parent.transform.root.position + new Vector3(column + 0.5f, -row - 0.5f, 0), parent.transform, typeof(T)).GetComponent<T>();
 	}
 
-	static Transform Cliff(string name)
+	// A wall at an end of the surface: a column of rock tiles on the surface's side of the end cell, from two
+	// rooms above the ground down to the cave.
+	static Transform Cliff(string name, Transform rock, int column)
 	{
-		GameObject cliff = Obj(name, Vector3.zero, null, typeof(BoxCollider), typeof(MeshRenderer));
-		cliff.layer = CliffLayer;
-		cliff.GetComponent<BoxCollider>().size = new Vector3(RoomTiles, RoomTiles * 3, 1);
+		GameObject cliff = Obj(name, Vector3.zero, null);
+		for (int r = -RoomTiles; r < RoomTiles * 2; r++) Place(rock, cliff, column, r);
 		return Prefab(cliff).transform;
 	}
 
@@ -513,7 +521,7 @@ public static class Scenes
 		GameObject steps = Obj("FootStepEffect", position + new Vector3(0, -0.35f, 0), player.transform, typeof(ParticleEmitter));
 		Emitter(steps, 5);
 		var script = player.GetComponent<Player>();
-		script.collideLayer = (1 << TileLayer) | (1 << CliffLayer);
+		script.collideLayer = 1 << TileLayer;
 		script.physicMaterial = new PhysicMaterial("RobotBall");
 		script.chargeEffect = Effect("ChargeEffect", 0);
 		script.fullyChargedEffect = Effect("FullyChargedEffect", 1);
@@ -693,6 +701,7 @@ public static class Scenes
 		}
 		DamageZone(mole.transform, Vector3.one * 0.9f, 0);
 		var script = mole.GetComponent<MollumeScript>();
+		script.colliderSize = mole.GetComponent<BoxCollider>().size;
 		script.collideLayer = script.hideLayer = 1 << TileLayer;
 		script.corpse = Corpse("MollumeCorpse", "Body", "Head");
 		script.exitEffect = Effect("MoleExitEffect", 1);
@@ -776,6 +785,14 @@ public static class Scenes
 		mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
 		mesh.colors = new[] { Color.white, Color.white, Color.white, Color.white };
 		return mesh;
+	}
+
+	// A room's background: dark vertices a tile apart across the room, centred on it.
+	static Mesh Backdrop()
+	{
+		var vertices = new Vector3[(RoomTiles + 1) * (RoomTiles + 1)];
+		for (int i = 0; i < vertices.Length; i++) vertices[i] = new Vector3(i % (RoomTiles + 1) - RoomTiles / 2f, i / (RoomTiles + 1) - RoomTiles / 2f, 0);
+		return new Mesh { name = "Backdrop", vertices = vertices, colors = Array.ConvertAll(vertices, v => new Color(0.2f, 0.2f, 0.2f)) };
 	}
 
 	static GUISkin Skin(params string[] styles)

@@ -120,7 +120,7 @@ public class CaveManager : MonoBehaviour {
 
 		// Process the enemy spawn percentages
 		unprocessedEnemySpawns = enemySpawns;
-		processedEnemySpawns = enemySpawns;
+		processedEnemySpawns = System.Array.ConvertAll(enemySpawns, m => new MonsterSpawn { enemy = m.enemy, rate = m.rate, sizeVariation = m.sizeVariation });
 
 		float sum = 0;
 		for(int i = 0; i < processedEnemySpawns.Length; i++) {

@@ -45,7 +45,7 @@ public class RoomInfo : MonoBehaviour {
 			//make the final array
 			enemySpawns = (MonsterSpawn[])enemies.ToBuiltin(typeof(MonsterSpawn));
 			
-			//normalize the spawn rates
+			//normalize the spawn rates into the room's own copies
 			float total = 0;
 			// The rates become a cumulative distribution ending at 1, e.g. rates 1,3 give
 			// 0.25,1.0. A total of zero divides by zero.
@@ -53,7 +53,7 @@ public class RoomInfo : MonoBehaviour {
 			float lastVal = 0;
 			for (int i = 0; i < enemySpawns.Length; i ++)
 			{
-				enemySpawns[i].rate = (enemySpawns[i].rate / total) + lastVal;
+				enemySpawns[i] = new MonsterSpawn { enemy = enemySpawns[i].enemy, rate = (enemySpawns[i].rate / total) + lastVal, sizeVariation = enemySpawns[i].sizeVariation };
 				lastVal = enemySpawns[i].rate;
 			}
 		}

@@ -122,9 +122,7 @@ public class EffectTests
 	{
 		CaveManager caves = Level();
 		Tile prefab = TilePrefab(caves);
-		Transform dirt = Spawn(prefab.transform, Vector3.zero), other = Spawn(prefab.transform, Vector3.right);
-		dirt.name = "Tile-Dirt";
-		dirt.gameObject.AddComponent<RandomErase>().chanceToErase = 0.25f;
+		Transform room = Spawn(caves.rooms[0], Vector3.zero), other = Spawn(prefab.transform, Vector3.right * 9);
 		var sound = new AudioClip("newBreak", 1);
 		var tools = new GameObject("Tools", typeof(AddScriptToTiles), typeof(ReplaceTiles));
 		tools.GetComponent<AddScriptToTiles>().sound = sound;
@@ -132,11 +130,11 @@ public class EffectTests
 		tools.GetComponent<ReplaceTiles>().replaceWith = caves.outerDirtClumps[0].GetComponentsInChildren(typeof(Tile))[0].transform;
 		tools.GetComponent<ReplaceTiles>().toPerform = true;
 		Frames(1);
-		Assert.False(dirt);
 		Assert.Same(sound, other.GetComponent<DestroyEffect>().breakSound);
-		Transform replaced = Object.FindObjectsOfType(typeof(Transform)).Cast<Transform>().Single(t => t.name == "Rock(Clone)");
-		Assert.Equal(Vector3.zero, replaced.position);
-		Assert.Equal(0.25f, replaced.GetComponent<RandomErase>().chanceToErase);
+		// The room's dirt tiles are rock now, in their places, the corner one keeping its chance to be erased.
+		var tiles = room.GetComponentsInChildren(typeof(Tile));
+		Assert.All(tiles, t => Assert.Equal("Rock(Clone)", t.name));
+		Assert.Equal(0.3f, tiles.Single(t => t.transform.position == new Vector3(0.5f, -0.5f, 0)).GetComponent<RandomErase>().chanceToErase);
 
 		var rooms = new GameObject("DebugRooms", typeof(DebugRooms)).transform;
 		Frames(1);

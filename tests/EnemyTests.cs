@@ -46,8 +46,12 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		var near = gelfis.Where(g => Distance(g) < 23).ToList();
 		Assert.All(near, g => Assert.True(g.enabled));
 		var before = near.Select(g => g.transform.position).ToList();
+		// The Mollumes in range walk too, their ledge probes finding the floor.
+		var moles = All<MollumeScript>().Where(m => m.enabled).ToList();
+		var spawned = moles.Select(m => m.transform.position).ToList();
 		s.Do("wait 240");
 		Assert.Contains(near, g => Mathf.Abs(g.transform.position.x - before[near.IndexOf(g)].x) > 0.2f);
+		Assert.Contains(moles, m => Mathf.Abs(m.transform.position.x - spawned[moles.IndexOf(m)].x) > 0.2f);
 
 		GelfisScript target = near.Where(g => g && g.enabled && g.name == "Gelfis(Clone)" && Open(g) != Vector3.zero).OrderBy(Distance).First();
 		// Creatures crowding it would take the shot instead.

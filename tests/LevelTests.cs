@@ -46,6 +46,9 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		var tiles = All<Tile>();
 		Assert.Contains(tiles, t => t.isSurface);
 		Assert.DoesNotContain(tiles, t => t.isSurface && t.transform.position.y < 0);
+		// Dirt on the surface grows its foliage just above it.
+		Tile top = tiles.First(t => t.isSurface && t.breakable);
+		Assert.Contains(All<Transform>(), f => f.name == "Foliage(Clone)" && Mathf.Abs(f.position.x - top.transform.position.x) < 0.01f && f.position.y > top.transform.position.y + 0.8f);
 		Tile buried = tiles.First(t => t.fullyObscured && t.collider);
 		Assert.All(buried.GetComponent<MeshFilter>().mesh.colors, c => Assert.Equal(0f, c.a, 3));
 		Tile open = tiles.First(t => t.obscuredDirections == 0 || (!t.fullyObscured && !t.isSurface));
@@ -59,6 +62,16 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.True(enemies.Count > 0);
 		Assert.All(enemies, e => Assert.InRange(e.transform.localScale.x, 0.89f, 1.11f));
 		Assert.Contains(All<RoomInfo>(), r => r.enemyCount > 0);
+		// The level's table stays cumulative from its raw rates up to 1; ruins rooms merge in their own Mollume
+		// rate (4 of 9.5) and spawn it; every kind spawns.
+		float[] table = CaveManager.processedEnemySpawns.Select(m => m.rate).ToArray();
+		Assert.Equal(2 / 6.5f, table[0], 3);
+		Assert.Equal(table.OrderBy(r => r), table);
+		Assert.Equal(1f, table.Last(), 3);
+		var ruins = All<RoomInfo>().Where(r => r.name.StartsWith("Ruins")).ToList();
+		Assert.All(ruins, r => Assert.Equal(4 / 9.5f, r.enemySpawns[5].rate - r.enemySpawns[4].rate, 3));
+		Assert.Contains(All<MollumeScript>(), m => ruins.Any(r => Mathf.Abs(m.transform.position.x - r.transform.position.x - 2) < 2 && Mathf.Abs(m.transform.position.y - r.transform.position.y + 2) < 2));
+		Assert.Equal(6, enemies.Select(e => e.name).Distinct().Count());
 	}
 
 	[Fact]
@@ -81,14 +94,24 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 	[Fact]
 	public void BackgroundsLightenNearWalls()
 	{
+		var tiles = All<Tile>().Where(t => t.collider).Select(t => t.transform.position).ToList();
 		var backgrounds = All<LightenBG>();
-		Assert.Contains(backgrounds, b => b.GetComponent<MeshFilter>().mesh.colors.All(c => c == Color.white));
+		foreach (LightenBG bg in backgrounds)
+		{
+			// The top right vertex lies on the room's corner tile; the middle one is white only with a tile beside it.
+			Color[] colors = bg.GetComponent<MeshFilter>().mesh.colors;
+			Vector3 middle = bg.transform.position;
+			Assert.Equal(1f, colors[24].r);
+			Assert.Equal(tiles.Any(p => Mathf.Abs(p.x - middle.x) < 0.9f && Mathf.Abs(p.y - middle.y) < 0.9f), colors[12].r == 1);
+		}
+		Assert.Contains(backgrounds, b => b.GetComponent<MeshFilter>().mesh.colors[12].r < 0.5f);
 	}
 
 	[Fact]
-	public void DiggingOutATileSwapsItsMeshDropsTheColliderAndSpawnsGibs()
+	public void DiggingOutATileSwapsItsMeshDropsTheColliderAndSpawnsGibsAndContents()
 	{
-		Tile tile = All<Tile>().Last(t => t.breakable && t.fullyObscured);
+		// A tile with the mushroom mesh, which holds a treasure.
+		Tile tile = All<Tile>().Last(t => t.breakable && t.fullyObscured && t.meshEffect);
 		Mesh before = tile.GetComponent<MeshFilter>().sharedMesh;
 		int gibs = GibControl.gibs.length;
 		tile.SendMessage("OnDigOut", CaveManager.DIR_RIGHT);
@@ -98,6 +121,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.NotSame(before, tile.GetComponent<MeshFilter>().sharedMesh);
 		Assert.Equal(gibs + 2, GibControl.gibs.length);
 		Assert.All(Enumerable.Range(gibs, 2), i => Assert.IsType<GameObject>(GibControl.gibs[i]));
+		Assert.Contains(All<Treasure>(), c => c.transform.position == tile.transform.position);
 	}
 }
 

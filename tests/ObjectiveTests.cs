@@ -199,6 +199,11 @@ public class TutorialTests
 		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
 		s.Do("axis Horizontal 1", "wait 60");
 		Assert.Equal("gui: Walk with the arrow keys | 0 | 2", ObjectiveTests.Gui(s));
+		// Drilling down breaks the dirt into its two gibs, with no error.
+		s.Do("axis Horizontal 0", "axis Vertical -1", "down Fire2", "wait 90", "up Fire2");
+		Assert.True(s.Printed("BlocksDrilled 1"));
+		Assert.Equal(2, GibControl.gibs.length);
+		Assert.False(s.Printed("error"));
 	}
 
 	[Fact]

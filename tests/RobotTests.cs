@@ -69,10 +69,10 @@ public class RobotTests : IClassFixture<RobotLevel>
 		return n;
 	}
 
-	// A wall on the cliffs' layer: solid to the robot, not a tile.
+	// A wall on the tiles' layer, solid to the robot (not a tile: nothing drills at it).
 	static GameObject Block(Vector3 at, Vector3 size)
 	{
-		var block = new GameObject("Block", typeof(BoxCollider)) { layer = 12 };
+		var block = new GameObject("Block", typeof(BoxCollider)) { layer = 11 };
 		block.transform.position = at;
 		block.GetComponent<BoxCollider>().size = size;
 		return block;
@@ -119,12 +119,19 @@ public class RobotTests : IClassFixture<RobotLevel>
 
 	// Job 12
 	[Fact]
-	public void TheRobotWalksToAWallJumpsAndJets()
+	public void TheRobotWalksToACliffDrillsAtItInVainJumpsAndJets()
 	{
-		GameObject wall = Block(t.position + new Vector3(3, 0.5f, 0), new Vector3(1, 3, 1));
-		s.Do("axis Horizontal 1", "wait 90");
-		Assert.Equal(wall.transform.position.x - 0.9f, t.position.x, 3);
+		// The left cliff's rock column stands at the surface's left end, one tile wide.
+		float cliff = Session.All<Transform>().Single(c => c.name == "LeftCliff(Clone)").position.x + 3.5f;
+		Stand(cliff + 3 - p.respawnPoint.x);
+		s.Do("axis Horizontal -1", "wait 90");
+		Assert.Equal(cliff + 0.9f, t.position.x, 3);
 		Assert.Equal(0f, p.curVel.x);
+		int errors = s.Matching("error").Count();
+		s.Do("down Fire2", "wait 30", "up Fire2");
+		Assert.Null(p.drillBlock);
+		Assert.Equal(cliff + 0.9f, t.position.x, 3);
+		Assert.Equal(errors, s.Matching("error").Count());
 		float ground = t.position.y;
 		s.Do("axis Horizontal 0", "down Jump", "wait 10");
 		Assert.True(t.position.y > ground + 0.5f);
@@ -135,7 +142,6 @@ public class RobotTests : IClassFixture<RobotLevel>
 		s.Do("up Jump");
 		Until(() => p.IsGrounded() != 0);
 		Assert.Equal(ground, t.position.y, 3);
-		UnityEngine.Object.Destroy(wall);
 	}
 
 	// A block just off each side or corner of the robot's box (0.8 x 0.7) in the sky; the robot moves at it at walking speed.
