@@ -22,7 +22,7 @@ public static class Host
 		Engine.LoadScene(scene);
 	}
 
-	// One command line: wait N, down NAME, up NAME, axis NAME V, mouse X Y.
+	// One command line: wait N, down NAME, up NAME, axis NAME V, mouse X Y, send OBJECT METHOD ARG (as the page's reply).
 	public static void Command(string line)
 	{
 		string[] p = line.Trim().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
@@ -36,6 +36,7 @@ public static class Host
 			case "up": Input.Release(p[1]); break;
 			case "axis": Input.SetAxis(string.Join(" ", p, 1, p.Length - 2), Number(p[p.Length - 1])); break;
 			case "mouse": Input.SetMouse(Number(p[1]), Number(p[2])); break;
+			case "send": GameObject.Find(p[1]).SendMessage(p[2], string.Join(" ", p, 3, p.Length - 3)); break;
 			default: Console.Error.WriteLine("unknown command: " + line); break;
 		}
 	}

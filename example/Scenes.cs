@@ -132,11 +132,7 @@ public static class Scenes
 		caves.landingSite = Clump("LandingSite", rock, 0);
 		caves.leftCliff = Cliff("LeftCliff");
 		caves.rightCliff = Cliff("RightCliff");
-		caves.beamEffectA = Effect("BeamEffectA", 1);
-		Obj("BeamSparks", Vector3.zero, caves.beamEffectA, typeof(ParticleEmitter), typeof(DetachFromParent), typeof(DestroySelf)).GetComponent<DestroySelf>().lifetime = 2;
-		// The second beam flashes the screen white as the robot arrives.
-		caves.beamEffectB = Effect("BeamEffectB", 1);
-		caves.beamEffectB.gameObject.AddComponent<BlindPlayer>();
+		BeamEffects(out caves.beamEffectA, out caves.beamEffectB);
 		generator.GetComponent<GibControl>().maxGibs = 30;
 
 		GameObject player = PlayerObject(new Vector3(0, 10, 0));
@@ -150,11 +146,19 @@ public static class Scenes
 		Sky(player);
 	}
 
+	// The beam-down: sparks that stay where the beam appeared, then a second beam that flashes the screen white as the robot arrives.
+	static void BeamEffects(out Transform a, out Transform b)
+	{
+		a = Effect("BeamEffectA", 1, beam => Obj("BeamSparks", Vector3.zero, beam, typeof(ParticleEmitter), typeof(DetachFromParent), typeof(DestroySelf)).GetComponent<DestroySelf>().lifetime = 2);
+		b = Effect("BeamEffectB", 1, beam => beam.gameObject.AddComponent<BlindPlayer>());
+	}
+
 	// Clouds over the surface: a sky emitter that follows the robot across, and a volumetric cloud.
 	static void Sky(GameObject player)
 	{
 		GameObject sky = Obj("Sky", new Vector3(0, 20, 30), null, typeof(ParticleEmitter), typeof(SkyParticleSystem), typeof(FollowTargetScript));
-		Emitter(sky, 0).emit = false;
+		ParticleEmitter emitter = Emitter(sky, 0);
+		emitter.emit = emitter.useWorldSpace = false;
 		var clouds = sky.GetComponent<SkyParticleSystem>();
 		clouds.cloudPosStart = new Vector3(-40, 0, 0);
 		clouds.cloudPosEnd = new Vector3(40, 10, 10);
@@ -167,8 +171,12 @@ public static class Scenes
 		follow.followX = true;
 		follow.offset = new Vector3(0, 20, 30);
 		GameObject cloud = Obj("Cloud", new Vector3(0, 40, 40), null, typeof(EllipsoidParticleEmitter), typeof(VolumetriccloudScript));
-		Emitter(cloud, 20).emit = false;
 		var volume = cloud.GetComponent<VolumetriccloudScript>();
+		// Its particles live on around the cloud, spread over the CloudHeight that its colours are shaded across.
+		var puffs = (EllipsoidParticleEmitter)Emitter(cloud, 20);
+		puffs.emit = puffs.useWorldSpace = false;
+		puffs.minEnergy = puffs.maxEnergy = 100000;
+		puffs.ellipsoid = new Vector3(2, 1, 1) * volume.CloudHeight;
 		volume.CloudColor = Color.grey;
 		volume.CloudHighlight = Color.white;
 	}
@@ -209,8 +217,7 @@ public static class Scenes
 		tutorial.guiScript.minimapOffset = new Vector2(2, 0);
 		tutorial.landingPos = player.transform.position;
 		tutorial.terrainParent = terrain.transform;
-		tutorial.beamEffectA = Effect("BeamEffectA", 1);
-		tutorial.beamEffectB = Effect("BeamEffectB", 1);
+		BeamEffects(out tutorial.beamEffectA, out tutorial.beamEffectB);
 		tutorial.beamSpawnDelay = tutorial.shipDelay = 0.5f;
 		PlayerLight(player, caves);
 		Hint(tutorial.guiScript, "Walk with the arrow keys", 0, new Vector3(3, 2.5f, 0)).toIncrement = true;
@@ -256,10 +263,11 @@ public static class Scenes
 	// Glowing mushrooms on a tile: an emitter that runs only near the robot, with a flickering light.
 	static Transform Mushrooms()
 	{
-		Transform effect = Effect("Mushrooms", 0);
-		effect.gameObject.AddComponent<TurnOffWhenOffscreen>();
-		Obj("Glow", Vector3.zero, effect, typeof(Light), typeof(LightRandomPulse));
-		return effect;
+		return Effect("Mushrooms", 0, effect =>
+		{
+			effect.gameObject.AddComponent<TurnOffWhenOffscreen>();
+			Obj("Glow", Vector3.zero, effect, typeof(Light), typeof(LightRandomPulse));
+		});
 	}
 
 	// The gas pocket a dug tile may set off: branching fire, smoke and sparks, a fading light, shrapnel and a
@@ -464,8 +472,9 @@ public static class Scenes
 		return Prefab(cliff).transform;
 	}
 
-	// A short-lived effect: an emitter that stops after lifetime seconds and an object that goes a second later.
-	static Transform Effect(string name, float lifetime)
+	// A short-lived effect: an emitter that stops after lifetime seconds and an object that goes a second later;
+	// parts adds what else it carries before it is made a prefab.
+	static Transform Effect(string name, float lifetime, Action<Transform> parts = null)
 	{
 		GameObject effect = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
 		Emitter(effect, 5);
@@ -474,6 +483,7 @@ public static class Scenes
 			effect.AddComponent<TimedStopEmitting>().lifetime = (int)lifetime;
 			effect.AddComponent<DestroySelf>().lifetime = (int)lifetime + 1;
 		}
+		parts?.Invoke(effect.transform);
 		return Prefab(effect).transform;
 	}
 

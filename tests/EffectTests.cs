@@ -26,6 +26,7 @@ public class EffectTests
 		fading.GetComponent<LightFadeWithTime>().lifetime = 1;
 		Transform mushrooms = Spawn(TilePrefab(caves).tileMeshDataArray[1].meshEffect, Vector3.zero);
 		Light glow = mushrooms.GetComponentInChildren(typeof(Light)) as Light;
+		Assert.Single(Session.All<Light>(), l => l.name == "Glow");
 		AudioListener.volume = 0.5f;
 		Spawn(caves.beamEffectB, Vector3.zero);
 		Frames(30);
@@ -47,13 +48,17 @@ public class EffectTests
 		Frames(2);
 		var sky = GameObject.Find("Sky").particleEmitter;
 		Assert.Equal(30, sky.particleCount);
+		// Its particles are placed in the Sky's own space, so they move with it.
+		Assert.False(sky.useWorldSpace);
 		var cloud = GameObject.Find("Cloud");
 		Assert.Equal(20, cloud.particleEmitter.particleCount);
 		Assert.InRange(cloud.transform.position.y, 20, 100);
 		Assert.Equal(40f, cloud.transform.position.z);
-		Transform beam = Spawn(caves.beamEffectA, Vector3.zero);
+		Transform beam = Spawn(caves.beamEffectA, new Vector3(3, 4, 0));
 		Frames(1);
+		// Its sparks came with it and were left where it appeared.
 		Assert.Null(beam.Find("BeamSparks"));
+		Assert.Equal(beam.position, GameObject.Find("BeamSparks").transform.position);
 		Frames(65);
 		Assert.False(beam.particleEmitter.emit);
 		Assert.True(beam);

@@ -38,6 +38,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.Equal(player.GetComponent<Player>().respawnPoint.x, player.transform.position.x, 3);
 		Assert.True(player.transform.position.y > 0);
 		Assert.Same(player.GetComponent<Player>(), caves.cameraScript.target);
+		Assert.Equal(20, GameObject.Find("Cloud").particleEmitter.particleCount);
 	}
 
 	[Fact]

@@ -127,7 +127,7 @@ public class FuelCellTests
 	[Fact]
 	public void CarriedFuelCellCountsDownFromTheLevelsDistancesQuakesAndKillsTheRobotAtZero()
 	{
-		var s = new Session("Generator", seed: 7);
+		var s = new Session("Generator", seed: 8);
 		var caves = Session.Find<CaveManager>();
 		// A short escape: the cells' own time scale, set on the treasure rooms before they are placed.
 		foreach (Transform room in caves.rooms)
@@ -196,6 +196,8 @@ public class TutorialTests
 		Assert.Equal(tutorial.landingPos, robot.GetComponent<Player>().respawnPoint);
 		Assert.Equal(0f, robot.position.x, 2);
 		Assert.Same(robot.GetComponent<Player>(), tutorial.cameraScript.target);
+		// The beam-down whitened the screen (the whiteout silences the listener while it lasts).
+		Assert.Equal(0f, AudioListener.volume);
 		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
 		s.Do("axis Horizontal 1", "wait 60");
 		Assert.Equal("gui: Walk with the arrow keys | 0 | 2", ObjectiveTests.Gui(s));

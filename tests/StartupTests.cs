@@ -32,8 +32,7 @@ public class StartupTests
 		var evals = s.Matching("eval ").ToList();
 		Assert.Equal(2, evals.Count);
 		Assert.Contains("initAPI('Kongregate', 'OnKongregateAPILoaded')", evals[0]);
-		GameObject.Find("Kongregate").SendMessage("OnKongregateAPILoaded", "user");
-		s.Do("wait 120");
+		s.Do("send Kongregate OnKongregateAPILoaded user", "wait 120");
 		Assert.Equal(2, s.Matching("eval ").Count());
 	}
 
