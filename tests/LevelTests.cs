@@ -7,7 +7,7 @@ using static Session;
 // One generated level, shared by the tests that read it (generating takes a few seconds).
 public class GeneratedLevel
 {
-	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 900");
+	public readonly Session Session = new Session("Generator", seed: 32).Do("wait 900");
 }
 
 public class LevelTests : IClassFixture<GeneratedLevel>
