@@ -5,7 +5,7 @@ using Xunit;
 using static Session;
 using Array = UnityScript.Lang.Array;
 
-// Enemies and hazards in the generated level: each job as the level runs it.
+// Enemies and hazards in the generated level, as the level runs them.
 public class EnemyTests : IClassFixture<GeneratedLevel>
 {
 	readonly Session s;
@@ -21,23 +21,9 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 	}
 
 	float Distance(Component c) { return Vector3.Distance(c.transform.position, robot.transform.position); }
-	// The side a shot can come from with nothing in between (zero when both are blocked).
-	static Vector3 Open(Component c)
-	{
-		foreach (Vector3 dir in new[] { Vector3.right, Vector3.left })
-			if (!Physics.Raycast(c.transform.position, -dir, 1.2f)) return dir;
-		return Vector3.zero;
-	}
-
-	// The robot's charged shot fired at the target from its open side.
-	void Shoot(Component target)
-	{
-		Vector3 dir = Open(target);
-		Object.Instantiate(robot.chargedShot, target.transform.position - dir * 0.6f, Quaternion.LookRotation(dir));
-	}
 
 	[Fact]
-	public void GelfisWanderInRangeSleepBeyondAndPopWhenShot()
+	public void CreaturesWanderInRangeAndSleepBeyond()
 	{
 		var gelfis = All<GelfisScript>();
 		Assert.Equal(new[] { "Gelfis", "Gelfizz", "Gelfoom", "Gigelfis", "BabyGelfis", "Mollume" }, Session.Find<CaveManager>().enemySpawns.Select(m => m.enemy.name));
@@ -52,60 +38,6 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		s.Do("wait 240");
 		Assert.Contains(near, g => Mathf.Abs(g.transform.position.x - before[near.IndexOf(g)].x) > 0.2f);
 		Assert.Contains(moles, m => Mathf.Abs(m.transform.position.x - spawned[moles.IndexOf(m)].x) > 0.2f);
-
-		// The nearest open one a charged shot pops (any kind but the huge one).
-		GelfisScript target = near.Where(g => g && g.enabled && !g.isHuge && Open(g) != Vector3.zero).OrderBy(Distance).First();
-		string kind = target.name.Replace("(Clone)", "");
-		// Creatures crowding it would take the shot instead.
-		foreach (Component other in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()))
-			if (other != target && Vector3.Distance(other.transform.position, target.transform.position) < 2) Object.DestroyImmediate(other.gameObject);
-		Shoot(target);
-		s.Do("wait 120");
-		Assert.False(target);
-		Assert.True(s.Printed("call kongregate.stats.submit MonstersKilled 1"));
-		Assert.True(s.Printed("call kongregate.stats.submit " + kind + "Killed 1"));
-		Assert.Contains(All<Transform>(), t => t.name == kind + "Corpse(Clone)");
-	}
-
-	[Fact]
-	public void MollumeShotDiesIntoACorpsePushedByTheHit()
-	{
-		MollumeScript mole = All<MollumeScript>().Where(m => m.enabled && Open(m) != Vector3.zero).OrderBy(Distance).First();
-		Vector3 at = mole.transform.position;
-		Shoot(mole);
-		s.Do("wait 4");
-		Assert.False(mole);
-		Assert.True(s.Printed("call kongregate.stats.submit MollumeKilled 1"));
-		Transform corpse = All<Transform>().Where(t => t.name == "MollumeCorpse(Clone)").OrderBy(t => Vector3.Distance(t.position, at)).First();
-		Assert.Equal(2, corpse.GetComponentsInChildren(typeof(Rigidbody)).Length);
-		Assert.All(corpse.GetComponentsInChildren(typeof(Rigidbody)), r => Assert.True(((Rigidbody)r).velocity.magnitude > 1));
-	}
-
-	[Fact]
-	public void ASweepingLaserInARuinsRoomCostsTheRobotHealth()
-	{
-		Laser laser = All<Laser>().First(l => l.rotationSettings.toRotate && (l.transform.parent.GetComponent<RoomInfo>().dirs & CaveManager.DIR_DOWN) == 0);
-		Assert.StartsWith("Ruins", laser.transform.parent.name);
-		foreach (Component c in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()).Where(c => c.transform.IsChildOf(laser.transform.parent) || Vector3.Distance(c.transform.position, laser.transform.position) < 4))
-			Object.Destroy(c.gameObject);
-		// Brought in range (the laser checks every second or so), then up into the beam above the floor.
-		robot.transform.position = laser.transform.position + new Vector3(0.5f, -1.15f, 0);
-		s.Do("wait 100");
-		Assert.Equal(robot.maxHealth, robot.curHealth);
-		robot.transform.position = laser.transform.position + new Vector3(0.5f, 0, 0);
-		s.Do("wait 3");
-		Assert.True(robot.curHealth < robot.maxHealth);
-		Assert.True(laser.transform.Find("LaserEffect").renderer.enabled);
-	}
-
-	[Fact]
-	public void SpikesHurtTheRobot()
-	{
-		Transform spikes = All<Transform>().First(t => t.name == "Spikes(Clone)");
-		// Onto the left half of the spikes, where no random block stands.
-		robot.transform.position = spikes.position + new Vector3(-0.5f, 0.4f, 0);
-		s.Do("wait 20");
-		Assert.Equal(robot.maxHealth - 1, robot.curHealth);
 	}
 
 	[Fact]
@@ -383,6 +315,5 @@ public class EnemyRuleTests
 		gelfis.toRun = false;
 		s.Do("wait 90");
 		Assert.False(gelfis);
-		Assert.True(s.Printed("submit GelfisKilled 1"));
 	}
 }

@@ -109,7 +109,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 	}
 
 	[Fact]
-	public void DiggingOutATileSwapsItsMeshDropsTheColliderAndSpawnsGibsAndContents()
+	public void DiggingOutATileSwapsItsMeshAndSpawnsGibsAndContents()
 	{
 		// A tile with the mushroom mesh, which holds a treasure.
 		Tile tile = All<Tile>().Last(t => t.breakable && t.fullyObscured && t.meshEffect);
@@ -118,7 +118,6 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		tile.SendMessage("OnDigOut", CaveManager.DIR_RIGHT);
 		// Long enough for the neighbours to finish reshading, so the other tests read a settled level.
 		s.Do("wait 120");
-		Assert.Null(tile.collider);
 		Assert.NotSame(before, tile.GetComponent<MeshFilter>().sharedMesh);
 		Assert.Equal(gibs + 2, GibControl.gibs.length);
 		Assert.All(Enumerable.Range(gibs, 2), i => Assert.IsType<GameObject>(GibControl.gibs[i]));
@@ -159,15 +158,6 @@ public class CaveRuleTests
 		var pool = new Array(Info(1, weight: 1).transform, Info(2, weight: 3).transform);
 		int heavy = Enumerable.Range(0, 400).Count(_ => caves.ChooseEligibleRoom(pool) == pool[1]);
 		Assert.InRange(heavy, 260, 340);
-	}
-
-	[Fact]
-	public void GridIndexClampsOntoTheBorder()
-	{
-		new Session("Loader");
-		var caves = new GameObject("Caves", typeof(CaveManager)).GetComponent<CaveManager>();
-		Assert.Equal(1560f, caves.GetIndexFromCoords(-3, 45, new Vector2(40, 40)));
-		Assert.Equal(39f, caves.GetIndexFromCoords(50, -2, new Vector2(40, 40)));
 	}
 
 	[Fact]

@@ -44,20 +44,14 @@ public class MenuTests
 		s.Do("mouse 300 263", "down mouse0", "wait 1", "mouse 550 263", "wait 1", "up mouse0");
 		Assert.Equal(1f, Options.ambientBrightness);
 		Assert.Contains("AmbientBrightness\tfloat\t1", s.Prefs);
-		s.Do(Click(300, 76));
-		Assert.False(options.enabled);
-		Assert.Equal("gui:", s.Lines.Last().Split(' ', 2)[1]);
-	}
-
-	[Fact]
-	public void QualitySliderSnapsToTheNearestLevel()
-	{
-		var s = Menu().Do("mouse 300 225", "wait 1", Click(300, 225));
-		// 2.6 of 0..5 is 260 px along the 500 px track that starts at x 50.
+		// Quality snaps to the nearest level: 2.6 of 0..5 is 260 px along the 500 px track that starts at x 50.
 		s.Do("mouse 310 163", "down mouse0", "wait 1", "up mouse0");
 		Assert.Equal(QualityLevel.Good, QualitySettings.currentLevel);
 		Assert.Contains("Quality\tint\t3", s.Prefs);
 		Assert.Contains("| Good |", s.Lines.Last());
+		s.Do(Click(300, 76));
+		Assert.False(options.enabled);
+		Assert.Equal("gui:", s.Lines.Last().Split(' ', 2)[1]);
 	}
 
 	[Fact]

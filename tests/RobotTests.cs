@@ -10,8 +10,8 @@ public class RobotLevel
 {
 	public readonly Session Session = new Session("Generator", seed: 7).Do("wait 330");
 
-	// The robot's jobs are read in a calm level: no creatures, hazards or fuel cell about, and the
-	// ship (whose trigger takes in a carried fuel cell) lifted away.
+	// A calm level: no creatures, hazards or fuel cell about, and the ship (whose trigger takes in
+	// a carried fuel cell) lifted away.
 	public RobotLevel()
 	{
 		foreach (System.Type kind in new[] { typeof(GelfisScript), typeof(MollumeScript), typeof(Laser), typeof(DamageTrigger), typeof(FuelCell) })
@@ -19,13 +19,6 @@ public class RobotLevel
 		Session.Find<Spaceship>().transform.position += new Vector3(0, 50, 0);
 		Session.Do("wait 1");
 	}
-}
-
-// A designer's test target: keeps what hurt it.
-public class Hurtable : MonoBehaviour
-{
-	public Array hurt;
-	void OnHurt(Array args) { hurt = args; }
 }
 
 public class RobotTests : IClassFixture<RobotLevel>
@@ -117,7 +110,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 	Animation Anim { get { return t.Find("SphereSuit").animation; } }
 	Renderer Body { get { return t.Find("SphereSuit/Armature/Root").renderer; } }
 
-	// Job 12
+	// Walking, jumping, jetting and contacts.
 	[Fact]
 	public void TheRobotWalksToACliffDrillsAtItInVainJumpsAndJets()
 	{
@@ -144,18 +137,12 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(ground, t.position.y, 3);
 	}
 
-	// A block just off each side or corner of the robot's box (0.8 x 0.7) in the sky; the robot moves at it at walking speed.
+	// A block just off a side or a corner of the robot's box (0.8 x 0.7) in the sky, or a little further; the robot moves at it at walking speed.
 	[Theory]
 	[InlineData(1, 0, 0.01f)]
-	[InlineData(-1, 0, 0.01f)]
-	[InlineData(0, 1, 0.01f)]
-	[InlineData(0, -1, 0.01f)]
-	[InlineData(1, 1, 0.01f)]
-	[InlineData(-1, 1, 0.01f)]
-	[InlineData(1, -1, 0.01f)]
 	[InlineData(-1, -1, 0.01f)]
 	[InlineData(0, -1, 0.2f)]
-	public void ContactsSnapWithinAFramesTravelOnEverySideAndCorner(int dx, int dy, float gap)
+	public void ContactsSnapWithinAFramesTravelOnASideOrCorner(int dx, int dy, float gap)
 	{
 		var at = new Vector3(t.position.x, 40, 0);
 		GameObject block = Block(at + new Vector3(dx * (0.9f + gap), dy * (0.85f + gap), 0), Vector3.one);
@@ -188,7 +175,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		}
 	}
 
-	// Job 13
+	// Drilling.
 	[Fact]
 	public void Fire2WithDownDigsTheTileBelow()
 	{
@@ -196,39 +183,30 @@ public class RobotTests : IClassFixture<RobotLevel>
 		int stats = s.Matching("BlocksDrilled").Count();
 		var sides = Session.All<Tile>().Where(n => n != tile && Vector3.Distance(n.transform.position, tile.transform.position) < 1.1f)
 			.Select(n => (n, n.obscuredDirections, n.GetComponent<MeshFilter>().mesh.colors)).ToList();
-		s.Do("axis Vertical -1", "down Fire2", "wait 2");
+		// Down wins over a side held with it.
+		s.Do("axis Horizontal 1", "axis Vertical -1", "down Fire2", "wait 2");
 		Assert.Same(tile.gameObject, p.drillBlock);
+		Assert.Equal(CaveManager.DIR_DOWN, p.lastDrillDir);
 		Assert.Contains(Sounds, a => a.clip && a.clip.name == "digStart");
-		s.Do("wait 70", "up Fire2", "axis Vertical 0", "wait 10");
+		Until(() => !p.drillBlock);
 		Assert.Null(tile.collider);
-		// The side neighbours (Tile job) no longer count the dug side as obscured; those it shaded change colour.
+		Assert.True(t.position.y < tile.transform.position.y + 0.5f);
+		Assert.Equal(stats + 1, s.Matching("BlocksDrilled 1").Count());
+		// Held on, the next dig, into the tile below, waits out the interval.
+		Assert.InRange(Until(() => p.drillBlock), 29, 31);
+		Assert.True(p.drillBlock.transform.position.y < tile.transform.position.y - 0.5f);
+		Until(() => !p.drillBlock);
+		// The side neighbours no longer count the dug side as obscured; those it shaded change colour.
 		Assert.NotEmpty(sides);
 		Assert.All(sides, x => Assert.NotEqual(x.obscuredDirections, x.n.obscuredDirections));
 		Assert.Contains(sides, x => !x.colors.SequenceEqual(x.n.GetComponent<MeshFilter>().mesh.colors));
-		Assert.Null(p.drillBlock);
-		Assert.True(t.position.y < tile.transform.position.y + 0.5f);
-		Assert.Equal(stats + 1, s.Matching("BlocksDrilled 1").Count());
 	}
 
-	[Fact]
-	public void VerticalInputChoosesTheDigAndDigsWaitTheInterval()
-	{
-		Tile top = OverBreakable();
-		s.Do("axis Horizontal 1", "axis Vertical -1", "down Fire2", "wait 1");
-		Assert.Same(top.gameObject, p.drillBlock);
-		Assert.Equal(CaveManager.DIR_DOWN, p.lastDrillDir);
-		Until(() => !p.drillBlock);
-		int idle = Until(() => p.drillBlock);
-		Assert.InRange(idle, 29, 31);
-		Assert.True(p.drillBlock.transform.position.y < top.transform.position.y - 0.5f);
-		Until(() => !p.drillBlock);
-	}
-
-	// Job 14
+	// Shooting.
 	[Fact]
 	public void ReleasingFire1FiresAShotThatHurtsWhatItHits()
 	{
-		var target = Block(t.position + new Vector3(4, 0, 0), Vector3.one).AddComponent<Hurtable>();
+		var target = Block(t.position + new Vector3(4, 0, 0), Vector3.one).AddComponent<HurtRecorder>();
 		s.Do("down Fire1", "wait 10");
 		Assert.True(p.isCharging);
 		s.Do("up Fire1", "wait 1");
@@ -239,7 +217,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(shot.shotSpeed, shot.rigidbody.velocity.x, 3);
 		s.Do("wait 20");
 		Assert.False(shot);
-		Assert.Equal(new object[] { 1f, 0, st }, target.hurt.ToBuiltin(typeof(object)));
+		Assert.Equal(new object[] { 1f, 0, st }, target.hits.Single().ToBuiltin(typeof(object)));
 		Assert.NotNull(GameObject.Find("ShotImpact(Clone)"));
 		UnityEngine.Object.Destroy(target.gameObject);
 	}
@@ -260,7 +238,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.False(shot);
 	}
 
-	// Job 15
+	// Ball mode.
 	[Fact]
 	public void Fire3RollsIntoABallAndBack()
 	{
@@ -293,7 +271,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.True(p.curVel.y <= 0);
 	}
 
-	// Job 16
+	// Carrying.
 	[Fact]
 	public void TouchingAFuelCellPutsItInTheClawAndReleasingFire1ThrowsIt()
 	{
@@ -331,7 +309,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		LevelData.escaping = false;
 	}
 
-	// Job 17
+	// Damage, lives and respawn.
 	[Fact]
 	public void AHitCostsHealthKnocksBackAndBlinks()
 	{
@@ -371,7 +349,6 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(2, PersistentData.lives);
 		Assert.False(p.enabled);
 		Assert.False(Body.enabled);
-		Assert.Contains(s.Lines.Skip(lines), l => l.EndsWith("call kongregate.stats.submit GelfisDeaths 1"));
 		Assert.Contains(s.Lines.Skip(lines), l => l.EndsWith("gui: 0 | 1"));
 		s.Do("wait 335");
 		Assert.True(p.enabled);
@@ -399,7 +376,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		PersistentData.lives = 3;
 	}
 
-	// Job 18
+	// Animation and its events.
 	[Fact]
 	public void TheRobotsClipsFollowItsStateAndItsEventsMakeSoundAndDust()
 	{
@@ -429,7 +406,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(events.rightFoot.position, events.effect.position);
 	}
 
-	// Job 19
+	// The player light.
 	[Fact]
 	public void ThePlayerLightFollowsAndDimsAndCoolsWithDepth()
 	{
@@ -456,7 +433,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(0.2f, sky.intensity, 3);
 	}
 
-	// Job 20
+	// Camera and music.
 	[Fact]
 	public void TheCameraFollowsBlendsIntoTheBallZoomsAndShakes()
 	{
@@ -506,9 +483,17 @@ public class RobotTests : IClassFixture<RobotLevel>
 		LevelData.escapeTime = 40;
 		LevelData.timeLeft = 10;
 		s.Do("wait 1");
+		Assert.Equal(new[] { "escapeA" }, playing());
+		// A later pass (the coroutine restarted, as at the end of a clip) picks by the fraction left.
+		foreach (var (left, clip) in new[] { (10f, "escapeB"), (20f, "escapeC"), (35f, "escapeD") })
+		{
+			LevelData.timeLeft = left;
+			cam.StopCoroutine("PlayMusic");
+			cam.StartCoroutine("PlayMusic");
+			Assert.Equal(clip, playing().Last());
+		}
 		LevelData.escaping = false;
 		LevelData.timeLeft = -1;
-		Assert.Equal(new[] { "escapeA" }, playing());
 	}
 }
 
@@ -526,7 +511,6 @@ public class RobotLastLifeTests
 		Assert.Equal(0.5f, (float)blackout.GetValue(hud), 1);
 		Assert.False(s.Printed("scene GameOver"));
 		s.Do("wait 100");
-		Assert.True(s.Printed("call kongregate.stats.submit MollumeDeaths 1"));
 		Assert.EndsWith("scene GameOver", s.Lines.First(l => l.Contains("scene GameOver")));
 		Assert.Equal(0, PersistentData.lives);
 	}

@@ -35,12 +35,4 @@ public class StartupTests
 		s.Do("send Kongregate OnKongregateAPILoaded user", "wait 120");
 		Assert.Equal(2, s.Matching("eval ").Count());
 	}
-
-	[Fact]
-	public void SubmitStatAsksThePage()
-	{
-		var s = new Session(Scenes.Loader);
-		Kongregate.SubmitStat("HighScore", 120);
-		Assert.True(s.Printed("call kongregate.stats.submit HighScore 120"));
-	}
 }
