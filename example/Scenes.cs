@@ -32,8 +32,6 @@ public static class Scenes
 	static void BuildMainMenu()
 	{
 		GameObject cam = Obj("Camera", Vector3.zero, null, typeof(Camera), typeof(AudioSource), typeof(MainMenu), typeof(Options));
-		cam.tag = "MainCamera";
-		cam.audio.playOnAwake = false;
 		var options = OptionsScreen(cam);
 		options.enabled = false;
 		var menu = cam.GetComponent<MainMenu>();
@@ -43,7 +41,7 @@ public static class Scenes
 		menu.tutorialMessageTexture = Blank();
 		menu.highlightSound = Sound("highlight");
 		menu.selectSound = Sound("select");
-		Suit("IdleBase");
+		Suit();
 		Panel("PlayPlane", new Vector3(-1.5f, 0, 4));
 		Panel("OptionsPlane", new Vector3(0, 0, 4));
 		Panel("CreditsPlane", new Vector3(1.5f, 0, 4));
@@ -55,8 +53,6 @@ public static class Scenes
 	{
 		GameObject pivot = Obj("Pivot", Vector3.zero, null);
 		GameObject cam = Obj("Camera", new Vector3(0, 0, -30), pivot.transform, typeof(Camera), typeof(AudioSource), typeof(LevelSelect), typeof(CaveManager));
-		cam.tag = "MainCamera";
-		cam.audio.playOnAwake = false;
 		Music(Obj("Music", cam.transform.position, cam.transform));
 		GameObject planet = Obj("Planet", Vector3.zero, null, typeof(SphereCollider), typeof(MeshRenderer));
 		planet.layer = PlanetLayer;
@@ -79,7 +75,7 @@ public static class Scenes
 	// Game over: the dead suit, the music and the screen's script.
 	static void BuildGameOver()
 	{
-		Suit("Dead");
+		Suit();
 		Music(Obj("Music", Vector3.zero, null));
 		var gui = Obj("GameOverGUI", Vector3.zero, null, typeof(GameOverGUI)).GetComponent<GameOverGUI>();
 		gui.gSkin = Skin("Game Over", "Final Score", "Final Score Numbers", "Press Any Key");
@@ -243,7 +239,6 @@ public static class Scenes
 		go.layer = TileLayer;
 		if (breakable) go.tag = "BreakableTile";
 		go.GetComponent<MeshFilter>().sharedMesh = Quad();
-		go.renderer.sharedMaterial = Mat();
 		var t = go.GetComponent<Tile>();
 		t.breakable = breakable;
 		if (breakable) t.surfaceFoliage = Prefab(Obj("Foliage", Vector3.zero, null, typeof(MeshRenderer))).transform;
@@ -297,7 +292,7 @@ public static class Scenes
 		shrapnel.transform.localScale = Vector3.one * 0.1f;
 		shrapnel.GetComponent<DestroySelf>().lifetime = 3;
 		script.explosionShrapnel = Prefab(shrapnel).transform;
-		DamageTrigger blast = DamageZone(boom.transform, new Vector3(2.4f, 2.4f, 3), 0);
+		DamageTrigger blast = DamageZone(boom.transform, new Vector3(2.4f, 2.4f, 3));
 		blast.name = "ExplodeRadius";
 		blast.lifetime = 0.25f;
 		blast.damage = 2;
@@ -354,7 +349,6 @@ public static class Scenes
 		}
 		GameObject bg = Obj("Background", room.transform.position + new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 1), room.transform, typeof(MeshFilter), typeof(MeshRenderer), typeof(LightenBG));
 		bg.GetComponent<MeshFilter>().sharedMesh = Backdrop();
-		bg.renderer.sharedMaterial = Mat();
 		// Treasure rooms hold the fuel cell, rooms open downward a treasure, other dead ends are secret rooms.
 		Vector3 middle = new Vector3(RoomTiles / 2f, -RoomTiles / 2f, 0);
 		if (treasure) FuelCellObject(middle + Vector3.left * 0.5f, room.transform);
@@ -392,7 +386,7 @@ public static class Scenes
 		Emitter(Obj("Centre Glow", position, cell.transform, typeof(ParticleEmitter)), 5);
 	}
 
-	// A trigger box on layer 2 (left out of raycasts) with its script: treasure, secret rooms, hint boxes.
+	// A trigger box on layer 2 (left out of raycasts) with its script: treasure, secret rooms, hint boxes, damage zones.
 	static T TriggerBox<T>(string name, Vector3 position, Vector3 size, Transform parent) where T : Component
 	{
 		GameObject go = Obj(name, position, parent, typeof(BoxCollider), typeof(T));
@@ -407,9 +401,7 @@ public static class Scenes
 	static void LaserObject(Transform room, Vector3 offset, bool sweep)
 	{
 		GameObject laser = Obj("Laser", room.position + offset, room, typeof(Laser));
-		GameObject beam = Obj("LaserEffect", laser.transform.position, laser.transform, typeof(MeshFilter), typeof(MeshRenderer));
-		beam.GetComponent<MeshFilter>().sharedMesh = Quad();
-		beam.renderer.sharedMaterial = Mat();
+		Obj("LaserEffect", laser.transform.position, laser.transform, typeof(MeshRenderer)).renderer.sharedMaterial = Mat();
 		foreach (string part in new[] { "LaserImpact", "LaserFire" })
 			Emitter(Obj(part, laser.transform.position, laser.transform, typeof(ParticleEmitter)), 10);
 		var script = laser.GetComponent<Laser>();
@@ -425,20 +417,12 @@ public static class Scenes
 		GameObject hazard = Obj(name, Vector3.zero, null, typeof(ParticleEmitter));
 		Emitter(hazard, 5);
 		if (lifetime > 0) hazard.AddComponent<DestroySelf>().lifetime = (int)Mathf.Ceil(lifetime + 1);
-		DamageZone(hazard.transform, lifetime > 0 ? new Vector3(size, size, 3) : new Vector3(2, 0.3f, 1), 0).lifetime = lifetime;
+		DamageZone(hazard.transform, lifetime > 0 ? new Vector3(size, size, 3) : new Vector3(2, 0.3f, 1)).lifetime = lifetime;
 		return Prefab(hazard).transform;
 	}
 
-	// A damage zone: a trigger on the Ignore Raycast layer (so no mask the scripts cast with meets it) under its parent.
-	static DamageTrigger DamageZone(Transform parent, Vector3 size, float y)
-	{
-		GameObject zone = Obj("DamageZone", parent.position + new Vector3(0, y, 0), parent, typeof(BoxCollider), typeof(DamageTrigger));
-		zone.layer = IgnoreRaycast;
-		var box = zone.GetComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = size;
-		return zone.GetComponent<DamageTrigger>();
-	}
+	// A damage zone under its parent (on the Ignore Raycast layer, so no mask the scripts cast with meets it).
+	static DamageTrigger DamageZone(Transform parent, Vector3 size) { return TriggerBox<DamageTrigger>("DamageZone", parent.position, size, parent); }
 
 	const int IgnoreRaycast = 2;
 
@@ -497,16 +481,11 @@ public static class Scenes
 
 	static ParticleEmitter Emitter(GameObject go, float rate)
 	{
-		ParticleEmitter emitter = go.GetComponent<ParticleEmitter>() ?? go.AddComponent<ParticleEmitter>();
+		ParticleEmitter emitter = go.GetComponent<ParticleEmitter>();
 		emitter.minEmission = emitter.maxEmission = rate;
 		emitter.minEnergy = emitter.maxEnergy = 1;
 		return emitter;
 	}
-
-	static readonly string[] RobotClips = { "AimDown90", "AimUp90", "BallToRobot", "BallToRobotAir", "DrillDownEnd", "DrillDownLoop",
-		"DrillDownStart", "DrillForwardEnd", "DrillForwardLoop", "DrillForwardStart", "DrillUpEnd", "DrillUpLoop", "DrillUpStart",
-		"FallLoop", "FlyBackward", "FlyForward", "FlyUp", "GunAim", "GunFire", "Idle1", "Idle2", "Idle3", "Idle4", "IdleBase", "Jump",
-		"Land", "RobotToBall", "RobotToBallAir", "RunLoop", "RunStart", "RunStop" };
 
 	// The robot: its body, suit armature (claw and drill), jet, drilling and footstep emitters, shots and effects.
 	static GameObject PlayerObject(Vector3 position)
@@ -515,11 +494,10 @@ public static class Scenes
 		player.tag = "Player";
 		player.rigidbody.isKinematic = true;
 		player.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.7f, 0.8f);
-		player.audio.playOnAwake = false;
 		// The suit holds the clips, so their events come to it.
 		GameObject suit = Obj("SphereSuit", position, player.transform, typeof(PlayerAnimationEvents));
 		suit.transform.rotation = Quaternion.Euler(0, 90, 0);
-		Animation anim = Anim(suit, RobotClips);
+		Animation anim = Anim(suit, "Jump", "Land", "RunLoop", "RunStart", "RunStop");
 		anim["RunLoop"].clip.wrapMode = WrapMode.Loop;
 		Events(anim, "RunLoop", "LeftStep", "RightStep");
 		Events(anim, "RunStart", "ServoSound");
@@ -527,7 +505,6 @@ public static class Scenes
 		Events(anim, "Jump", "JumpSound");
 		Events(anim, "Land", "BothStep");
 		GameObject root = Obj("Root", position, Obj("Armature", position, suit.transform).transform, typeof(MeshRenderer));
-		root.renderer.sharedMaterial = Mat();
 		// The suit faces right; the claw's -right points ahead of it, where shots and carried objects go.
 		Obj("ClawBase", position + new Vector3(0.3f, 0, 0), Obj("UpperShield_L", position, root.transform).transform).transform.rotation = Quaternion.Euler(0, 180, 0);
 		Obj("Drill", position + new Vector3(0.4f, 0, 0), Obj("DrillBase", position, Obj("UpperShield_R", position, root.transform).transform).transform);
@@ -585,7 +562,7 @@ public static class Scenes
 	static GameObject Ship()
 	{
 		GameObject ship = Obj("Ship", new Vector3(0, 20, 12), null, typeof(Animation), typeof(BoxCollider), typeof(AudioSource), typeof(Spaceship));
-		Animation anim = Anim(ship, "Entry", "Exit", "Wait");
+		Animation anim = Anim(ship, "Entry", "Exit");
 		Events(anim, "Entry", "PassSound", "MainEnginesOn", "LandingSound", "ShakeCamera", "MainEnginesOff");
 		Events(anim, "Exit", "MainEnginesOn");
 		var trigger = ship.GetComponent<BoxCollider>();
@@ -593,7 +570,6 @@ public static class Scenes
 		// The ship waits 12 units back; its landing trigger is where the robot beams down, 3 below it.
 		trigger.size = new Vector3(2, 3, 2);
 		trigger.center = new Vector3(0, -2, -12);
-		ship.audio.playOnAwake = false;
 		var script = ship.GetComponent<Spaceship>();
 		script.shipArmature = Obj("ShipArmature", ship.transform.position, ship.transform).transform;
 		script.engines = new[] { ShipEngine(ship, -1), ShipEngine(ship, 1) };
@@ -610,7 +586,7 @@ public static class Scenes
 
 	static Transform ShipEngine(GameObject ship, float side)
 	{
-		GameObject engine = Obj("Engine", ship.transform.position + new Vector3(side, -0.5f, 0), ship.transform, typeof(ParticleEmitter), typeof(Light));
+		GameObject engine = Obj("Engine", ship.transform.position + new Vector3(side, -0.5f, 0), ship.transform, typeof(ParticleEmitter));
 		Emitter(engine, 10).emit = false;
 		return engine.transform;
 	}
@@ -619,7 +595,6 @@ public static class Scenes
 	static GameObject LevelCamera(CaveManager caves, GameObject player, GameObject ship)
 	{
 		GameObject cam = Obj("Camera", new Vector3(0, 5, -10), null, typeof(Camera), typeof(SideCamera), typeof(InGameGUI), typeof(Options), typeof(AudioListener), typeof(AudioReverbFilter), typeof(LevelData));
-		cam.tag = "MainCamera";
 		OptionsScreen(cam).enabled = false;
 		var follow = cam.GetComponent<SideCamera>();
 		follow.generator = caves;
@@ -668,9 +643,9 @@ public static class Scenes
 		GameObject model = Obj("Gelfis", Vector3.zero, gelfis.transform, typeof(SkinnedMeshRenderer));
 		model.transform.localScale = Vector3.one * size;
 		model.renderer.sharedMaterial = Mat();
-		Anim(model, "Pain1", "Idle", "Walk");
+		Anim(model);
 		Obj("Head", new Vector3(0, 0.3f * size, 0), Obj("Body", Vector3.zero, Obj("Root", Vector3.zero, Obj("Armature", Vector3.zero, model.transform).transform).transform).transform);
-		DamageZone(gelfis.transform, Vector3.one * (size + 0.2f), 0);
+		DamageZone(gelfis.transform, Vector3.one * (size + 0.2f));
 		var script = gelfis.GetComponent<GelfisScript>();
 		script.isHuge = size >= 1;
 		script.health = health;
@@ -706,8 +681,7 @@ public static class Scenes
 		mole.tag = "Enemy";
 		mole.GetComponent<BoxCollider>().size = new Vector3(0.8f, 0.8f, 0.8f);
 		GameObject model = Obj("Mollume", Vector3.zero, mole.transform, typeof(SkinnedMeshRenderer));
-		model.renderer.sharedMaterial = Mat();
-		Anim(model, "Pain", "Hide", "Attack", "Reveal", "Check", "Run", "Walk", "Idle1", "IdleBase");
+		Anim(model);
 		Obj("Body", Vector3.zero, model.transform);
 		Obj("Head", new Vector3(0.2f, 0.2f, 0), model.transform);
 		for (int vertical = 0; vertical < 2; vertical++)
@@ -718,7 +692,7 @@ public static class Scenes
 			sense.GetComponent<BoxCollider>().size = vertical == 1 ? new Vector3(1, 6, 2) : new Vector3(6, 1, 2);
 			sense.GetComponent<MoleSenseBullet>().isVertical = vertical == 1;
 		}
-		DamageZone(mole.transform, Vector3.one * 0.9f, 0);
+		DamageZone(mole.transform, Vector3.one * 0.9f);
 		var script = mole.GetComponent<MollumeScript>();
 		script.colliderSize = mole.GetComponent<BoxCollider>().size;
 		script.collideLayer = script.hideLayer = 1 << TileLayer;
@@ -755,9 +729,9 @@ public static class Scenes
 		return options;
 	}
 
-	static void Suit(string clip)
+	static void Suit()
 	{
-		Anim(Obj("SphereSuit", new Vector3(0, -1, 6), null), clip);
+		Anim(Obj("SphereSuit", new Vector3(0, -1, 6), null));
 	}
 
 	static void Music(GameObject go)
@@ -808,7 +782,6 @@ public static class Scenes
 	{
 		var mesh = new Mesh { name = "Quad" };
 		mesh.vertices = new[] { new Vector3(-0.5f, -0.5f, 0), new Vector3(0.5f, -0.5f, 0), new Vector3(0.5f, 0.5f, 0), new Vector3(-0.5f, 0.5f, 0) };
-		mesh.triangles = new[] { 0, 2, 1, 0, 3, 2 };
 		mesh.colors = new[] { Color.white, Color.white, Color.white, Color.white };
 		return mesh;
 	}

@@ -2,13 +2,12 @@
 // events, states by name, Play/Stop/CrossFade/Blend/PlayQueued/Rewind, weights fading, and state time
 // that runs while a state plays, sending the events it passes. Nothing is posed.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
+	public enum WrapMode { Default = 0, Once = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 	public enum AnimationBlendMode { Blend, Additive }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
@@ -104,7 +103,7 @@ namespace UnityEngine
 		}
 	}
 
-	public class Animation : Behaviour, IEnumerable, IEngineTick, IEngineClone
+	public class Animation : Behaviour, IEngineTick, IEngineClone
 	{
 		public AnimationClip clip;
 		public bool playAutomatically = true;
@@ -131,9 +130,7 @@ namespace UnityEngine
 			else AddState(clip, newName);
 		}
 
-		public bool isPlaying { get { return states.Any(s => s.enabled); } }
 		public bool IsPlaying(string name) { AnimationState s = Find(name); return s != null && s.enabled; }
-		public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
 
 		// Starts the default clip when the object wakes, as the engine's "play automatically" does.
 		void Awake() { if (playAutomatically && clip) Play(); }
@@ -155,7 +152,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public void CrossFade(string animation) { CrossFade(animation, 0.3f, PlayMode.StopSameLayer); }
 		public void CrossFade(string animation, float fadeLength) { CrossFade(animation, fadeLength, PlayMode.StopSameLayer); }
 		public void CrossFade(string animation, float fadeLength, PlayMode mode)
 		{
@@ -167,8 +163,6 @@ namespace UnityEngine
 		}
 
 		// Fades one state towards a weight, leaving the others alone; blending a stopped state to 0 does nothing.
-		public void Blend(string animation) { Blend(animation, 1f, 0.3f); }
-		public void Blend(string animation, float targetWeight) { Blend(animation, targetWeight, 0.3f); }
 		public void Blend(string animation, float targetWeight, float fadeLength)
 		{
 			AnimationState s = this[animation];
@@ -183,7 +177,6 @@ namespace UnityEngine
 
 		// Starts once every other state in its layer has stopped (at once when none plays).
 		public AnimationState PlayQueued(string animation) { return PlayQueued(animation, QueueMode.CompleteOthers, PlayMode.StopSameLayer); }
-		public AnimationState PlayQueued(string animation, QueueMode queueMode) { return PlayQueued(animation, queueMode, PlayMode.StopSameLayer); }
 		public AnimationState PlayQueued(string animation, QueueMode queueMode, PlayMode mode)
 		{
 			AnimationState s = this[animation];
@@ -288,7 +281,7 @@ namespace UnityEngine
 					q.fadeRate = 0f;
 				}
 			// Clip events go to this object, as SendMessage sends them.
-			foreach (string function in passed) SendMessage(function);
+			foreach (string function in passed) SendMessage(function, null);
 		}
 
 		// A clip that does not loop stops at its end and keeps its time there (normalizedTime 1).

@@ -3,13 +3,8 @@
 // loops; the listener's volume and pause are kept; the reverb filter keeps its preset.
 namespace UnityEngine
 {
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-	public enum AudioReverbPreset
-	{
-		Off, Generic, PaddedCell, Room, Bathroom, Livingroom, Stoneroom, Auditorium, Concerthall, Cave, Arena, Hangar,
-		CarpetedHallway, Hallway, StoneCorridor, Alley, Forest, City, Mountains, Quarry, Plain, ParkingLot, SewerPipe,
-		Underwater, Drugged, Dizzy, Psychotic, User
-	}
+	public enum AudioRolloffMode { Logarithmic, Linear }
+	public enum AudioReverbPreset { Cave = 9, StoneCorridor = 14, User = 27 }
 
 	// An asset; the host makes placeholders with new AudioClip("name", 1f).
 	public class AudioClip : Object

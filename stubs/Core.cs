@@ -24,8 +24,6 @@ namespace UnityEngine
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
 	}
 	public class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SerializeField : Attribute { }
 
 	// Called once a frame (after Update and coroutines) on components of active scene objects.
 	internal interface IEngineTick { void EngineTick(float dt); }
@@ -40,7 +38,6 @@ namespace UnityEngine
 		string objName = "";
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public int GetInstanceID() { return id; }
 
 		public static implicit operator bool(Object o) { return !(o is null) && !o.destroyed; }
 		public static bool operator ==(Object a, Object b)
@@ -52,7 +49,6 @@ namespace UnityEngine
 		public static bool operator !=(Object a, Object b) { return !(a == b); }
 		public override bool Equals(object other) { return other is Object o ? this == o : other == null && !this; }
 		public override int GetHashCode() { return id; }
-		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { if (obj) Engine.destroyQueue.Add((obj, Time.time + t)); }
@@ -94,11 +90,7 @@ namespace UnityEngine
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
 	}
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-	public class AsyncOperation : YieldInstruction
-	{
-		public bool isDone { get { return true; } }
-	}
+	public class AsyncOperation : YieldInstruction { }
 
 	public sealed class Coroutine : YieldInstruction
 	{
@@ -160,7 +152,6 @@ namespace UnityEngine
 		}
 		internal GameObject(bool bare) { Engine.objects.Add(this); }
 
-		public GameObject gameObject { get { return this; } }
 		public Transform transform { get { return transformComponent; } }
 		public bool active
 		{
@@ -176,11 +167,6 @@ namespace UnityEngine
 					foreach (Component c in components.ToArray()) if (c is Behaviour b && b.enabled) Engine.Call(c, "OnDisable");
 				}
 			}
-		}
-		public void SetActiveRecursively(bool state)
-		{
-			active = state;
-			foreach (Transform child in transform) child.gameObject.SetActiveRecursively(state);
 		}
 		public bool CompareTag(string tag) { return objTag == tag; }
 
@@ -244,14 +230,12 @@ namespace UnityEngine
 		public Animation animation { get { return GetComponent(typeof(Animation)) as Animation; } }
 		public ParticleEmitter particleEmitter { get { return GetComponent(typeof(ParticleEmitter)) as ParticleEmitter; } }
 
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options)
 		{
 			if (!Engine.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessageUpwards(string methodName) { SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessageUpwards(string methodName, object value) { SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
@@ -260,7 +244,6 @@ namespace UnityEngine
 			if (!received && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object value) { BroadcastMessage(methodName, value, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, object value, SendMessageOptions options)
 		{
 			if (!Broadcast(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
@@ -289,8 +272,6 @@ namespace UnityEngine
 			return Engine.SceneObjects.FirstOrDefault(go => go.active && go.name == name);
 		}
 		public static GameObject FindWithTag(string tag) { return Engine.SceneObjects.FirstOrDefault(go => go.active && go.tag == tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.SceneObjects.Where(go => go.active && go.tag == tag).ToArray(); }
 	}
 
 	public class Component : Object
@@ -300,7 +281,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return owner; } }
 		public Transform transform { get { return owner.transformComponent; } }
 		public override string name { get { return owner.name; } set { owner.name = value; } }
-		public string tag { get { return owner.tag; } set { owner.tag = value; } }
 		public bool CompareTag(string tag) { return owner.CompareTag(tag); }
 
 		public Rigidbody rigidbody { get { return owner.rigidbody; } }
@@ -319,14 +299,11 @@ namespace UnityEngine
 		public Component GetComponentInChildren(Type type) { return owner.GetComponentInChildren(type); }
 		public Component[] GetComponentsInChildren(Type type) { return owner.GetComponentsInChildren(type); }
 
-		public void SendMessage(string methodName) { owner.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { owner.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { owner.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName) { owner.SendMessageUpwards(methodName); }
 		public void SendMessageUpwards(string methodName, object value) { owner.SendMessageUpwards(methodName, value); }
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) { owner.SendMessageUpwards(methodName, value, options); }
 		public void BroadcastMessage(string methodName) { owner.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object value) { owner.BroadcastMessage(methodName, value); }
 		public void BroadcastMessage(string methodName, object value, SendMessageOptions options) { owner.BroadcastMessage(methodName, value, options); }
 	}
 
@@ -370,11 +347,6 @@ namespace UnityEngine
 		{
 			foreach (Coroutine c in Engine.coroutines) if (c.owner == this && c.method == methodName) c.done = true;
 		}
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine c in Engine.coroutines) if (c.owner == this) c.done = true;
-		}
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -439,7 +411,6 @@ namespace UnityEngine
 			}
 		}
 		public Transform root { get { Transform t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
-		public int childCount { get { return children.Count; } }
 		public Vector3 lossyScale { get { Refresh(); return worldScale; } }
 		public Vector3 position
 		{
@@ -452,13 +423,11 @@ namespace UnityEngine
 			set { localRotation = parentTransform == null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-		public Vector3 localEulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 		public Vector3 right { get { return rotation * Vector3.right; } }
 		public Vector3 up { get { return rotation * Vector3.up; } }
 		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
 
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			Vector3 local = Quaternion.Inverse(rotation) * (p - position);
@@ -468,12 +437,6 @@ namespace UnityEngine
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
 		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-		public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-		public void Translate(Vector3 translation, Space relativeTo)
-		{
-			position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		}
-		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 eulerAngles) { Rotate(eulerAngles, Space.Self); }
 		public void Rotate(Vector3 eulerAngles, Space relativeTo)
 		{
@@ -481,7 +444,6 @@ namespace UnityEngine
 			if (relativeTo == Space.Self) localRotation = localRotation * q;
 			else rotation = q * rotation;
 		}
-		public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
 		public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
 		public void Rotate(Vector3 axis, float angle, Space relativeTo)
 		{
@@ -490,7 +452,6 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
-		public void LookAt(Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
 		{
@@ -508,13 +469,11 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		public Transform FindChild(string name) { return Find(name); }
 		public bool IsChildOf(Transform parent)
 		{
 			for (Transform t = this; t != null; t = t.parentTransform) if (t == parent) return true;
 			return false;
 		}
-		public void DetachChildren() { foreach (Transform c in children.ToArray()) c.parent = null; }
 		public IEnumerator GetEnumerator() { return children.Where(c => !c.destroyed).ToList().GetEnumerator(); }
 	}
 
@@ -525,7 +484,6 @@ namespace UnityEngine
 		public static float timeScale = 1f;
 		public static float fixedDeltaTime = 0.02f;
 		public static int frameCount { get; internal set; }
-		public static float realtimeSinceStartup { get; internal set; }
 		internal static float fixedTime;
 	}
 
@@ -546,10 +504,7 @@ namespace UnityEngine
 		public static bool GetButtonUp(string buttonName) { return up.Contains(buttonName); }
 		public static bool GetMouseButton(int button) { return held.Contains("mouse" + button); }
 		public static bool GetMouseButtonDown(int button) { return down.Contains("mouse" + button); }
-		public static bool GetMouseButtonUp(int button) { return up.Contains("mouse" + button); }
-		public static float GetAxis(string axisName) { return GetAxisRaw(axisName); }
 		public static float GetAxisRaw(string axisName) { return axes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static bool anyKey { get { return held.Count > 0; } }
 		public static bool anyKeyDown { get { return down.Count > 0; } }
 
 		// The host's side: what the player does before the next frame.
@@ -570,8 +525,6 @@ namespace UnityEngine
 
 	public static class Application
 	{
-		public static string loadedLevelName { get { return Engine.sceneName; } }
-		public static bool isEditor { get { return false; } }
 		public static void LoadLevel(string name) { Engine.pendingScene = name; }
 		public static AsyncOperation LoadLevelAsync(string name) { LoadLevel(name); return new AsyncOperation(); }
 		public static void ExternalCall(string functionName, params object[] args)
@@ -634,12 +587,10 @@ namespace UnityEngine
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void SetInt(string key, int value) { Set(key, value); }
 		public static void SetFloat(string key, float value) { Set(key, value); }
-		public static void SetString(string key, string value) { Set(key, value); }
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
 		public static float GetFloat(string key) { return GetFloat(key, 0f); }
 		public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
-		public static string GetString(string key) { return Values.TryGetValue(key, out object v) && v is string s ? s : ""; }
 		// The host's side: forget what was read, so the file is read again.
 		public static void Reload() { values = null; }
 	}
@@ -657,7 +608,7 @@ namespace UnityEngine
 			var list = new List<FieldInfo>();
 			for (Type b = t; b != null && b != typeof(MonoBehaviour) && b != typeof(object); b = b.BaseType)
 				foreach (FieldInfo f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType))
+					if (f.IsPublic && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType))
 						list.Add(f);
 			return fieldCache[t] = list.ToArray();
 		}
@@ -767,7 +718,6 @@ namespace UnityEngine
 		public static readonly Dictionary<Type, int> ExecutionOrder = new Dictionary<Type, int>();
 
 		public static IEnumerable<GameObject> SceneObjects { get { return objects.Where(o => !o.destroyed && !o.prefab).ToList(); } }
-		public static string LoadedScene { get { return sceneName; } }
 
 		internal static void Print(string line) { Output(line); }
 
@@ -803,7 +753,7 @@ namespace UnityEngine
 				foreach (Component c in go.components) c.destroyed = true;
 			}
 			objects.Clear(); behaviours.Clear(); tickers.Clear(); coroutines.Clear(); destroyQueue.Clear(); awoken.Clear(); started.Clear();
-			Time.time = Time.deltaTime = Time.fixedTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0; Time.timeScale = 1;
+			Time.time = Time.deltaTime = Time.fixedTime = 0; Time.frameCount = 0; Time.timeScale = 1;
 			sceneName = ""; pendingScene = null;
 			Input.Reset();
 			PlayerPrefs.Reload();
@@ -843,7 +793,6 @@ namespace UnityEngine
 		public static void Frame(float dt)
 		{
 			Time.frameCount++;
-			Time.realtimeSinceStartup += dt;
 			float scaled = dt * Time.timeScale;
 			Time.time += scaled;
 			while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f)
@@ -852,7 +801,6 @@ namespace UnityEngine
 				Time.deltaTime = Time.fixedDeltaTime;
 				ForEachBehaviour("FixedUpdate");
 				Physics.Simulate(Time.fixedDeltaTime);
-				Resume(c => c.waitingFor is WaitForFixedUpdate);
 			}
 			Time.deltaTime = scaled;
 			foreach (MonoBehaviour b in Live())
@@ -863,7 +811,7 @@ namespace UnityEngine
 				}
 			ForEachBehaviour("Update");
 			// A routine that already ran this frame waits for the next one (end-of-frame waits end in their own).
-			Resume(c => c.frame != Time.frameCount && !(c.waitingFor is WaitForEndOfFrame) && !(c.waitingFor is WaitForFixedUpdate) &&
+			Resume(c => c.frame != Time.frameCount && !(c.waitingFor is WaitForEndOfFrame) &&
 				(!(c.waitingFor is WaitForSeconds) || Time.time >= c.resumeAt) &&
 				(!(c.waitingFor is Coroutine other) || other.done));
 			tickers.RemoveAll(c => c.destroyed);

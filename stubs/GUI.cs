@@ -21,14 +21,9 @@ namespace UnityEngine
 		public static implicit operator GUIStyle(string str) { return GUI.skin.GetStyle(str); }
 	}
 
-	// An asset: the built-in styles and the named custom ones that style names look up.
+	// An asset: the named custom styles that style names look up.
 	public class GUISkin : Object
 	{
-		public GUIStyle box = new GUIStyle { name = "box" };
-		public GUIStyle label = new GUIStyle { name = "label" };
-		public GUIStyle button = new GUIStyle { name = "button" };
-		public GUIStyle horizontalSlider = new GUIStyle { name = "horizontalslider" };
-		public GUIStyle horizontalSliderThumb = new GUIStyle { name = "horizontalsliderthumb" };
 		public GUIStyle[] customStyles = new GUIStyle[0];
 		static readonly GUIStyle error = new GUIStyle { name = "StyleNotFoundError" };
 		readonly HashSet<string> warned = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
@@ -36,7 +31,7 @@ namespace UnityEngine
 		// Names compare without case, as the engine's do.
 		public GUIStyle FindStyle(string styleName)
 		{
-			foreach (GUIStyle s in new[] { box, label, button, horizontalSlider, horizontalSliderThumb }.Concat(customStyles ?? new GUIStyle[0]))
+			foreach (GUIStyle s in customStyles ?? new GUIStyle[0])
 				if (s != null && string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase)) return s;
 			return null;
 		}
@@ -68,7 +63,6 @@ namespace UnityEngine
 	{
 		static GUISkin current, defaultSkin;
 		static readonly List<string> drawing = new List<string>();
-		static List<string> drawn = new List<string>();
 		static string lastPrinted = "";
 		static readonly List<Rect> groups = new List<Rect>();  // absolute (matrix-space) group rects, outermost first
 		static int controlCount, hotControl = -1, lastFrame = -1;
@@ -85,12 +79,9 @@ namespace UnityEngine
 		}
 		static GUISkin DefaultSkin { get { return defaultSkin ?? (defaultSkin = new GUISkin { name = "GameSkin" }); } }
 
-		// The non-empty texts labels and buttons drew in the last completed frame, in draw order.
-		public static IReadOnlyList<string> Drawn { get { return drawn; } }
-
 		internal static void BeginFrame()
 		{
-			if (Time.frameCount <= lastFrame) { lastPrinted = ""; hotControl = -1; drawn = new List<string>(); }  // a fresh run (Engine.Reset)
+			if (Time.frameCount <= lastFrame) { lastPrinted = ""; hotControl = -1; }  // a fresh run (Engine.Reset)
 			lastFrame = Time.frameCount;
 			current = null;
 			color = Color.white;
@@ -107,8 +98,7 @@ namespace UnityEngine
 		internal static void EndFrame()
 		{
 			groups.Clear();
-			drawn = new List<string>(drawing);
-			string joined = string.Join(" | ", drawn.Select(t => t.Replace("\r\n", " ").Replace('\n', ' ')));
+			string joined = string.Join(" | ", drawing.Select(t => t.Replace("\r\n", " ").Replace('\n', ' ')));
 			if (joined == lastPrinted) return;
 			lastPrinted = joined;
 			Engine.Print(joined.Length == 0 ? "gui:" : "gui: " + joined);
@@ -181,19 +171,6 @@ namespace UnityEngine
 		public float farClipPlane = 1000f;
 
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-
-		// The first enabled camera on an active scene object tagged MainCamera.
-		public static Camera main
-		{
-			get
-			{
-				foreach (GameObject go in Engine.SceneObjects)
-					if (go.activeSelf && go.CompareTag("MainCamera"))
-						foreach (Component c in go.components)
-							if (c is Camera cam && !cam.destroyed && cam.enabled) return cam;
-				return null;
-			}
-		}
 
 		public Matrix4x4 projectionMatrix
 		{

@@ -34,13 +34,11 @@ namespace UnityEngine
 		bool hadParticles;
 		System.Random rng;
 
-		public int particleCount { get { return list.Count; } }
 		public Particle[] particles
 		{
 			get { return list.ToArray(); }
 			set { list = new List<Particle>(value ?? new Particle[0]); }
 		}
-		public void ClearParticles() { list.Clear(); }
 
 		// Its own random numbers (seeded from the object's name), so particles never shift the scripts' Random.
 		float Rand(float min, float max)

@@ -8,19 +8,18 @@ namespace UnityEngine
 {
 	public class PhysicMaterial : Object
 	{
-		public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
+		public float bounciness;
 		public PhysicMaterial() { }
 		public PhysicMaterial(string name) { this.name = name; }
 	}
 
 	public struct RaycastHit
 	{
-		internal Vector3 m_Point, m_Normal;
+		internal Vector3 m_Point;
 		internal float m_Distance;
 		internal Collider m_Collider;
 
 		public Vector3 point { get { return m_Point; } set { m_Point = value; } }
-		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
 		public float distance { get { return m_Distance; } set { m_Distance = value; } }
 		public Collider collider { get { return m_Collider; } }
 		public Rigidbody rigidbody { get { return m_Collider != null ? m_Collider.attachedRigidbody : null; } }
@@ -37,24 +36,16 @@ namespace UnityEngine
 
 	public struct ContactPoint
 	{
-		internal Vector3 m_Point, m_Normal;
-		internal Collider m_This, m_Other;
+		internal Vector3 m_Point;
 		public Vector3 point { get { return m_Point; } }
-		public Vector3 normal { get { return m_Normal; } }
-		public Collider thisCollider { get { return m_This; } }
-		public Collider otherCollider { get { return m_Other; } }
 	}
 
 	public class Collision
 	{
 		internal Rigidbody m_Rigidbody;
 		internal Collider m_Collider;
-		internal Vector3 m_RelativeVelocity;
 		internal ContactPoint[] m_Contacts;
 
-		public Vector3 relativeVelocity { get { return m_RelativeVelocity; } }
-		public Rigidbody rigidbody { get { return m_Rigidbody; } }
-		public Collider collider { get { return m_Collider; } }
 		public Transform transform { get { return m_Rigidbody != null ? m_Rigidbody.transform : m_Collider.owner.transformComponent; } }
 		public GameObject gameObject { get { return transform.gameObject; } }
 		public ContactPoint[] contacts { get { return m_Contacts; } }
@@ -62,7 +53,6 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		internal bool isEnabled = true;
 		PhysicMaterial mat;
 		bool ownMat;
 		public bool isTrigger;
@@ -77,7 +67,6 @@ namespace UnityEngine
 
 		public Collider() { Physics.Register(this); }
 
-		public bool enabled { get { return isEnabled; } set { isEnabled = value; } }
 		public Bounds bounds
 		{
 			get
@@ -88,7 +77,6 @@ namespace UnityEngine
 				return b;
 			}
 		}
-		public PhysicMaterial sharedMaterial { get { return mat; } set { mat = value; ownMat = false; } }
 		// Reading gives this collider its own copy, as the engine does.
 		public PhysicMaterial material
 		{
@@ -177,8 +165,6 @@ namespace UnityEngine
 
 		public Rigidbody() { Physics.bodies.Add(this); }
 		public void WakeUp() { }
-		public void Sleep() { }
-		public void AddForce(Vector3 force) { this.force += force; }
 		public void AddForceAtPosition(Vector3 force, Vector3 position)
 		{
 			this.force += force;
@@ -201,14 +187,14 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = ~4, AllLayers = -1;
+		public const int DefaultRaycastLayers = ~4;
 		public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
 		// Grid cells of S units over x/y; colliders spanning more than BigCells cells are tested on every query.
 		const float S = 2f, Inv = 0.5f, Eps = 1e-4f, Skin = 0.01f, BounceThreshold = 2f;
 		const int BigCells = 256, HotFrames = 120, SliceMin = 1024, SliceParts = 8;
 
-		struct Pair { public Collider a, b; public Vector3 point, normal; }
+		struct Pair { public Collider a, b; public Vector3 point; }
 		struct Entry { public Collider c; public Vector3 lo, hi; }
 
 		internal static readonly List<Rigidbody> bodies = new List<Rigidbody>();
@@ -238,14 +224,6 @@ namespace UnityEngine
 		{
 			return Cast(origin, direction, distance, Vector3.zero, layerMask, true, null, null, out _);
 		}
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Cast(origin, direction, distance, Vector3.zero, layerMask, true, null, null, out hitInfo);
-		}
-		public static bool Raycast(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Cast(ray.origin, ray.direction, distance, Vector3.zero, layerMask, true, null, null, out _);
-		}
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Cast(ray.origin, ray.direction, distance, Vector3.zero, layerMask, true, null, null, out hitInfo);
@@ -254,10 +232,6 @@ namespace UnityEngine
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
 			return Cast(origin, direction, distance, new Vector3(radius, radius, radius), layerMask, true, null, null, out hitInfo);
-		}
-		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return SphereCast(ray.origin, radius, ray.direction, out hitInfo, distance, layerMask);
 		}
 		public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
 		{
@@ -278,7 +252,7 @@ namespace UnityEngine
 			if (!c.inHot) { c.inHot = true; hot.Add(c); }
 		}
 		static bool Dead(Collider c) { return c.destroyed || c.owner == null || c.owner.destroyed || c.owner.prefab; }
-		static bool Usable(Collider c) { return c.isEnabled && !Dead(c) && c.owner.activeSelf; }
+		static bool Usable(Collider c) { return !Dead(c) && c.owner.activeSelf; }
 		static long Key(Collider a, Collider b)
 		{
 			int i = a.id, j = b.id;
@@ -449,19 +423,15 @@ namespace UnityEngine
 			Collider best = qBestC;
 			qSelf = null; qSkip = null; qBestC = null;
 			if (best == null) return false;
-			Vector3 p = o + d * qBest, n = new Vector3();
+			Vector3 p = o + d * qBest;
 			if (qAxis == 3)
 			{
 				Vector3 m = (best.lo + best.hi) * 0.5f;
-				n = (p - m).normalized;
-				p = m + n * ((best.hi.x - best.lo.x) * 0.5f);
+				p = m + (p - m).normalized * ((best.hi.x - best.lo.x) * 0.5f);
 			}
 			else
-			{
 				p = new Vector3(Mathf.Clamp(p.x, best.lo.x, best.hi.x), Mathf.Clamp(p.y, best.lo.y, best.hi.y), Mathf.Clamp(p.z, best.lo.z, best.hi.z));
-				n[qAxis] = d[qAxis] > 0 ? -1f : 1f;
-			}
-			hit = new RaycastHit { m_Point = p, m_Normal = n, m_Distance = qBest, m_Collider = best };
+			hit = new RaycastHit { m_Point = p, m_Distance = qBest, m_Collider = best };
 			return true;
 		}
 
@@ -649,19 +619,14 @@ namespace UnityEngine
 			foreach (Pair p in hits)
 			{
 				Rigidbody ra = p.a.attachedRigidbody, rb = p.b.attachedRigidbody;
-				Vector3 rel = (ra ? ra.velocity : Vector3.zero) - (rb ? rb.velocity : Vector3.zero);
-				Tell(p.a, "OnCollisionEnter", MakeCollision(p.a, p.b, rb, rel, p.point, p.normal));
-				Tell(p.b, "OnCollisionEnter", MakeCollision(p.b, p.a, ra, -rel, p.point, -p.normal));
+				Tell(p.a, "OnCollisionEnter", MakeCollision(p.b, rb, p.point));
+				Tell(p.b, "OnCollisionEnter", MakeCollision(p.a, ra, p.point));
 			}
 		}
 
-		static Collision MakeCollision(Collider self, Collider other, Rigidbody otherBody, Vector3 rel, Vector3 point, Vector3 normal)
+		static Collision MakeCollision(Collider other, Rigidbody otherBody, Vector3 point)
 		{
-			return new Collision
-			{
-				m_Collider = other, m_Rigidbody = otherBody, m_RelativeVelocity = rel,
-				m_Contacts = new[] { new ContactPoint { m_Point = point, m_Normal = normal, m_This = self, m_Other = other } }
-			};
+			return new Collision { m_Collider = other, m_Rigidbody = otherBody, m_Contacts = new[] { new ContactPoint { m_Point = point } } };
 		}
 
 		// A message to the collider's object and, when it is elsewhere, to its rigidbody's object.
@@ -708,12 +673,12 @@ namespace UnityEngine
 			return !face || thin <= 1;
 		}
 
-		// The contact on the face between the boxes; the normal points from c towards a.
+		// The contact point on the face between the boxes.
 		static Pair Contact(Collider a, Collider c)
 		{
 			int axis = 0;
 			float least = float.PositiveInfinity;
-			Vector3 p = new Vector3(), n = new Vector3();
+			Vector3 p = new Vector3();
 			for (int i = 0; i < 3; i++)
 			{
 				float lo = Math.Max(a.lo[i], c.lo[i]), hi = Math.Min(a.hi[i], c.hi[i]);
@@ -722,8 +687,7 @@ namespace UnityEngine
 			}
 			bool above = a.lo[axis] + a.hi[axis] > c.lo[axis] + c.hi[axis];
 			p[axis] = above ? c.hi[axis] : c.lo[axis];
-			n[axis] = above ? 1f : -1f;
-			return new Pair { a = a, b = c, point = p, normal = n };
+			return new Pair { a = a, b = c, point = p };
 		}
 
 		// Forces, gravity, drag, motion and turning, then push-out of the solid colliders it entered.

@@ -3,7 +3,6 @@
 // primitives it is given so they can be checked.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -26,15 +25,8 @@ namespace UnityEngine
 		Dictionary<string, float> floats = new Dictionary<string, float>();
 		Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
 		Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-		public Shader shader;
 
-		public Material(Shader shader) { this.shader = shader; name = shader ? shader.name : ""; }
-		public Material(Material source)
-		{
-			shader = source.shader; name = source.name;
-			vectors = new Dictionary<string, Vector4>(source.vectors); floats = new Dictionary<string, float>(source.floats);
-			textures = new Dictionary<string, Texture>(source.textures); scales = new Dictionary<string, Vector2>(source.scales);
-		}
+		public Material(Shader shader) { name = shader ? shader.name : ""; }
 
 		public int passCount { get { return 1; } }
 		public bool SetPass(int pass) { return pass >= 0 && pass < passCount; }
@@ -44,13 +36,10 @@ namespace UnityEngine
 			set { scales["_MainTex"] = value; }
 		}
 		public void SetColor(string propertyName, Color color) { vectors[propertyName] = color; }
-		public Color GetColor(string propertyName) { return vectors.TryGetValue(propertyName, out Vector4 v) ? (Color)v : default(Color); }
 		public void SetVector(string propertyName, Vector4 vector) { vectors[propertyName] = vector; }
 		public Vector4 GetVector(string propertyName) { return vectors.TryGetValue(propertyName, out Vector4 v) ? v : default(Vector4); }
 		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
-		public float GetFloat(string propertyName) { return floats.TryGetValue(propertyName, out float v) ? v : 0f; }
 		public void SetTexture(string propertyName, Texture texture) { textures[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { return textures.TryGetValue(propertyName, out Texture t) ? t : null; }
 
 		internal override Object CloneAsset()
 		{
@@ -88,8 +77,6 @@ namespace UnityEngine
 	{
 		Vector3[] verts = new Vector3[0];
 		Color[] cols = new Color[0];
-		Vector2[] uvs = new Vector2[0];
-		int[] tris = new int[0];
 
 		public Vector3[] vertices
 		{
@@ -98,23 +85,10 @@ namespace UnityEngine
 			{
 				verts = (Vector3[])(value ?? new Vector3[0]).Clone();
 				if (cols.Length != verts.Length) cols = new Color[0];
-				if (uvs.Length != verts.Length) uvs = new Vector2[0];
 			}
 		}
 		// Empty, or one colour per vertex.
 		public Color[] colors { get { return (Color[])cols.Clone(); } set { cols = PerVertex(value, cols, "colors"); } }
-		public Vector2[] uv { get { return (Vector2[])uvs.Clone(); } set { uvs = PerVertex(value, uvs, "uv"); } }
-		public int[] triangles
-		{
-			get { return (int[])tris.Clone(); }
-			set
-			{
-				int[] t = value ?? new int[0];
-				if (t.Length % 3 != 0 || t.Any(i => i < 0 || i >= verts.Length))
-					Debug.LogError("Failed setting triangles. Some indices are referencing out of bounds vertices.");
-				else tris = (int[])t.Clone();
-			}
-		}
 
 		T[] PerVertex<T>(T[] value, T[] old, string what)
 		{
@@ -173,17 +147,12 @@ namespace UnityEngine
 			}
 			set { shared = value; owned = true; }
 		}
-		// Nothing is drawn, so nothing is seen.
-		public bool isVisible { get { return false; } }
 		void IEngineClone.AfterClone(Func<object, object> remap) { owned = false; }
 	}
 
 	public class MeshRenderer : Renderer { }
 
-	public class SkinnedMeshRenderer : Renderer
-	{
-		public Mesh sharedMesh;
-	}
+	public class SkinnedMeshRenderer : Renderer { }
 
 	public class Light : Behaviour
 	{
@@ -196,7 +165,7 @@ namespace UnityEngine
 	// texture coordinates and the matrices in force.
 	public static class GL
 	{
-		public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1;
+		public const int QUADS = 7;
 
 		public sealed class Primitive
 		{
@@ -210,11 +179,8 @@ namespace UnityEngine
 		static readonly Stack<(Matrix4x4, Matrix4x4)> stack = new Stack<(Matrix4x4, Matrix4x4)>();
 		static Matrix4x4 modelView = Matrix4x4.identity, projection = Matrix4x4.identity;
 		static Primitive current;
-		static List<Vector3> lastVertices = new List<Vector3>();
 		static Vector3 texCoord;
 
-		// The vertices given since the last Begin (kept after its End until the next Begin).
-		public static List<Vector3> Vertices { get { return lastVertices; } }
 		// Every completed Begin..End, oldest first (clear it between checks).
 		public static readonly List<Primitive> Drawn = new List<Primitive>();
 
@@ -236,7 +202,6 @@ namespace UnityEngine
 		{
 			if (current != null) Debug.LogError("GL.Begin inside another GL.Begin");
 			current = new Primitive { mode = mode, modelView = modelView, projection = projection, target = RenderTexture.active };
-			lastVertices = current.vertices;
 		}
 		public static void End()
 		{

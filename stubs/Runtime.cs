@@ -107,14 +107,6 @@ namespace UnityScript.Lang
 		{
 			return items.GetEnumerator();
 		}
-
-		public override string ToString()
-		{
-			string[] parts = new string[items.Count];
-			for (int i = 0; i < parts.Length; i++)
-				parts[i] = items[i] == null ? "null" : items[i].ToString();
-			return string.Join(",", parts);
-		}
 	}
 
 	/// <summary>The members UnityScript adds to built-in types.</summary>
@@ -123,11 +115,6 @@ namespace UnityScript.Lang
 		public static int get_length(System.Array array)
 		{
 			return array.Length;
-		}
-
-		public static int get_length(string s)
-		{
-			return s.Length;
 		}
 	}
 

@@ -1,20 +1,8 @@
 // Engine stand-in: value types and math (Vector2/3/4, Quaternion, Color, Rect, Bounds, Ray, Matrix4x4, LayerMask, Mathf, Random); a stand-in for the engine, written for these scripts.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
-	static class ValueFormat
-	{
-		/// <summary>Invariant formatting that prints a value rounding to zero without a minus sign, as the engine's runtime does.</summary>
-		internal static string F(float v, string format)
-		{
-			string s = v.ToString(format, CultureInfo.InvariantCulture);
-			if (s.Length > 1 && s[0] == '-' && s.Trim('-', '0', '.').Length == 0) s = s.Substring(1);
-			return s;
-		}
-	}
-
 	public struct Vector2
 	{
 		public float x;
@@ -22,34 +10,9 @@ namespace UnityEngine
 
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector2 index!");
-				}
-			}
-		}
-
 		public static Vector2 zero => new Vector2(0f, 0f);
 		public static Vector2 one => new Vector2(1f, 1f);
-		public static Vector2 up => new Vector2(0f, 1f);
-		public static Vector2 right => new Vector2(1f, 0f);
 
-		public float sqrMagnitude => x * x + y * y;
 		public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
 		public Vector2 normalized
@@ -71,16 +34,7 @@ namespace UnityEngine
 				this = zero;
 		}
 
-		public void Scale(Vector2 scale) { x *= scale.x; y *= scale.y; }
-		public static Vector2 Scale(Vector2 a, Vector2 b) => new Vector2(a.x * b.x, a.y * b.y);
 		public static float Dot(Vector2 a, Vector2 b) => a.x * b.x + a.y * b.y;
-		public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
-
-		public static Vector2 Lerp(Vector2 from, Vector2 to, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Vector2(from.x + (to.x - from.x) * t, from.y + (to.y - from.y) * t);
-		}
 
 		public static float Angle(Vector2 from, Vector2 to)
 		{
@@ -89,19 +43,11 @@ namespace UnityEngine
 
 		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
 		public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-		public static Vector2 operator -(Vector2 a) => new Vector2(-a.x, -a.y);
 		public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-		public static Vector2 operator *(float d, Vector2 a) => new Vector2(a.x * d, a.y * d);
 		public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-		public static bool operator ==(Vector2 a, Vector2 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-		public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
 
 		public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0f);
 		public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
-
-		public override bool Equals(object other) => other is Vector2 v && x.Equals(v.x) && y.Equals(v.y);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2);
-		public override string ToString() => "(" + ValueFormat.F(x, "F1") + ", " + ValueFormat.F(y, "F1") + ")";
 	}
 
 	public struct Vector3
@@ -111,7 +57,6 @@ namespace UnityEngine
 		public float z;
 
 		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-		public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
 
 		public float this[int index]
 		{
@@ -137,8 +82,6 @@ namespace UnityEngine
 			}
 		}
 
-		public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-
 		public static Vector3 zero => new Vector3(0f, 0f, 0f);
 		public static Vector3 one => new Vector3(1f, 1f, 1f);
 		public static Vector3 up => new Vector3(0f, 1f, 0f);
@@ -146,7 +89,6 @@ namespace UnityEngine
 		public static Vector3 left => new Vector3(-1f, 0f, 0f);
 		public static Vector3 right => new Vector3(1f, 0f, 0f);
 		public static Vector3 forward => new Vector3(0f, 0f, 1f);
-		public static Vector3 back => new Vector3(0f, 0f, -1f);
 
 		public float sqrMagnitude => x * x + y * y + z * z;
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
@@ -160,7 +102,6 @@ namespace UnityEngine
 
 		public void Normalize() { this = Normalize(this); }
 
-		public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
 		public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 		public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
@@ -182,21 +123,11 @@ namespace UnityEngine
 			return (float)Math.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
 		}
 
-		public static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z));
-		public static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z));
-
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-		public static Vector3 operator *(float d, Vector3 a) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-		public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
-		public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
-
-		public override bool Equals(object other) => other is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2);
-		public override string ToString() => "(" + ValueFormat.F(x, "F1") + ", " + ValueFormat.F(y, "F1") + ", " + ValueFormat.F(z, "F1") + ")";
 	}
 
 	public struct Vector4
@@ -207,78 +138,16 @@ namespace UnityEngine
 		public float w;
 
 		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-		public Vector4(float x, float y, float z) { this.x = x; this.y = y; this.z = z; w = 0f; }
-		public Vector4(float x, float y) { this.x = x; this.y = y; z = 0f; w = 0f; }
-
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Vector4 index!");
-				}
-			}
-		}
 
 		public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
 		public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
 
 		public float sqrMagnitude => x * x + y * y + z * z + w * w;
-		public float magnitude => (float)Math.Sqrt(sqrMagnitude);
 
-		public Vector4 normalized
-		{
-			get
-			{
-				float m = magnitude;
-				return m > 1E-05f ? this / m : zero;
-			}
-		}
-
-		public void Normalize() { this = normalized; }
-
-		public void Scale(Vector4 scale) { x *= scale.x; y *= scale.y; z *= scale.z; w *= scale.w; }
-		public static Vector4 Scale(Vector4 a, Vector4 b) => new Vector4(a.x * b.x, a.y * b.y, a.z * b.z, a.w * b.w);
-		public static float Dot(Vector4 a, Vector4 b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		public static float Distance(Vector4 a, Vector4 b) => (a - b).magnitude;
-
-		public static Vector4 Lerp(Vector4 from, Vector4 to, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return from + (to - from) * t;
-		}
-
-		public static Vector4 operator +(Vector4 a, Vector4 b) => new Vector4(a.x + b.x, a.y + b.y, a.z + b.z, a.w + b.w);
 		public static Vector4 operator -(Vector4 a, Vector4 b) => new Vector4(a.x - b.x, a.y - b.y, a.z - b.z, a.w - b.w);
-		public static Vector4 operator -(Vector4 a) => new Vector4(-a.x, -a.y, -a.z, -a.w);
 		public static Vector4 operator *(Vector4 a, float d) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-		public static Vector4 operator *(float d, Vector4 a) => new Vector4(a.x * d, a.y * d, a.z * d, a.w * d);
-		public static Vector4 operator /(Vector4 a, float d) => new Vector4(a.x / d, a.y / d, a.z / d, a.w / d);
 		public static bool operator ==(Vector4 a, Vector4 b) => (a - b).sqrMagnitude < 9.99999944E-11f;
 		public static bool operator !=(Vector4 a, Vector4 b) => !(a == b);
-
-		public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0f);
-		public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
-
-		public override bool Equals(object other) => other is Vector4 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-		public override string ToString() => "(" + ValueFormat.F(x, "F1") + ", " + ValueFormat.F(y, "F1") + ", " + ValueFormat.F(z, "F1") + ", " + ValueFormat.F(w, "F1") + ")";
 	}
 
 	public struct Quaternion
@@ -289,32 +158,6 @@ namespace UnityEngine
 		public float w;
 
 		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-
-		public float this[int index]
-		{
-			get
-			{
-				switch (index)
-				{
-					case 0: return x;
-					case 1: return y;
-					case 2: return z;
-					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-			set
-			{
-				switch (index)
-				{
-					case 0: x = value; break;
-					case 1: y = value; break;
-					case 2: z = value; break;
-					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-				}
-			}
-		}
 
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -390,13 +233,6 @@ namespace UnityEngine
 			return new Quaternion(-q.x * inv, -q.y * inv, -q.z * inv, q.w * inv);
 		}
 
-		/// <summary>Angle in degrees between two rotations.</summary>
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return (float)(Math.Acos(d) * 2.0 * (180.0 / Math.PI));
-		}
-
 		/// <summary>Spherical interpolation along the shortest path; t is clamped to 0..1.</summary>
 		public static Quaternion Slerp(Quaternion from, Quaternion to, float t)
 		{
@@ -426,18 +262,6 @@ namespace UnityEngine
 				(float)(s0 * from.z + s1 * to.z),
 				(float)(s0 * from.w + s1 * to.w));
 			return Normalized(r);
-		}
-
-		/// <summary>Normalised linear interpolation along the shortest path; t is clamped to 0..1.</summary>
-		public static Quaternion Lerp(Quaternion from, Quaternion to, float t)
-		{
-			t = Mathf.Clamp01(t);
-			if (Dot(from, to) < 0f) to = new Quaternion(-to.x, -to.y, -to.z, -to.w);
-			return Normalized(new Quaternion(
-				from.x + (to.x - from.x) * t,
-				from.y + (to.y - from.y) * t,
-				from.z + (to.z - from.z) * t,
-				from.w + (to.w - from.w) * t));
 		}
 
 		static Quaternion Normalized(Quaternion q)
@@ -520,13 +344,6 @@ namespace UnityEngine
 				v.y + q.w * ty + (q.z * tx - q.x * tz),
 				v.z + q.w * tz + (q.x * ty - q.y * tx));
 		}
-
-		public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-		public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-
-		public override bool Equals(object other) => other is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
-		public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-		public override string ToString() => "(" + ValueFormat.F(x, "F1") + ", " + ValueFormat.F(y, "F1") + ", " + ValueFormat.F(z, "F1") + ", " + ValueFormat.F(w, "F1") + ")";
 	}
 
 	public struct Color
@@ -540,16 +357,10 @@ namespace UnityEngine
 		public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
 
 		public static Color red => new Color(1f, 0f, 0f, 1f);
-		public static Color green => new Color(0f, 1f, 0f, 1f);
-		public static Color blue => new Color(0f, 0f, 1f, 1f);
 		public static Color white => new Color(1f, 1f, 1f, 1f);
 		public static Color black => new Color(0f, 0f, 0f, 1f);
 		public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
-		public static Color cyan => new Color(0f, 1f, 1f, 1f);
-		public static Color magenta => new Color(1f, 0f, 1f, 1f);
-		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
 		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
-		public static Color clear => new Color(0f, 0f, 0f, 0f);
 
 		/// <summary>Linear interpolation; t is clamped to 0..1.</summary>
 		public static Color Lerp(Color from, Color to, float t)
@@ -558,21 +369,7 @@ namespace UnityEngine
 			return new Color(from.r + (to.r - from.r) * t, from.g + (to.g - from.g) * t, from.b + (to.b - from.b) * t, from.a + (to.a - from.a) * t);
 		}
 
-		public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-		public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-		public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-		public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-		public static Color operator *(float d, Color x) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-		public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
-		public static bool operator ==(Color x, Color y) => (Vector4)x == (Vector4)y;
-		public static bool operator !=(Color x, Color y) => !(x == y);
-
 		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-
-		public override bool Equals(object other) => other is Color c && r.Equals(c.r) && g.Equals(c.g) && b.Equals(c.b) && a.Equals(c.a);
-		public override int GetHashCode() => ((Vector4)this).GetHashCode();
-		public override string ToString() => "RGBA(" + ValueFormat.F(r, "F3") + ", " + ValueFormat.F(g, "F3") + ", " + ValueFormat.F(b, "F3") + ", " + ValueFormat.F(a, "F3") + ")";
 	}
 
 	/// <summary>A rectangle from (x, y) with a width and height; in GUI space y grows downwards.</summary>
@@ -609,17 +406,10 @@ namespace UnityEngine
 			set => height = value - y;
 		}
 
-		public Vector2 center => new Vector2(x + width / 2f, y + height / 2f);
-
 		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		public bool Contains(Vector3 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
 
 		public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
 		public static bool operator !=(Rect a, Rect b) => !(a == b);
-
-		public override bool Equals(object other) => other is Rect r && this == r;
-		public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
 	}
 
 	/// <summary>Axis-aligned box: a center and half-sizes (extents).</summary>
@@ -628,103 +418,14 @@ namespace UnityEngine
 		Vector3 m_Center;
 		Vector3 m_Extents;
 
-		public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
-
 		public Vector3 center { get => m_Center; set => m_Center = value; }
 		public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-		public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-		public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
-		public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
 
 		public void SetMinMax(Vector3 min, Vector3 max)
 		{
 			m_Extents = (max - min) * 0.5f;
 			m_Center = min + m_Extents;
 		}
-
-		public void Encapsulate(Vector3 point) => SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
-
-		public void Encapsulate(Bounds bounds)
-		{
-			Encapsulate(bounds.min);
-			Encapsulate(bounds.max);
-		}
-
-		/// <summary>True when the point is inside or on the box.</summary>
-		public bool Contains(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-		}
-
-		/// <summary>True when the boxes overlap or touch.</summary>
-		public bool Intersects(Bounds bounds)
-		{
-			Vector3 aMin = min, aMax = max, bMin = bounds.min, bMax = bounds.max;
-			return aMin.x <= bMax.x && aMax.x >= bMin.x && aMin.y <= bMax.y && aMax.y >= bMin.y && aMin.z <= bMax.z && aMax.z >= bMin.z;
-		}
-
-		/// <summary>Squared distance from the point to the box (0 inside).</summary>
-		public float SqrDistance(Vector3 point)
-		{
-			Vector3 lo = min, hi = max;
-			float d = 0f;
-			for (int i = 0; i < 3; i++)
-			{
-				float v = point[i];
-				if (v < lo[i]) d += (lo[i] - v) * (lo[i] - v);
-				else if (v > hi[i]) d += (v - hi[i]) * (v - hi[i]);
-			}
-			return d;
-		}
-
-		public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-		/// <summary>
-		/// Slab test. On a hit, <paramref name="distance"/> is the distance along the ray where it enters the box;
-		/// it is negative (the way back to the entry point) when the ray starts inside the box.
-		/// </summary>
-		public bool IntersectRay(Ray ray, out float distance)
-		{
-			Vector3 o = ray.origin, d = ray.direction, lo = min, hi = max;
-			double tNear = double.NegativeInfinity, tFar = double.PositiveInfinity;
-			for (int i = 0; i < 3; i++)
-			{
-				if (Math.Abs(d[i]) < 1E-12f)
-				{
-					if (o[i] < lo[i] || o[i] > hi[i])
-					{
-						distance = 0f;
-						return false;
-					}
-					continue;
-				}
-				double inv = 1.0 / d[i];
-				double t1 = (lo[i] - o[i]) * inv, t2 = (hi[i] - o[i]) * inv;
-				if (t1 > t2) { double tmp = t1; t1 = t2; t2 = tmp; }
-				if (t1 > tNear) tNear = t1;
-				if (t2 < tFar) tFar = t2;
-				if (tNear > tFar)
-				{
-					distance = 0f;
-					return false;
-				}
-			}
-			if (tFar < 0.0)
-			{
-				distance = 0f;
-				return false;
-			}
-			distance = double.IsNegativeInfinity(tNear) ? 0f : (float)tNear;
-			return true;
-		}
-
-		public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
-
-		public override bool Equals(object other) => other is Bounds b && m_Center.Equals(b.m_Center) && m_Extents.Equals(b.m_Extents);
-		public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", m_Center, m_Extents);
 	}
 
 	/// <summary>A half-line from an origin along a direction (kept normalised).</summary>
@@ -741,10 +442,6 @@ namespace UnityEngine
 
 		public Vector3 origin { get => m_Origin; set => m_Origin = value; }
 		public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-
-		public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
-
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Origin: {0}, Dir: {1}", m_Origin, m_Direction);
 	}
 
 	/// <summary>4x4 matrix; mRC is row R, column C; [i] indexes column-major.</summary>
@@ -811,8 +508,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 zero => new Matrix4x4();
-
 		public static Matrix4x4 identity
 		{
 			get
@@ -836,24 +531,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		public static Vector4 operator *(Matrix4x4 m, Vector4 v)
-		{
-			return new Vector4(
-				m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-				m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-				m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-				m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-		}
-
-		/// <summary>Transforms a point, with the projective divide.</summary>
-		public Vector3 MultiplyPoint(Vector3 v)
-		{
-			Vector3 r = MultiplyPoint3x4(v);
-			float w = m30 * v.x + m31 * v.y + m32 * v.z + m33;
-			w = 1f / w;
-			return new Vector3(r.x * w, r.y * w, r.z * w);
-		}
-
 		/// <summary>Transforms a point by the affine part only.</summary>
 		public Vector3 MultiplyPoint3x4(Vector3 v)
 		{
@@ -861,22 +538,6 @@ namespace UnityEngine
 				m00 * v.x + m01 * v.y + m02 * v.z + m03,
 				m10 * v.x + m11 * v.y + m12 * v.z + m13,
 				m20 * v.x + m21 * v.y + m22 * v.z + m23);
-		}
-
-		/// <summary>Transforms a direction (no translation).</summary>
-		public Vector3 MultiplyVector(Vector3 v)
-		{
-			return new Vector3(
-				m00 * v.x + m01 * v.y + m02 * v.z,
-				m10 * v.x + m11 * v.y + m12 * v.z,
-				m20 * v.x + m21 * v.y + m22 * v.z);
-		}
-
-		public static Matrix4x4 Scale(Vector3 v)
-		{
-			Matrix4x4 m = new Matrix4x4();
-			m.m00 = v.x; m.m11 = v.y; m.m22 = v.z; m.m33 = 1f;
-			return m;
 		}
 
 		/// <summary>Translation * rotation * scale.</summary>
@@ -901,8 +562,6 @@ namespace UnityEngine
 			m.m33 = 1f;
 			return m;
 		}
-
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
 
 		/// <summary>General inverse (the zero matrix when singular).</summary>
 		public Matrix4x4 inverse
@@ -962,40 +621,12 @@ namespace UnityEngine
 			m.m32 = -1f;
 			return m;
 		}
-
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b)
-		{
-			for (int i = 0; i < 16; i++)
-				if (a[i] != b[i]) return false;
-			return true;
-		}
-
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !(a == b);
-
-		public override bool Equals(object other) => other is Matrix4x4 m && this == m;
-
-		public override int GetHashCode()
-		{
-			int h = 0;
-			for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode();
-			return h;
-		}
-
-		public override string ToString()
-		{
-			var sb = new System.Text.StringBuilder();
-			for (int row = 0; row < 4; row++)
-				sb.AppendFormat(CultureInfo.InvariantCulture, "{0:F5}\t{1:F5}\t{2:F5}\t{3:F5}\n", this[row, 0], this[row, 1], this[row, 2], this[row, 3]);
-			return sb.ToString();
-		}
 	}
 
 	/// <summary>A bit set of layers (bit n = layer n); converts to and from int.</summary>
 	public struct LayerMask
 	{
 		int m_Mask;
-
-		public int value { get => m_Mask; set => m_Mask = value; }
 
 		public static implicit operator int(LayerMask mask) => mask.m_Mask;
 
@@ -1005,72 +636,27 @@ namespace UnityEngine
 			m.m_Mask = intVal;
 			return m;
 		}
-
-		public override string ToString() => m_Mask.ToString(CultureInfo.InvariantCulture);
 	}
 
 	public static class Mathf
 	{
 		public const float PI = 3.14159274f;
 		public const float Infinity = float.PositiveInfinity;
-		public const float NegativeInfinity = float.NegativeInfinity;
 		public const float Deg2Rad = 0.0174532924f;
 		public const float Rad2Deg = 57.29578f;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin(float f) => (float)Math.Sin(f);
 		public static float Cos(float f) => (float)Math.Cos(f);
 		public static float Tan(float f) => (float)Math.Tan(f);
-		public static float Asin(float f) => (float)Math.Asin(f);
-		public static float Acos(float f) => (float)Math.Acos(f);
-		public static float Atan(float f) => (float)Math.Atan(f);
 		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
 		public static float Sqrt(float f) => (float)Math.Sqrt(f);
 		public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-		public static float Exp(float power) => (float)Math.Exp(power);
-		public static float Log(float f) => (float)Math.Log(f);
-		public static float Log(float f, float p) => (float)Math.Log(f, p);
 
 		public static float Abs(float f) => Math.Abs(f);
-		public static int Abs(int value) => Math.Abs(value);
 
 		public static float Min(float a, float b) => a < b ? a : b;
-		public static int Min(int a, int b) => a < b ? a : b;
-
-		public static float Min(params float[] values)
-		{
-			if (values.Length == 0) return 0f;
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-			return m;
-		}
-
-		public static int Min(params int[] values)
-		{
-			if (values.Length == 0) return 0;
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
-			return m;
-		}
 
 		public static float Max(float a, float b) => a > b ? a : b;
-		public static int Max(int a, int b) => a > b ? a : b;
-
-		public static float Max(params float[] values)
-		{
-			if (values.Length == 0) return 0f;
-			float m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-			return m;
-		}
-
-		public static int Max(params int[] values)
-		{
-			if (values.Length == 0) return 0;
-			int m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
-			return m;
-		}
 
 		public static float Clamp(float value, float min, float max)
 		{
@@ -1099,27 +685,10 @@ namespace UnityEngine
 			return a + d * Clamp01(t);
 		}
 
-		public static float InverseLerp(float from, float to, float value)
-		{
-			if (from < to)
-			{
-				if (value < from) return 0f;
-				if (value > to) return 1f;
-				return (value - from) / (to - from);
-			}
-			if (from <= to) return 0f;
-			if (value < to) return 1f;
-			if (value > from) return 0f;
-			return 1f - (value - to) / (from - to);
-		}
-
 		public static float Floor(float f) => (float)Math.Floor(f);
 		public static float Ceil(float f) => (float)Math.Ceiling(f);
 		/// <summary>Rounds to the nearest integer; halves go to the even one.</summary>
 		public static float Round(float f) => (float)Math.Round(f);
-		public static int FloorToInt(float f) => (int)Math.Floor(f);
-		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-		public static int RoundToInt(float f) => (int)Math.Round(f);
 
 		/// <summary>1 for zero or positive, -1 for negative.</summary>
 		public static float Sign(float f) => f >= 0f ? 1f : -1f;
@@ -1127,37 +696,10 @@ namespace UnityEngine
 		/// <summary>Wraps t into 0..length.</summary>
 		public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
 
-		/// <summary>Goes back and forth between 0 and length.</summary>
-		public static float PingPong(float t, float length)
-		{
-			t = Repeat(t, length * 2f);
-			return length - Math.Abs(t - length);
-		}
-
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
 			if (Math.Abs(target - current) <= maxDelta) return target;
 			return current + Sign(target - current) * maxDelta;
-		}
-
-		/// <summary>Shortest signed difference between two angles in degrees (-180..180).</summary>
-		public static float DeltaAngle(float current, float target)
-		{
-			float d = Repeat(target - current, 360f);
-			if (d > 180f) d -= 360f;
-			return d;
-		}
-
-		public static float SmoothStep(float from, float to, float t)
-		{
-			t = Clamp01(t);
-			t = -2f * t * t * t + 3f * t * t;
-			return to * t + from * (1f - t);
-		}
-
-		public static bool Approximately(float a, float b)
-		{
-			return Math.Abs(b - a) < Math.Max(1E-06f * Math.Max(Math.Abs(a), Math.Abs(b)), Epsilon * 8f);
 		}
 	}
 

@@ -47,11 +47,11 @@ public class EffectTests
 		CaveManager caves = Level();
 		Frames(2);
 		var sky = GameObject.Find("Sky").particleEmitter;
-		Assert.Equal(30, sky.particleCount);
+		Assert.Equal(30, sky.particles.Length);
 		// Its particles are placed in the Sky's own space, so they move with it.
 		Assert.False(sky.useWorldSpace);
 		var cloud = GameObject.Find("Cloud");
-		Assert.Equal(20, cloud.particleEmitter.particleCount);
+		Assert.Equal(20, cloud.particleEmitter.particles.Length);
 		Assert.InRange(cloud.transform.position.y, 20, 100);
 		Assert.Equal(40f, cloud.transform.position.z);
 		Transform beam = Spawn(caves.beamEffectA, new Vector3(3, 4, 0));
@@ -64,7 +64,7 @@ public class EffectTests
 		Assert.True(beam);
 		Frames(60);
 		Assert.False(beam);
-		Assert.Equal(30, sky.particleCount);
+		Assert.Equal(30, sky.particles.Length);
 	}
 
 	[Fact]
@@ -117,7 +117,7 @@ public class EffectTests
 		Frames(1);
 		Assert.Equal(2, Object.FindObjectsOfType(typeof(Transform)).Count(t => t.name == "BeamEffectA(Clone)"));
 		Frames(200);
-		Tile middle = terrain.transform.Cast<Transform>().Select(t => t.GetComponent<Tile>()).Single(t => t.transform.position == new Vector3(1.5f, -1.5f, 0));
+		Tile middle = terrain.transform.Cast<Transform>().Select(t => t.GetComponent<Tile>()).Single(t => Vector3.Distance(t.transform.position, new Vector3(1.5f, -1.5f, 0)) < 0.01f);
 		Assert.True(middle.fullyObscured);
 		Assert.Equal(0f, middle.GetComponent<MeshFilter>().mesh.colors[0].a, 3);
 	}
@@ -139,12 +139,12 @@ public class EffectTests
 		// The room's dirt tiles are rock now, in their places, the corner one keeping its chance to be erased.
 		var tiles = room.GetComponentsInChildren(typeof(Tile));
 		Assert.All(tiles, t => Assert.Equal("Rock(Clone)", t.name));
-		Assert.Equal(0.3f, tiles.Single(t => t.transform.position == new Vector3(0.5f, -0.5f, 0)).GetComponent<RandomErase>().chanceToErase);
+		Assert.Equal(0.3f, tiles.Single(t => Vector3.Distance(t.transform.position, new Vector3(0.5f, -0.5f, 0)) < 0.01f).GetComponent<RandomErase>().chanceToErase);
 
 		var rooms = new GameObject("DebugRooms", typeof(DebugRooms)).transform;
 		Frames(1);
 		int expected = caves.rooms.Length + caves.dirtClumps.Length + caves.surfaceRooms.Length + caves.entranceRooms.Length;
-		Assert.Equal(expected, rooms.childCount);
+		Assert.Equal(expected, rooms.Cast<Transform>().Count());
 		Assert.Equal((expected - 1) * caves.roomSize.x, rooms.Cast<Transform>().Last().position.x);
 	}
 

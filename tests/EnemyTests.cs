@@ -54,7 +54,7 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		Assert.Contains(moles, m => Mathf.Abs(m.transform.position.x - spawned[moles.IndexOf(m)].x) > 0.2f);
 
 		// The nearest open one a charged shot pops (any kind but the huge one).
-		GelfisScript target = near.Where(g => g && g.enabled && !g.isHuge && Open(g) != Vector3.zero).OrderBy(Distance).First();
+		GelfisScript target = near.Where(g => g && g.enabled && !g.isHuge && Open(g).x != 0).OrderBy(Distance).First();
 		string kind = target.name.Replace("(Clone)", "");
 		// Creatures crowding it would take the shot instead.
 		foreach (Component other in All<GelfisScript>().Cast<Component>().Concat(All<MollumeScript>()))
@@ -70,7 +70,7 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 	[Fact]
 	public void MollumeShotDiesIntoACorpsePushedByTheHit()
 	{
-		MollumeScript mole = All<MollumeScript>().Where(m => m.enabled && Open(m) != Vector3.zero).OrderBy(Distance).First();
+		MollumeScript mole = All<MollumeScript>().Where(m => m.enabled && Open(m).x != 0).OrderBy(Distance).First();
 		Vector3 at = mole.transform.position;
 		Shoot(mole);
 		s.Do("wait 4");
@@ -118,7 +118,7 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		tile.explosionChance = 1;
 		tile.SendMessage("OnDigOut", CaveManager.DIR_RIGHT);
 		s.Do("wait 30");
-		Transform boom = All<ExplosionSystem>().Select(e => e.transform).Single(b => b.position == tile.transform.position);
+		Transform boom = All<ExplosionSystem>().Select(e => e.transform).Single(b => Vector3.Distance(b.position, tile.transform.position) < 0.01f);
 		Assert.Equal("GasPocketExplosion(Clone)", boom.name);
 		Assert.All(around, t => Assert.Equal(!t.breakable, (bool)t.collider));
 		Assert.All(further, t => Assert.True(t.collider));
@@ -132,9 +132,9 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		Transform prefab = All<Tile>().First().explosion;
 		var boom = ((Transform)Object.Instantiate(prefab, new Vector3(0, 60, 0), Quaternion.identity)).GetComponent<ExplosionSystem>();
 		s.Do("wait 20");
-		Assert.True(boom.explosionFire.particleEmitter.particleCount > 0);
-		Assert.True(boom.explosionSmoke.particleEmitter.particleCount > 0);
-		Assert.True(boom.explosionSparks.particleEmitter.particleCount > 0);
+		Assert.True(boom.explosionFire.particleEmitter.particles.Length > 0);
+		Assert.True(boom.explosionSmoke.particleEmitter.particles.Length > 0);
+		Assert.True(boom.explosionSparks.particleEmitter.particles.Length > 0);
 		s.Do("wait 60");
 		// Four of the five branches split, the fifth finds the shared count used up.
 		Assert.Equal(0, boom.splits);

@@ -38,7 +38,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.Equal(player.GetComponent<Player>().respawnPoint.x, player.transform.position.x, 3);
 		Assert.True(player.transform.position.y > 0);
 		Assert.Same(player.GetComponent<Player>(), caves.cameraScript.target);
-		Assert.Equal(20, GameObject.Find("Cloud").particleEmitter.particleCount);
+		Assert.Equal(20, GameObject.Find("Cloud").particleEmitter.particles.Length);
 	}
 
 	[Fact]
@@ -122,7 +122,7 @@ public class LevelTests : IClassFixture<GeneratedLevel>
 		Assert.NotSame(before, tile.GetComponent<MeshFilter>().sharedMesh);
 		Assert.Equal(gibs + 2, GibControl.gibs.length);
 		Assert.All(Enumerable.Range(gibs, 2), i => Assert.IsType<GameObject>(GibControl.gibs[i]));
-		Assert.Contains(All<Treasure>(), c => c.transform.position == tile.transform.position);
+		Assert.Contains(All<Treasure>(), c => Vector3.Distance(c.transform.position, tile.transform.position) < 0.01f);
 	}
 }
 

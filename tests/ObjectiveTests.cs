@@ -222,10 +222,10 @@ public class TutorialTests
 		Assert.True(emitted);
 		Assert.InRange(shake, 0.06f, 0.075f);
 		Assert.All(ship.engines, e => Assert.False(e.particleEmitter.emit));
-		int trail = ship.engineTrailParticles.particleEmitter.particleCount;
+		int trail = ship.engineTrailParticles.particleEmitter.particles.Length;
 		Assert.True(trail > 0);
 		s.Do("wait 10");
-		Assert.Equal(trail, ship.engineTrailParticles.particleEmitter.particleCount);
+		Assert.Equal(trail, ship.engineTrailParticles.particleEmitter.particles.Length);
 	}
 
 	[Fact]
@@ -234,7 +234,7 @@ public class TutorialTests
 		var s = Tutorial();
 		FuelCell cell = Session.Find<FuelCell>();
 		// It hovers over the floor until carried.
-		Assert.True(Physics.Raycast(cell.transform.position, Vector3.down, out RaycastHit ground, 2, 1 << 11));
+		Assert.True(Physics.Raycast(new Ray(cell.transform.position, Vector3.down), out RaycastHit ground, 2, 1 << 11));
 		Assert.InRange(ground.distance, 0.39f, 0.61f);
 		ObjectiveTests.Robot.position = cell.transform.position;
 		s.Do("wait 3");

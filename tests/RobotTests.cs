@@ -55,7 +55,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 	// The robot on the ground dx columns from the landing point.
 	void Stand(float dx)
 	{
-		Physics.Raycast(p.respawnPoint + new Vector3(dx, 0, 0), Vector3.down, out RaycastHit ground, 20, Tiles);
+		Physics.Raycast(new Ray(p.respawnPoint + new Vector3(dx, 0, 0), Vector3.down), out RaycastHit ground, 20, Tiles);
 		p.curVel = Vector3.zero;
 		t.position = ground.point + new Vector3(0, 0.36f, 0);
 		s.Do("wait 5");
@@ -84,7 +84,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 		for (int dx = 3; dx < 16; dx++)
 		{
 			Vector3 top = new Vector3(p.respawnPoint.x + dx, t.position.y, 0);
-			if (Physics.Raycast(top, Vector3.down, out RaycastHit a, 1, Tiles) && Physics.Raycast(top + Vector3.down, Vector3.down, out RaycastHit b, 1, Tiles)
+			if (Physics.Raycast(new Ray(top, Vector3.down), out RaycastHit a, 1, Tiles) && Physics.Raycast(new Ray(top + Vector3.down, Vector3.down), out RaycastHit b, 1, Tiles)
 				&& a.collider.CompareTag("BreakableTile") && b.collider.CompareTag("BreakableTile") && a.point.y > t.position.y - 0.4f)
 			{
 				// Long enough for the interval after an earlier dig to pass.
