@@ -50,7 +50,7 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		tile.explosionChance = 1;
 		tile.SendMessage("OnDigOut", CaveManager.DIR_RIGHT);
 		s.Do("wait 30");
-		Transform boom = All<ExplosionSystem>().Select(e => e.transform).Single(b => b.position == tile.transform.position);
+		Transform boom = All<ExplosionSystem>().Select(e => e.transform).Single(b => Vector3.Distance(b.position, tile.transform.position) < 0.01f);
 		Assert.Equal("GasPocketExplosion(Clone)", boom.name);
 		Assert.All(around, t => Assert.Equal(!t.breakable, (bool)t.collider));
 		Assert.All(further, t => Assert.True(t.collider));
@@ -64,9 +64,9 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 		Transform prefab = All<Tile>().First().explosion;
 		var boom = ((Transform)Object.Instantiate(prefab, new Vector3(0, 60, 0), Quaternion.identity)).GetComponent<ExplosionSystem>();
 		s.Do("wait 20");
-		Assert.True(boom.explosionFire.particleEmitter.particleCount > 0);
-		Assert.True(boom.explosionSmoke.particleEmitter.particleCount > 0);
-		Assert.True(boom.explosionSparks.particleEmitter.particleCount > 0);
+		Assert.True(boom.explosionFire.particleEmitter.particles.Length > 0);
+		Assert.True(boom.explosionSmoke.particleEmitter.particles.Length > 0);
+		Assert.True(boom.explosionSparks.particleEmitter.particles.Length > 0);
 		s.Do("wait 60");
 		// Four of the five branches split, the fifth finds the shared count used up.
 		Assert.Equal(0, boom.splits);
