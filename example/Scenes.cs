@@ -70,6 +70,8 @@ public static class Scenes
 		var caves = cam.GetComponent<CaveManager>();
 		caves.toCreate = false;
 		CaveParameters(caves);
+		// The size labels' bounds (80, 120, 160 units) fit full-sized rooms, not the level's small ones.
+		caves.roomSize = new Vector2(16, 16);
 	}
 
 	// Game over: the dead suit, the music and the screen's script.

@@ -44,10 +44,9 @@ public class HintBox : MonoBehaviour
             {
                 guiScript.StartCoroutine_Auto(guiScript.DisableMessage());
             }
-            if (toIncrement)
+            if (toIncrement && currentSet == hintSet)
             {
-                // Advances on every player exit while toIncrement is set, so leaving this zone
-                // repeatedly skips later sets; checked arithmetic throws on overflow.
+                // Advances once, on the first exit while this box's set is current; checked arithmetic throws on overflow.
                 currentSet = checked(currentSet + 1);
             }
         }

@@ -512,7 +512,7 @@ namespace UnityEngine
 
 		static bool Slab(float o, float d, float lo, float hi, int i, ref float tn, ref float tf, ref int axis)
 		{
-			if (d > -1e-9f && d < 1e-9f) return hi - lo < 1e-6f ? o >= lo - 1e-6f && o <= hi + 1e-6f : o > lo && o < hi;
+			if (d > -1e-9f && d < 1e-9f) return hi - lo < 1e-6f ? o >= lo - 1e-6f && o <= hi + 1e-6f : o >= lo && o <= hi;
 			float t1 = (lo - o) / d, t2 = (hi - o) / d;
 			if (t1 > t2) { float s = t1; t1 = t2; t2 = s; }
 			if (t1 > tn) { tn = t1; axis = i; }
@@ -729,18 +729,18 @@ namespace UnityEngine
 				{
 					Vector3 lo = a.lo + offset, hi = a.hi + offset;
 					int axis = -1;
-					float least = float.PositiveInfinity;
+					float least = float.PositiveInfinity, side = 1f;
 					bool fromOutside = false;
 					for (int i = 0; i < 3; i++)
 					{
-						float o = Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]);
-						if (o <= Eps) { axis = -2; break; }
+						// The depth is the way out through the nearer face of the other box.
+						float down = hi[i] - c.lo[i], up = c.hi[i] - lo[i], o = Math.Min(down, up);
+						if (Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]) <= Eps) { axis = -2; break; }
 						// Prefer an axis on which the box was still outside before this step's move.
 						bool outside = Math.Min(a.phi[i], c.hi[i]) - Math.Max(a.plo[i], c.lo[i]) <= Eps;
-						if ((outside && !fromOutside) || (outside == fromOutside && o < least)) { least = o; axis = i; fromOutside = outside; }
+						if ((outside && !fromOutside) || (outside == fromOutside && o < least)) { least = o; axis = i; fromOutside = outside; side = down < up ? -1f : 1f; }
 					}
 					if (axis < 0) continue;
-					float side = lo[axis] + hi[axis] < c.lo[axis] + c.hi[axis] ? -1f : 1f;
 					offset[axis] += side * least;
 					if (v[axis] * side < 0)
 					{

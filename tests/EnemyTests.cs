@@ -162,6 +162,9 @@ public class EnemyRuleTests
 		Floor(13, 13, 1);
 		Transform left = Spawn<GelfisScript>(Prefab("Gelfis"), -0.1f, 0.9f).transform, right = Spawn<GelfisScript>(Prefab("Gelfis"), 12.1f, 0.9f).transform;
 		float minLeft = 9, maxLeft = -9, minRight = 99, maxRight = 0;
+		// A Gigelfis at a tile's centre, its ledge probes on the seams, wanders off too.
+		Floor(20, 26);
+		Transform big = Spawn<GelfisScript>(Prefab("Gigelfis"), 23, 1).transform;
 		for (int i = 0; i < 300; i++)
 		{
 			s.Do("wait 1");
@@ -174,6 +177,7 @@ public class EnemyRuleTests
 		Assert.InRange(maxLeft, 1.8f, 2.2f);
 		Assert.InRange(maxRight, 12, 12.11f);
 		Assert.InRange(minRight, 9.8f, 10.2f);
+		Assert.NotEqual(23f, big.position.x, 1);
 	}
 
 	[Fact]

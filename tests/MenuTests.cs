@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -75,6 +76,10 @@ public class MenuTests
 		Assert.Equal(-18f, arrow.position.z, 2);
 		Assert.Matches("gui: Cave Size: \\| (Small|Medium|Large|Gigantic) \\|", s.Lines.Last());
 		Assert.True(Session.Find<CaveManager>().furthestDistance.magnitude > 0);
+		// Further picks label more than one size.
+		var sizes = new HashSet<string> { s.Lines.Last() };
+		for (int i = 0; i < 20; i++) { s.Do("up mouse0", "wait 1", "down mouse0", "wait 1"); sizes.Add(s.Lines.Last()); }
+		Assert.True(sizes.Count > 1);
 		Transform pivot = GameObject.Find("Pivot").transform;
 		s.Do("axis Mouse X 1", "wait 10", "up mouse0", "axis Mouse X 0");
 		Assert.True(pivot.eulerAngles.y > 10);

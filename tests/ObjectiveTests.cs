@@ -253,6 +253,12 @@ public class TutorialTests
 		s.Do("wait 90");
 		Assert.Equal(1, HintBox.currentSet);
 		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+		// Walking back through it moves on no further.
+		ObjectiveTests.Robot.position = walkBox;
+		s.Do("wait 30");
+		ObjectiveTests.Robot.position = outside;
+		s.Do("wait 30");
+		Assert.Equal(1, HintBox.currentSet);
 		ObjectiveTests.Robot.position = drillBox;
 		s.Do("wait 30");
 		Assert.Equal("gui: Hold down and Fire2 to drill | 0 | 2", ObjectiveTests.Gui(s));

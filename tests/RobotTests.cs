@@ -206,6 +206,7 @@ public class RobotTests : IClassFixture<RobotLevel>
 	[Fact]
 	public void ReleasingFire1FiresAShotThatHurtsWhatItHits()
 	{
+		p.isRight = true;
 		var target = Block(t.position + new Vector3(4, 0, 0), Vector3.one).AddComponent<HurtRecorder>();
 		s.Do("down Fire1", "wait 10");
 		Assert.True(p.isCharging);
@@ -213,7 +214,8 @@ public class RobotTests : IClassFixture<RobotLevel>
 		var shot = Session.Find<ShotScript>();
 		Transform st = shot.transform;
 		Assert.Equal("Shot(Clone)", shot.name);
-		s.Do("wait 2");
+		// Its first fixed step comes after Start, within the next three frames.
+		s.Do("wait 3");
 		Assert.Equal(shot.shotSpeed, shot.rigidbody.velocity.x, 3);
 		s.Do("wait 20");
 		Assert.False(shot);
@@ -339,8 +341,16 @@ public class RobotTests : IClassFixture<RobotLevel>
 	}
 
 	[Fact]
-	public void ALostLifeRespawnsTheRobotAtTheLandingPoint()
+	public void ALostLifeRespawnsTheRobotAtTheLandingPointAndDropsTheCellItHeld()
 	{
+		// The robot stands against the right cliff, carrying a cell.
+		float cliff = Session.All<Transform>().Single(c => c.name == "RightCliff(Clone)").position.x + 0.5f;
+		Stand(cliff - 0.9f - p.respawnPoint.x);
+		float ground = t.position.y - 0.36f;
+		GameObject cell = Cell(t.position + new Vector3(0, 3, 0));
+		s.Do("wait 30");
+		p.SendMessage("OnPickUp", cell.transform);
+		Assert.Same(cell.transform, p.heldObject);
 		PersistentData.lives = 3;
 		s.Do("wait 1");
 		int lines = s.Lines.Count;
@@ -355,7 +365,15 @@ public class RobotTests : IClassFixture<RobotLevel>
 		Assert.Equal(p.maxHealth, p.curHealth);
 		Assert.Equal(p.respawnPoint.x, t.position.x, 3);
 		Assert.NotNull(GameObject.Find("RespawnEffectB(Clone)"));
+		// The dropped cell lies on the ground within the tiles' depth and is picked up again.
+		Vector3 at = cell.transform.position;
+		Assert.InRange(at.z, -0.5f, 0.5f);
+		Assert.Equal(ground + 0.2f, at.y, 1);
 		s.Do("wait 60");
+		p.SendMessage("OnPickUp", cell.transform);
+		Assert.Same(cell.transform, p.heldObject);
+		UnityEngine.Object.Destroy(cell);
+		LevelData.escaping = false;
 	}
 
 	[Fact]
