@@ -46,7 +46,8 @@ public class HintBox : MonoBehaviour
             }
             if (toIncrement && currentSet == hintSet)
             {
-                // Advances once, on the first exit while this box's set is current; checked arithmetic throws on overflow.
+                // Advances once, on the first exit while this box's set is current; checked
+                // arithmetic throws on overflow.
                 currentSet = checked(currentSet + 1);
             }
         }
