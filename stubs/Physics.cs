@@ -203,6 +203,7 @@ namespace UnityEngine
 		static readonly List<Collider> all = new List<Collider>(), hot = new List<Collider>(), deferred = new List<Collider>(), found = new List<Collider>();
 		static readonly List<Entry> big = new List<Entry>();
 		static readonly List<(float vol, Collider c)> order = new List<(float, Collider)>();
+		static readonly List<(int rank, float depth, int axis, float side)> ways = new List<(int, float, int, float)>();
 		static readonly Dictionary<long, List<Entry>> cells = new Dictionary<long, List<Entry>>();
 		static readonly Dictionary<long, (Collider, Collider)> ignored = new Dictionary<long, (Collider, Collider)>();
 		static Dictionary<long, Pair> triggers = new Dictionary<long, Pair>(), triggersNow = new Dictionary<long, Pair>(),
@@ -722,25 +723,26 @@ namespace UnityEngine
 				Overlap(a.lo + offset, a.hi + offset, 0f, found);
 				order.Clear();
 				foreach (Collider c in found)
-					if (!c.isTrigger && !(c.simStamp == step && c.simRb == rb) && !Ignored(a, c) && !SameRagdoll(a, c))
-						order.Add((Volume(a.lo + offset, a.hi + offset, c), c));
+					if (Pushes(rb, a, c)) order.Add((Volume(a.lo + offset, a.hi + offset, c), c));
 				order.Sort((x, y) => y.vol.CompareTo(x.vol));
 				foreach (var (_, c) in order)
 				{
 					Vector3 lo = a.lo + offset, hi = a.hi + offset;
-					int axis = -1;
-					float least = float.PositiveInfinity, side = 1f;
-					bool fromOutside = false;
+					ways.Clear();
 					for (int i = 0; i < 3; i++)
 					{
-						// The depth is the way out through the nearer face of the other box.
-						float down = hi[i] - c.lo[i], up = c.hi[i] - lo[i], o = Math.Min(down, up);
-						if (Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]) <= Eps) { axis = -2; break; }
-						// Prefer an axis on which the box was still outside before this step's move.
+						if (Math.Min(hi[i], c.hi[i]) - Math.Max(lo[i], c.lo[i]) <= Eps) { ways.Clear(); break; }
+						// Ways out through either face: first on an axis on which the box was still outside before
+						// this step's move, then in the scripts' z = 0 plane before along z, then the shortest.
 						bool outside = Math.Min(a.phi[i], c.hi[i]) - Math.Max(a.plo[i], c.lo[i]) <= Eps;
-						if ((outside && !fromOutside) || (outside == fromOutside && o < least)) { least = o; axis = i; fromOutside = outside; side = down < up ? -1f : 1f; }
+						int rank = (outside ? 0 : 2) + (i == 2 ? 1 : 0);
+						ways.Add((rank, hi[i] - c.lo[i], i, -1f));
+						ways.Add((rank, c.hi[i] - lo[i], i, 1f));
 					}
-					if (axis < 0) continue;
+					if (ways.Count == 0) continue;
+					ways.Sort();
+					// The first way that does not lead into another solid, else the first.
+					var (_, least, axis, side) = ways[Math.Max(0, ways.FindIndex(w => !Blocked(rb, a, c, lo, hi, w.axis, w.side * w.depth)))];
 					offset[axis] += side * least;
 					if (v[axis] * side < 0)
 					{
@@ -752,6 +754,20 @@ namespace UnityEngine
 			if (offset.sqrMagnitude > 0) { t.position += offset; RefreshBody(rb); }
 			rb.velocity = v;
 			rb.angularVelocity = w;
+		}
+
+		static bool Pushes(Rigidbody rb, Collider a, Collider c)
+		{
+			return !c.isTrigger && !(c.simStamp == step && c.simRb == rb) && !Ignored(a, c) && !SameRagdoll(a, c);
+		}
+
+		// The box moved by shift along the axis lies more than a skin deep in a solid other than c.
+		static bool Blocked(Rigidbody rb, Collider a, Collider c, Vector3 lo, Vector3 hi, int axis, float shift)
+		{
+			lo[axis] += shift;
+			hi[axis] += shift;
+			Overlap(lo, hi, -Skin, found);
+			return found.Exists(o => o != c && Pushes(rb, a, o));
 		}
 
 		static void RefreshBody(Rigidbody rb)

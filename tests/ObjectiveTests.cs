@@ -148,12 +148,23 @@ public class FuelCellTests
 		s.Do("wait 30");
 		Assert.Same(cell.transform, robot.heldObject);
 		Assert.InRange(LevelData.timeLeft, 0, escape - 0.3f);
-		// Killed by a creature while carrying it, the robot drops it for good and the level goes on.
+		// Killed by a creature while carrying it on the surface off a tile's centre, the robot drops it where it
+		// died, to be carried again once it has respawned (the countdown held off once it has dropped).
+		robot.transform.position = robot.respawnPoint + new Vector3(-2.25f, 0, 0);
+		s.Do("wait 60");
+		Vector3 died = robot.transform.position;
 		robot.StartCoroutine(robot.Die(All<GelfisScript>().First().transform));
-		s.Do("wait 350");
+		s.Do("wait 120");
+		cell.canExplode = false;
+		s.Do("wait 230");
 		Assert.True(robot.enabled);
 		Assert.Null(robot.heldObject);
 		Assert.EndsWith("scene Generator", s.Matching("scene").Last());
+		Vector3 at = cell.transform.position;
+		Assert.InRange(at.z, -0.5f, 0.5f);
+		Assert.InRange(Vector3.Distance(died, at), 0, 0.5f);
+		s.Do("axis Horizontal -1", "wait 60", "axis Horizontal 0");
+		Assert.Same(cell.transform, robot.heldObject);
 	}
 }
 
