@@ -204,9 +204,9 @@ public class AnimatePlayer : MonoBehaviour {
 						// overlap.
 						if(idleTime > idleTimer && UnityEngine.Random.value < idleChance) {
 							idleTime = 0;
-							// Random.value lies in [0,1], so this normally gives Idle1 to Idle4; a
-							// value of exactly 1 would produce Idle5.
-							string anname = "Idle" + Mathf.Floor(UnityEngine.Random.value*4+1);
+							// Random.value lies in [0,1], so this gives Idle1 to Idle4; a value of
+							// exactly 1 is kept at Idle4.
+							string anname = "Idle" + Mathf.Min(Mathf.Floor(UnityEngine.Random.value*4+1), 4);
 							anim.CrossFade(anname, 0.2f);
 							idleTimer = anim[anname].length + minimumIdleWaitTime;
 						}

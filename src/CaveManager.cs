@@ -173,6 +173,8 @@ public class CaveManager : MonoBehaviour {
 				canDig[i] = true; // Mark the cell as being diggable
 				digDirs[i] = 0; // Mark that there is no dir for the cell to travel
 				dirs[i] = DIR_NONE; // Mark that there are no connecting tunnels
+				dirtCells[i] = false; // Clear the dirt and rock marks of an earlier attempt
+				rockCells[i] = false;
 			}
 
 			// The current grid position
@@ -344,7 +346,7 @@ public class CaveManager : MonoBehaviour {
 		Vector2 entryInReal = GridToReal(new Vector2(entryInGrid + 0.5f, 0));
 		Vector3 shipEndPosition = new Vector3(entryInReal.x - 0.5f, 7, 0);
 
-		Vector2 entrance = GridToReal(new Vector2(entranceX, minY + surfaceTunnelLength));
+		Vector2 entrance = GridToReal(new Vector2(entranceX, minY - surfaceTunnelLength));
 		// furthestDistance is reused here in world units, measured from the surface entrance to
 		// the end room.
 		furthestDistance = entrance - GridToReal(new Vector2(GetXFromIndex(endRoom, gridSize), GetYFromIndex(endRoom, gridSize)));

@@ -11,6 +11,8 @@ public class GameOverGUI : MonoBehaviour
 
 	private float pressTextAlpha;
 
+	private bool restarting;
+
 	public Texture2D blackoutTexture;
 
 	public virtual IEnumerator EnableBlackout(float blackoutSpeed)
@@ -73,9 +75,10 @@ public class GameOverGUI : MonoBehaviour
 		GUI.color = newColor;
 		// A key press only counts once the prompt has started to fade in, about four seconds after
 		// the screen appears.
-		if (Input.anyKeyDown && !(pressTextAlpha <= 0))
+		if (Input.anyKeyDown && !(pressTextAlpha <= 0) && !restarting)
 		{
-			// Every key press after that starts another restart coroutine.
+			// Only the first key press after that starts the restart coroutine.
+			restarting = true;
 			StartCoroutine_Auto(RestartGame());
 		}
 		tempAlpha = blackoutAlpha;

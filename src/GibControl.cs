@@ -28,13 +28,12 @@ public class GibControl : MonoBehaviour
 			if (gibs.length > maxGibs)
 			{
 				int i = 0;
-				// Destroys the oldest excess entries, one per frame, to spread the cost; entries
-				// are not removed from the list here.
+				// Destroys and removes the oldest excess entries, one per frame, to spread the cost.
 				while (i < checked(gibs.length - maxGibs))
 				{
 					UnityEngine.Object.Destroy((UnityEngine.Object)RuntimeServices.Coerce(gibs[i], typeof(UnityEngine.Object)));
+					gibs.RemoveAt(i);
 					yield return (object)null;
-					i = checked(i + 1);
 				}
 			}
 			yield return (object)new WaitForSeconds(0.5f);

@@ -43,12 +43,15 @@ public class InGameGUI : MonoBehaviour {
         }
         
         /// <summary>
-        /// The message text changes first, then it fades in at messageFadeSpeed per second.
+        /// A different message still showing fades out first; then the text changes and fades in
+        /// at messageFadeSpeed per second.
         /// </summary>
         public IEnumerator EnableMessage (string newMessage) {
                 if (messageAlpha > 0 && newMessage != message)
-                        while (messageAlpha > 0)
+                        while (messageAlpha > 0) {
                                 messageAlpha -= Time.deltaTime * messageFadeSpeed;
+                                yield return null;
+                        }
                 
                 message = newMessage;
                 while (messageAlpha < 1) {

@@ -74,7 +74,8 @@ public class MollumeScript : MonoBehaviour
 		source.rolloffMode = AudioRolloffMode.Linear;
 		source.priority = priority;
 		source.Play ();
-		Destroy ( source , ( clip.length / pitch ) + 0.1F  );
+		if ( newObject )  Destroy ( newObj , ( clip.length / pitch ) + 0.1F  );
+		else Destroy ( source , ( clip.length / pitch ) + 0.1F  );
 	}
 
 	public virtual  void Start (   )
@@ -669,7 +670,7 @@ public class MollumeScript : MonoBehaviour
 			lookTime = Mathf.Lerp ( minLookTime , maxLookTime , Random.value );
 			myTransform.position = hideBlock.position;
 		}
-		else inStandardMode = false;
+		else inStandardMode = true;
 	}
 
 	/// <summary>
@@ -727,8 +728,8 @@ public class MollumeScript : MonoBehaviour
 	}
 
 	/// <summary>
-	/// args[0] is subtracted from health and args[2] is read for position, forward and
-	/// TransformPoint. Hits are ignored while the component is disabled.
+	/// args[0] is subtracted from health and args[2] is read for position and forward. Hits are
+	/// ignored while the component is disabled.
 	/// </summary>
 	public virtual  void OnHurt ( UnityScript.Lang.Array args  )
 	{
@@ -774,7 +775,7 @@ public class MollumeScript : MonoBehaviour
 					while ( rigidbodies.MoveNext () )
 					{
 						Rigidbody p = RuntimeServices.Coerce ( rigidbodies.Current , typeof ( Rigidbody )  ) as Rigidbody;
-						p.AddForceAtPosition ( ( Vector3 ) RuntimeServices.InvokeBinaryOperator ( "op_Addition" , RuntimeServices.InvokeBinaryOperator ( "op_Multiply" , UnityRuntimeServices.GetProperty ( args[2] , "forward" ), 400  ) , Vector3.up * 200  ), ( Vector3 ) RuntimeServices.Invoke ( args[2] , "TransformPoint" , new object[] {UnityRuntimeServices.GetProperty ( args[2] , "position" )}  ) );
+						p.AddForceAtPosition ( ( Vector3 ) RuntimeServices.InvokeBinaryOperator ( "op_Addition" , RuntimeServices.InvokeBinaryOperator ( "op_Multiply" , UnityRuntimeServices.GetProperty ( args[2] , "forward" ), 400  ) , Vector3.up * 200  ), ( Vector3 ) UnityRuntimeServices.GetProperty ( args[2] , "position" ) );
 						UnityRuntimeServices.Update ( rigidbodies, p );
 					}
 				}

@@ -883,6 +883,8 @@ public class Player : MonoBehaviour
 	
 		if (heldObject)
 		{
+			if (isCharging)
+				Destroy(curCharge.gameObject);
 			isCharging = false;
 			if (Input.GetButtonUp("Fire1") && !ballMode)
 			{

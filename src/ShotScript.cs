@@ -62,7 +62,7 @@ public class ShotScript : MonoBehaviour {
 		if (!hasHit && rigidbody.SweepTest(previousPos - transform.position, out hit, Vector3.Distance(previousPos, transform.position)))
 		{
 			//hit the guy
-			hit.transform.BroadcastMessage("OnHurt", 1,  SendMessageOptions.DontRequireReceiver);
+			hit.transform.BroadcastMessage("OnHurt", new UnityScript.Lang.Array(new object[] { damage, 0, transform }), SendMessageOptions.DontRequireReceiver);
 			// hasHit stops a second hit before Destroy takes effect at the end of the frame.
 			hasHit = true;
 			Instantiate(impactEffect, hit.point, Quaternion.identity);

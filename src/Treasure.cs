@@ -27,9 +27,12 @@ public class Treasure : UnityEngine.MonoBehaviour
 		source.rolloffMode = UnityEngine.AudioRolloffMode.Linear;
 		source.priority = priority;
 		source.Play();
-		// Removes only the AudioSource once the clip ends; playback time is length divided by
-		// pitch, e.g. a 2 s clip at pitch 2 lasts 1 s, plus 0.1 s margin.
-		UnityEngine.Object.Destroy(source, clip.length/pitch + 0.1f);
+		// Removes the new object, or else only the AudioSource, once the clip ends; playback time
+		// is length divided by pitch, e.g. a 2 s clip at pitch 2 lasts 1 s, plus 0.1 s margin.
+		if (newObject)
+			UnityEngine.Object.Destroy(tempGO, clip.length/pitch + 0.1f);
+		else
+			UnityEngine.Object.Destroy(source, clip.length/pitch + 0.1f);
 	}
 
 	/// <summary>

@@ -87,14 +87,20 @@ public class EnemyTests : IClassFixture<GeneratedLevel>
 			tile.explosionChance = 0;
 			tile.SendMessage("OnDigOut", CaveManager.DIR_UP);
 		}
-		s.Do("wait 60");
-		int count = GibControl.gibs.length, cap = Session.Find<GibControl>().maxGibs;
+		// Every gib in the order added, as the oldest may already be leaving the list.
+		var gibs = new List<GameObject>();
+		for (int f = 0; f < 60; f++, s.Do("wait 1"))
+			gibs.AddRange(Listed().Except(gibs));
+		int count = gibs.Count, cap = Session.Find<GibControl>().maxGibs;
 		Assert.True(count >= 40);
 		s.Do("wait " + (count + 60));
-		var gibs = Enumerable.Range(0, count).Select(i => (GameObject)GibControl.gibs[i]).ToList();
+		// The destroyed ones leave the list, so it holds the newest up to the cap.
+		Assert.Equal(gibs.Skip(count - cap), Listed());
 		Assert.All(gibs.Take(count - cap), g => Assert.False(g));
 		Assert.All(gibs.Skip(count - cap), g => Assert.True(g));
 	}
+
+	static List<GameObject> Listed() { return Enumerable.Range(0, GibControl.gibs.length).Select(i => (GameObject)GibControl.gibs[i]).ToList(); }
 }
 
 // Records what hurts it, as the robot's OnHurt receives it.
@@ -272,6 +278,25 @@ public class EnemyRuleTests
 	}
 
 	[Fact]
+	public void MollumeSeeingTheRobotWhileGoingIntoHidingLeapsOutOnce()
+	{
+		Floor(0, 2);
+		robot.transform.position = new Vector3(4, 4, 0);
+		MollumeScript mole = Spawn<MollumeScript>(Prefab("Mollume"), 1, 0.9f);
+		Until(() => mole.hideBlock, 600);
+		s.Do("wait 10");
+		robot.transform.position = new Vector3(mole.transform.position.x, 2.2f, 0);
+		int leaps = 0;
+		for (int i = 0; i < 120; i++)
+		{
+			bool rising = mole.curVel.y > mole.jumpUpSpeed - 1;
+			s.Do("wait 1");
+			if (!rising && mole.curVel.y > mole.jumpUpSpeed - 1) leaps++;
+		}
+		Assert.Equal(1, leaps);
+	}
+
+	[Fact]
 	public void MollumeTurnsToAHitAndDiesIntoACorpsePushedAlongTheShot()
 	{
 		Floor(-2, 2);
@@ -290,6 +315,8 @@ public class EnemyRuleTests
 		var pieces = Object.FindObjectsOfType(typeof(Rigidbody)).Cast<Rigidbody>().Where(r => r.transform.parent && r.transform.parent.name == "MollumeCorpse(Clone)").ToList();
 		Assert.Equal(2, pieces.Count);
 		Assert.All(pieces, r => Assert.True(r.velocity.x > 1));
+		// Pushed at the shooter's own position, beside them in the level's plane: they spin mostly about z.
+		Assert.All(pieces, r => Assert.True(Mathf.Abs(r.angularVelocity.z) > 2 * ((Vector2)r.angularVelocity).magnitude));
 	}
 
 	[Fact]

@@ -104,7 +104,10 @@ public class MenuTests
 		Assert.False(s.Printed("call kongregate.stats.submit"));
 		s.Do("wait 50");
 		Assert.Contains("Press any key to return to menu", s.Lines.Last());
-		s.Do("down Jump", "wait 1", "up Jump", "wait 130");
+		// A second key starts no second restart: the music fades out once, over two seconds.
+		s.Do("down Jump", "wait 1", "up Jump", "down Fire1", "wait 1", "up Fire1", "wait 58");
+		Assert.InRange(GameObject.Find("Music").audio.volume, 0.4f, 0.6f);
+		s.Do("wait 72");
 		Assert.True(s.Printed("call kongregate.stats.submit HighScore 250"));
 		Assert.True(s.Printed("scene MainMenu"));
 		Assert.Equal(0, PersistentData.score);

@@ -277,5 +277,13 @@ public class TutorialTests
 		s.Do("wait 90");
 		Assert.Equal(1, HintBox.currentSet);
 		Assert.Equal("gui: 0 | 2", ObjectiveTests.Gui(s));
+		// Going straight on into the set's other box fades the shown hint out before the next comes in.
+		ObjectiveTests.Robot.position = drillBox;
+		s.Do("wait 30");
+		ObjectiveTests.Robot.position = new Vector3(10, -2, 0);
+		s.Do("wait 2");
+		Assert.Equal("gui: Hold down and Fire2 to drill | 0 | 2", ObjectiveTests.Gui(s));
+		s.Do("wait 60");
+		Assert.Equal("gui: Carry the fuel cell back to the ship | 0 | 2", ObjectiveTests.Gui(s));
 	}
 }

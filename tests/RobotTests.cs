@@ -225,6 +225,21 @@ public class RobotTests : IClassFixture<RobotLevel>
 	}
 
 	[Fact]
+	public void AShotSteppingOverAThinTargetStillHurtsIt()
+	{
+		var shot = ((GameObject)UnityEngine.Object.Instantiate(p.shot, t.position + new Vector3(0, 3, 0), Quaternion.LookRotation(Vector3.right))).GetComponent<ShotScript>();
+		shot.shotSpeed = 60;
+		s.Do("wait 3");
+		// Midway between two of its steps, 1.2 apart: the sweep back along the step finds it.
+		var target = Block(shot.transform.position + new Vector3(1.8f, 0, 0), new Vector3(0.05f, 1, 1)).AddComponent<HurtRecorder>();
+		Transform st = shot.transform;
+		s.Do("wait 10");
+		Assert.False(shot);
+		Assert.Equal(new object[] { 1f, 0, st }, target.hits.Single().ToBuiltin(typeof(object)));
+		UnityEngine.Object.Destroy(target.gameObject);
+	}
+
+	[Fact]
 	public void AFullChargeFiresTheChargedShotAimedByVerticalInput()
 	{
 		s.Do("down Fire1", "axis Vertical 1", "wait 100");
